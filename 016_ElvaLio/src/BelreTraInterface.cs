@@ -1,0 +1,8 @@
+namespace ElvaLio
+{
+    public interface BelreTraInterface
+    {
+        bool loadNotePage(string url);
+        void exit();
+    }
+}

@@ -1,0 +1,102 @@
+using System;
+using System.Windows.Forms;
+using System.Diagnostics;
+using Ralvavan.SQL;
+
+
+namespace LocalRalvavanAccounts
+{
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main(string [] args)
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            
+            const string appguid1 = "f29db482-ff70-4982-917c-95984ac81416";
+           
+   
+         
+            bool off;
+            
+            string databaseType = "none";
+            int i;
+            System.Diagnostics.Process curProcess;
+            if (args != null)
+            {
+                // "quit" kills running LocalRalvavanAccounts processes and exits without opening
+                // the form. The process list is fetched again on each pass.
+                if (args.Length >0 && args[0].ToLower() == "quit")
+                {
+                    for (i = 0; i < System.Diagnostics.Process.GetProcessesByName("LocalRalvavanAccounts").Length - 1; i++)
+                    {
+                        curProcess = System.Diagnostics.Process.GetProcessesByName("LocalRalvavanAccounts")[i];
+                        curProcess.Kill();
+                    }
+
+                    return;
+                }
+
+                // The first argument is matched case-insensitively. Anything unknown, or no
+                // argument, gives "none", which makes Form2 read the type from the registry.
+                if (args.Length > 0)
+                {
+                    if (args[0].ToLower() == "none".ToLower())
+                    {
+                        databaseType = "none";
+                    }
+                    else if (args[0].ToLower() == "sql2000".ToLower())
+                    {
+                        databaseType = "sql2000";
+                    }
+                    else if (args[0].ToLower() == "sql2005".ToLower())
+                    {
+                        databaseType = "sql2005";
+                    }
+                    else if (args[0].ToLower() == "vistadb".ToLower())
+                    {
+                        databaseType = "vistadb";
+                    }
+                    else
+                    {
+                        databaseType = "none";
+                    }
+                }
+            }
+            else
+            {
+                databaseType = "none";
+            }
+
+
+            // A named mutex keyed by appguid1 is shared across processes and taken at creation if
+            // it is free.
+            System.Threading.Mutex m4 = new System.Threading.Mutex(true, appguid1, out off);
+
+            // Any exception escaping Run is swallowed, so the process ends with no message.
+            try
+            {
+                // A mutex owned from creation passes at once. If another copy keeps it for over a
+                // second, processes with this name are killed and the form is shown anyway.
+                if (m4.WaitOne(1000, false))
+                {
+                    Application.Run(new Form2(Names.stringToSqlTypes(databaseType)));
+                }
+                else
+                {
+                    for (int j = 0; j < System.Diagnostics.Process.GetProcessesByName("LocalRalvavanAccounts").Length; j++)
+                    {
+                        curProcess = System.Diagnostics.Process.GetProcessesByName("LocalRalvavanAccounts")[j];
+                        curProcess.Kill();
+                    }
+                    Application.Run(new Form2(Names.stringToSqlTypes(databaseType)));
+                }
+            }
+            catch { }
+        }
+    }
+}
