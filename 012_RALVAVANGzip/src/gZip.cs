@@ -102,6 +102,7 @@ namespace RALVAVAN.Gzip
                             hdr.filesize = (int)fsIn.Length;
                             enc.GetBytes(hdr.filesize.ToString()).CopyTo(hdr.FileSize, 0);
                             fsOut.Write(hdr.FileSize, 0, hdr.FileSize.Length);
+                            f = f + hdr.NameSize.Length + namedata.Length + hdr.FileSize.Length;
                             int len = 0;
                             // Copying stops at the first read that returns less than a full
                             // buffer. A read of 0 writes nothing.
@@ -109,6 +110,7 @@ namespace RALVAVAN.Gzip
                             {
                                 len = fsIn.Read(buffer, 0, buffer.Length);
                                 fsOut.Write(buffer, 0, len);
+                                f += len;
                             }
                             while (buffer.Length == len);
                         }
@@ -251,7 +253,7 @@ namespace RALVAVAN.Gzip
                     // The entry name must be a bare file name, and its full path must stay inside
                     // the destination folder. Any other name aborts the whole import with an
                     // IOException, whose message becomes the return value.
-                    string destinationRoot = Path.GetFullPath(destinationFolderPath).TrimEnd('\\') + @"\";
+                    string destinationRoot = Path.GetFullPath(destinationFolderPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                     if (filename != Path.GetFileName(filename) ||
                         !Path.GetFullPath(fileanmeToCreate).StartsWith(destinationRoot, StringComparison.OrdinalIgnoreCase))
                     {
