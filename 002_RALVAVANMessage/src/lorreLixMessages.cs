@@ -7,7 +7,7 @@ namespace RALVAVAN.Message
         /// <summary>
         /// One shared notice form serves every call.
         /// </summary>
-        private static FlashMessage flashmessage = new FlashMessage();
+        private static RALVAVAN.FlashMessage.FlashMessage flashmessage = new RALVAVAN.FlashMessage.FlashMessage();
         public static string n1 = "Issue: \nRALVAVAN lorreLix needs to register in Ultidev Cassini Server the first time. But the Cassini Server is not functioning properly. \n\nShould we restart the Cassini Server and try again? Reboot your computer if several attempts have failed. Error #0805310620" ;
         public static string n2 = "Error: RALVAVAN Web Services is not functioning properly. Error #0805310758."; 
         public static string n3 = "Error: A critical prerequisite Ultidev Cassini Server is missing. The program is not installed properly (for a new installation) or has been mistakenly removed. lorreLix has needs to exit. Please contact RALVAVAN at support@vendor-help.example.";

@@ -8,7 +8,7 @@ using Ralvavan.Config;
 using Ralvavan.SQL;
 
 
-namespace RALVAVAN.lorreLix
+namespace UserSetting
 {
     public class UserSetting
     {

@@ -27,7 +27,7 @@ namespace BelreTra {
 		string myUrl_ = "";
 		string noteid_ = "";
 		
-		string noteLocation_ = RALVAVAN.lorreLix.UserSetting.noteFolderPath;
+		string noteLocation_ = UserSetting.UserSetting.noteFolderPath;
 		bool isFirstLoad = true;
 
 		private System.Runtime.Remoting.Channels.Tcp.TcpChannel chan;
@@ -229,7 +229,7 @@ namespace BelreTra {
 		}
 		public bool setNoteLocation() {
 			try {
-				string noteLocation = RALVAVAN.lorreLix.UserSetting.noteFolderPath;
+				string noteLocation = UserSetting.UserSetting.noteFolderPath;
 				Registry2.SetValue(regKey_, "NoteLocation", noteLocation);
 				return true;
 			} catch {

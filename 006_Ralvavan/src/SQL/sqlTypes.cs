@@ -2,7 +2,11 @@ namespace Ralvavan.SQL
 
 {
     /// <summary>
-    /// none is the default value, 0.
+    /// none is the default value, 0. The other parts name the same engines None, MSSQL2000 and
+    /// BuiltIn (SQL 2000), MSSQL2005 and Local (SQL 2005), VistaDB. ToString of a value with
+    /// several names gives the one the sorted-name lookup finds; the aliases sit where that lookup
+    /// lands on none, sql2000, sql2005 and vistaDB, the text that stringToSqlTypes and
+    /// LocalRalvavanAccounts read back.
     /// </summary>
     public enum sqlTypes 
 
@@ -10,11 +14,29 @@ namespace Ralvavan.SQL
 
         none,
 
+        None = none,
+
         sql2000,
+
+        MSSQL2000 = sql2000,
+
+        MSSQL2005 = 2,
+
+        BuiltIn = sql2000,
 
         sql2005,
 
-        vistaDB
+        VistaDB = 3,
+
+        Local = sql2005,
+
+        vistaDB,
+
+        ORACLE,
+
+        MSSQL,
+
+        MYSQL
     }
 
 
