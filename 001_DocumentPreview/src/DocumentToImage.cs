@@ -67,6 +67,9 @@ namespace DocumentPreview
 				// file was created; an equal timestamp regenerates it.
 				if (OutputFilePath != "" && File.GetLastWriteTime(fileName)<File.GetCreationTime(OutputFilePath))
 				{
+					RequestEndHandler reused = requestEnd;
+					if (reused != null)
+						reused(fileName, OutputFilePath);
 					return OutputFilePath;
 				}
 

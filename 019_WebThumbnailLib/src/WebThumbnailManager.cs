@@ -134,8 +134,8 @@ namespace WebThumbnailLib
         #endregion
 
         /// <summary>
-        /// Office conversions finish through this static event, which frees the table slot without
-        /// raising RequestEnded.
+        /// Office conversions finish through this static event; a request of this manager ends
+        /// like a web one, freeing its slot and raising RequestEnded.
         /// </summary>
         void DocumentToImage_requestEnd(string fileName, string thumbNailName)
         {
@@ -143,7 +143,7 @@ namespace WebThumbnailLib
             if (threadTable.Contains(hashName))
             {
                 
-                threadTable.Remove(hashName);
+                requestEnd(new WebThumbnailEventArgs(fileName, thumbNailName, ""));
                 
             }
         }
@@ -410,6 +410,7 @@ namespace WebThumbnailLib
                 int hashName = args.Url.ToLower().GetHashCode();
                 if (threadTable.Contains(hashName))
                     threadTable.Remove(hashName);
+                currentIndex++;
 
                 if (requestEnded != null)
                 {
