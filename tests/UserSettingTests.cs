@@ -48,7 +48,7 @@ public class UserSettingTests
 
         Settings.loadSettingFromFile();
 
-        Assert.Equal(1, Settings.servers.Count);
+        Assert.Single(Settings.servers);
         Assert.Equal("A", Settings.servers["http://a/"]);
         Assert.Equal(sqlTypes.sql2000, Settings.servers_Type["http://a/"]);
         Assert.Equal("[not selected]", Settings.CurrentServerName);

@@ -47,7 +47,7 @@ namespace RegisterUltiDevWebServicePro
         private static string ApplicationName_enumDB = "RALVAVAN_lorreLix_enumDB";
         private static string ralvavan_virtualDir_enumDB = "enumDb";
         private static string DefaultDocument_enumDB = "Service.asmx";
-        private static string ralvavan_root_enumDB = ralvavanServerProgFolder + "\\" + ralvavan_virtualDir_enumDB;
+        private static string ralvavan_root_enumDB = Path.Combine(ralvavanServerProgFolder, ralvavan_virtualDir_enumDB);
         /// <summary>
         /// Fixed listening port; the address shown to the user is taken from the registered entry,
         /// not from this constant.
@@ -58,14 +58,14 @@ namespace RegisterUltiDevWebServicePro
         private static string ApplicationName_sql2005 = "RALVAVAN_lorreLix_SQL2005";
         private static string ralvavan_virtualDir_sql2005 = "WWWROOT_sql2005";
         private static string DefaultDocument_sql2005 = "default.aspx";
-        private static string ralvavan_root_sql2005 = ralvavanServerProgFolder + "\\" + ralvavan_virtualDir_sql2005;
+        private static string ralvavan_root_sql2005 = Path.Combine(ralvavanServerProgFolder, ralvavan_virtualDir_sql2005);
         private static ushort ApplicationPort_sql2005 = 2499;
 
         #endregion
 
         public enum RalvavanServerTypes
         {
-            enumDB, sql2000, sql2005
+            enumDB, sql2000, sql2005, off, mssql2008
         }
 
         public struct serverInfo
