@@ -424,9 +424,9 @@ partial class Session
         db = null;
     }
 
-    void Reset()
+    void Reset(bool transaction)
     {
-        if (inTransaction)
+        if (inTransaction && transaction)
             Rollback();
         if (!string.Equals(Database, loginDatabase, StringComparison.OrdinalIgnoreCase))
             Use(loginDatabase, false);

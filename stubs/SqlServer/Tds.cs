@@ -74,7 +74,7 @@ partial class Session
             while (ReadMessage(out byte type, out byte status, out byte[] data))
             {
                 if ((status & 0x18) != 0)
-                    Reset();
+                    Reset((status & 0x10) == 0);
                 switch (type)
                 {
                     case 0x12: PreLogin(); break;
@@ -89,6 +89,10 @@ partial class Session
         }
         catch (Exception ex) when (ex is IOException or SocketException or ObjectDisposedException)
         {
+        }
+        catch (Exception ex)
+        {
+            Console.Error.WriteLine("SqlServer: connection closed after " + ex);
         }
         finally
         {
@@ -422,7 +426,7 @@ partial class Session
             batch();
             return true;
         }
-        catch (Exception ex) when (ex is SqlError || ex is Microsoft.Data.Sqlite.SqliteException || ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+        catch (Exception ex) when (ex is not IOException)
         {
             Error(ex is SqlError e ? e.Number : 50000, ex is Microsoft.Data.Sqlite.SqliteException s ? SqliteMessage(s) : ex.Message);
             Done(inProc ? 0xFE : 0xFD, 0x02, 0, 0);
@@ -472,7 +476,8 @@ partial class Session
             {
                 foreach (var a in args)
                     vars[a.Name] = new Variable(a.Type, Values.ToSqlite(a.Value));
-                ExecuteProcedure(proc, vars);
+                int i = 0;
+                ExecuteProcedure(NameChain(Lex(proc), ref i).Last(), vars);
             }
         });
         if (ok)

@@ -115,7 +115,8 @@ partial class Session
             if (!u[r].Operand && u[r].Sql == "-" && r + 1 < u.Count) r++;
             if (!u[r].Operand) continue;
             while (r + 2 < u.Count && Mul(u[r + 1]) && u[r + 2].Operand) r += 2;
-            string sql = "tsql_add(" + string.Join(" ", u.Skip(l).Take(i - l).Select(x => x.Sql)) + ", " + string.Join(" ", u.Skip(i + 1).Take(r - i).Select(x => x.Sql)) + ")";
+            // a joined string compares without case, as SQL Server's default collation does
+            string sql = "(tsql_add(" + string.Join(" ", u.Skip(l).Take(i - l).Select(x => x.Sql)) + ", " + string.Join(" ", u.Skip(i + 1).Take(r - i).Select(x => x.Sql)) + ") COLLATE NOCASE)";
             u.RemoveRange(l, r - l + 1);
             u.Insert(l, new Unit(sql, true));
             i = l;
