@@ -125,7 +125,7 @@ class Variable
             Value = Values.ToLong(value);
         else if (Type.Name == "bit")
             Value = Values.ToLong(value) != 0 ? 1L : 0L;
-        else if (Type.Name is "float" or "real" or "decimal" or "numeric" or "money")
+        else if (Type.Name is "float" or "real" or "decimal" or "numeric")
             Value = Convert.ToDouble(value, Values.Invariant);
         else if (Type.IsText)
         {
@@ -152,7 +152,6 @@ static class Values
         float f => (double)f,
         decimal m => m == decimal.Truncate(m) && Math.Abs(m) < long.MaxValue ? (long)m : (double)m,
         DateTime d => d.ToString(DateFormat, Invariant),
-        Guid g => g.ToString().ToUpperInvariant(),
         _ => v,
     };
 
@@ -171,7 +170,6 @@ static class Values
         string s => s,
         double d => d.ToString("R", Invariant),
         DateTime d => d.ToString(DateFormat, Invariant),
-        byte[] b => System.Text.Encoding.UTF8.GetString(b),
         _ => Convert.ToString(v, Invariant),
     };
 

@@ -1,8 +1,8 @@
 // Stand-in for Microsoft SQL Server: the T-SQL batches that the suite sends. Control flow
 // (IF/ELSE, BEGIN/END, WHILE, RETURN), variables (DECLARE, SET, SELECT @v = ...), USE,
-// CREATE/DROP DATABASE, transactions, EXEC of the system procedures the suite calls and of stored
-// procedures, and functions created with CREATE FUNCTION run here; each query goes to SQLite as
-// Translate.cs rewrites it.
+// CREATE/DROP DATABASE, EXEC of the system procedures the suite calls, and functions made with
+// CREATE FUNCTION run here; each query goes to SQLite as Translate.cs rewrites it. CREATE
+// PROCEDURE is kept; nothing in the suite runs a procedure.
 using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
@@ -27,24 +27,21 @@ class IfStmt : Stmt { public List<Tok> Cond; public Stmt Then, Else; }
 class WhileStmt : Stmt { public List<Tok> Cond; public Stmt Body; }
 
 class ReturnSignal : Exception { public object Value; }
-class BreakSignal : Exception { public bool Continue; }
 
 partial class Session
 {
     SqliteConnection db;
     public string Database;
     int transactionId;
-    bool inTransaction, nocount;
+    bool inTransaction;
     object lastIdentity;
-    long rowCount;
     int quiet;
 
     #region lexer and parser
     static readonly HashSet<string> Starts = new(StringComparer.OrdinalIgnoreCase)
     {
-        "select", "insert", "update", "delete", "if", "while", "begin", "end", "declare", "set", "use", "create", "drop",
-        "alter", "grant", "revoke", "deny", "exec", "execute", "return", "print", "commit", "rollback", "else", "truncate",
-        "break", "continue",
+        "select", "insert", "update", "delete", "if", "while", "begin", "end", "else", "declare", "set", "use", "create",
+        "drop", "grant", "exec", "execute", "return",
     };
 
     public static List<Tok> Lex(string s)
@@ -126,7 +123,7 @@ partial class Session
     static Stmt ParseStatement(List<Tok> t, string src, ref int i)
     {
         Tok k = t[i];
-        if (k.Is("begin") && !(i + 1 < t.Count && (t[i + 1].Is("tran") || t[i + 1].Is("transaction"))))
+        if (k.Is("begin"))
         {
             i++;
             return new Block { Body = ParseList(t, src, ref i, true) };
@@ -165,7 +162,7 @@ partial class Session
     static void SkipTo(List<Tok> t, ref int i, Tok? first)
     {
         int depth = 0, cases = 0;
-        bool values = false, set = false, union = false;
+        bool values = false, set = false;
         for (; i < t.Count; i++)
         {
             Tok x = t[i];
@@ -175,22 +172,20 @@ partial class Session
             if (x.IsOp(";")) return;
             if (x.Is("case")) cases++;
             else if (x.Is("end") && cases > 0) { cases--; continue; }
-            if (first is Tok f && (f.Is("grant") || f.Is("revoke") || f.Is("deny")))
+            if (first is Tok f && f.Is("grant"))
             {
-                if (x.Is("to") || x.Is("from")) { i += 2; return; }
+                if (x.Is("to")) { i += 2; return; }
                 continue;
             }
             if (x.Kind != T.Word || !Starts.Contains(x.Text))
             {
                 values |= x.Is("values");
-                union = x.Is("union") || x.Is("all") || x.Is("except") || x.Is("intersect");
                 continue;
             }
             if (first is Tok g)
             {
                 if (g.Is("update") && x.Is("set") && !set) { set = true; continue; }
-                if (g.Is("insert") && (x.Is("select") || x.Is("exec") || x.Is("execute")) && !values) continue;
-                if (x.Is("select") && union) continue;
+                if (g.Is("insert") && x.Is("select") && !values) continue;
             }
             return;
         }
@@ -229,11 +224,7 @@ partial class Session
                 break;
             case WhileStmt w:
                 while (Truth(w.Cond, vars))
-                {
-                    try { Execute(w.Body, vars); }
-                    catch (BreakSignal e) when (!e.Continue) { break; }
-                    catch (BreakSignal) { }
-                }
+                    Execute(w.Body, vars);
                 break;
             case Simple x:
                 Statement(x, vars);
@@ -245,36 +236,21 @@ partial class Session
     {
         List<Tok> t = s.T;
         string first = t[0].Text.ToLowerInvariant();
-        string second = t.Count > 1 ? t[1].Text.ToLowerInvariant() : "";
         switch (first)
         {
             case "select": Select(t, vars); break;
             case "insert": case "update": case "delete": Change(t, vars); break;
-            case "truncate": Change(new List<Tok> { new(T.Word, "DELETE", 0, 0), new(T.Word, "FROM", 0, 0) }.Concat(t.Skip(2)).ToList(), vars); break;
             case "declare": Declare(t, vars); break;
             case "set": Set(t, vars); break;
             case "use": Use(t[1].Text, true); break;
-            case "create": Create(s, vars); break;
+            case "create": Create(s); break;
             case "drop": DropObject(t); break;
-            case "exec": case "execute": Exec(t, vars); break;
+            case "exec": case "execute": Exec(t); break;
             case "return":
                 throw new ReturnSignal { Value = t.Count > 1 ? Eval(t.GetRange(1, t.Count - 1), vars) : null };
-            case "break": case "continue":
-                throw new BreakSignal { Continue = first == "continue" };
-            case "begin": Begin(); TransactionChange(8); break;
-            case "commit": TransactionChange(9); Commit(); break;
-            case "rollback": TransactionChange(10); Rollback(); break;
-            case "grant": case "revoke": case "deny": case "print": break;
+            case "grant": break;
             default: throw new SqlError(156, "Incorrect syntax near the keyword '" + t[0].Text + "'.");
         }
-    }
-
-    void TransactionChange(int type)
-    {
-        if (quiet > 0)
-            return;
-        byte[] id = BitConverter.GetBytes((long)transactionId);
-        if (type == 8) EnvChangeBytes(8, id, Array.Empty<byte>()); else EnvChangeBytes(type, Array.Empty<byte>(), id);
     }
 
     void Declare(List<Tok> t, Dictionary<string, Variable> vars)
@@ -297,16 +273,8 @@ partial class Session
     void Set(List<Tok> t, Dictionary<string, Variable> vars)
     {
         if (t[1].Kind != T.Var)
-        {
-            if (t[1].Is("nocount"))
-                nocount = t[2].Is("on");
-            return; // QUOTED_IDENTIFIER, ANSI_NULLS and the other options change nothing here
-        }
-        Variable v = Var(t[1].Text, vars);
-        if (t[2].IsOp("="))
-            v.Set(Eval(t.GetRange(3, t.Count - 3), vars));
-        else // SET @v += x and friends
-            v.Set(Eval(new List<Tok> { t[1], t[2], new(T.Op, "(", 0, 0) }.Concat(t.Skip(4)).Append(new(T.Op, ")", 0, 0)).ToList(), vars));
+            return; // SET QUOTED_IDENTIFIER and SET ANSI_NULLS change nothing here
+        Var(t[1].Text, vars).Set(Eval(t.GetRange(3, t.Count - 3), vars));
     }
 
     static Variable Var(string name, Dictionary<string, Variable> vars) =>
@@ -338,12 +306,10 @@ partial class Session
             foreach (object[] row in r.Rows)
                 for (int n = 0; n < items.Count; n++)
                     Var(t[items[n].Start].Text, vars).Set(row[n]);
-            rowCount = r.Rows.Count;
             if (quiet == 0) StatementDone(0xC1, r.Rows.Count);
             return;
         }
         Query result = Run(Translate(t, 0, t.Count), vars);
-        rowCount = result.Rows.Count;
         if (quiet > 0)
             return;
         var set = new ResultSet { Rows = result.Rows };
@@ -369,7 +335,7 @@ partial class Session
         {
             if (t[end].IsOp("(")) depth++;
             else if (t[end].IsOp(")")) depth--;
-            else if (depth == 0 && (t[end].Is("from") || t[end].Is("into") || t[end].Is("where") || t[end].Is("union") || t[end].Is("order") || t[end].Is("group"))) break;
+            else if (depth == 0 && (t[end].Is("from") || t[end].Is("where") || t[end].Is("order") || t[end].Is("group"))) break;
         }
         return Split(t, start, end);
     }
@@ -389,7 +355,6 @@ partial class Session
     void Change(List<Tok> t, Dictionary<string, Variable> vars)
     {
         Query q = Run(Translate(t, 0, t.Count), vars);
-        rowCount = q.Changes;
         if (t[0].Is("insert"))
         {
             int i = t[1].Is("into") ? 2 : 1;
@@ -398,7 +363,7 @@ partial class Session
                 lastIdentity = q.LastRowid;
         }
         if (quiet == 0)
-            StatementDone(t[0].Is("insert") ? 0xC3 : t[0].Is("update") ? 0xC5 : 0xC4, nocount ? -1 : q.Changes);
+            StatementDone(t[0].Is("insert") ? 0xC3 : t[0].Is("update") ? 0xC5 : 0xC4, q.Changes);
     }
 
     /// <summary>USE: this session's queries go to another database's file from now on.</summary>
@@ -430,7 +395,6 @@ partial class Session
             Rollback();
         if (!string.Equals(Database, loginDatabase, StringComparison.OrdinalIgnoreCase))
             Use(loginDatabase, false);
-        nocount = false;
         lastIdentity = null;
         Sized(0xE3, () => { B(18); B(0); B(0); });
     }
@@ -456,7 +420,7 @@ partial class Session
         Exec("ROLLBACK");
     }
 
-    void Create(Simple s, Dictionary<string, Variable> vars)
+    void Create(Simple s)
     {
         List<Tok> t = s.T;
         int i = 1;
@@ -491,7 +455,7 @@ partial class Session
             Exec("CREATE VIEW \"" + name + "\" AS " + Translate(t, i + 1, t.Count));
             return;
         }
-        // FUNCTION and PROCEDURE are kept as written and run from there
+        // FUNCTION and PROCEDURE are kept as written; a function runs from there
         i++;
         string module = NameChain(t, ref i).Last();
         Exec("INSERT INTO tsql_modules(name, kind, text) VALUES('" + module.Replace("'", "''") + "', '" + t[1].Text.ToLowerInvariant() + "', '" + s.Source.Replace("'", "''") + "')");
@@ -510,22 +474,21 @@ partial class Session
                     throw new SqlError(3702, "Cannot drop database \"" + name + "\" because it is currently in use.");
                 server.Drop(name);
                 break;
-            case "table": case "view": case "index":
-                Exec("DROP " + t[1].Text.ToUpperInvariant() + " \"" + name + "\"");
-                if (t[1].Is("table")) Exec("DELETE FROM tsql_identity WHERE tbl = '" + name.Replace("'", "''") + "'");
+            case "table":
+                Exec("DROP TABLE \"" + name + "\"");
+                Exec("DELETE FROM tsql_identity WHERE tbl = '" + name.Replace("'", "''") + "'");
                 break;
             default:
-                Exec("DELETE FROM tsql_modules WHERE name = '" + name.Replace("'", "''") + "'");
-                break;
+                throw new SqlError(156, "The stand-in does not drop a " + t[1].Text + ".");
         }
     }
 
-    void Exec(List<Tok> t, Dictionary<string, Variable> vars)
+    /// <summary>EXEC of the system procedures the suite calls.</summary>
+    void Exec(List<Tok> t)
     {
         int i = 1;
-        string name = NameChain(t, ref i).Last().ToLowerInvariant();
-        var args = Split(t, i, t.Count);
-        switch (name)
+        string name = NameChain(t, ref i).Last();
+        switch (name.ToLowerInvariant())
         {
             case "sp_grantlogin": case "sp_grantdbaccess":
                 return; // Windows logins and database users are not kept: every login may enter
@@ -550,68 +513,7 @@ partial class Session
                 return;
             }
         }
-        // a stored procedure: arguments by position or as @name = value
-        var call = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
-        var outputs = new List<(string Param, string Var)>();
-        for (int n = 0; n < args.Count; n++)
-        {
-            var (s, e) = args[n];
-            bool output = e - 1 > s && (t[e - 1].Is("output") || t[e - 1].Is("out"));
-            if (output) e--;
-            string param = "#" + n;
-            if (t[s].Kind == T.Var && s + 1 < e && t[s + 1].IsOp("=")) { param = t[s].Text; s += 2; }
-            call[param] = new Variable(null, Eval(t.GetRange(s, e - s), vars));
-            if (output && t[s].Kind == T.Var) outputs.Add((param, t[s].Text));
-        }
-        ExecuteProcedure(name, call);
-        foreach (var (param, v) in outputs)
-            Var(v, vars).Set(call[param].Value);
-    }
-
-    /// <summary>Runs a procedure made with CREATE PROCEDURE; its output parameters go back into args.</summary>
-    void ExecuteProcedure(string name, Dictionary<string, Variable> args)
-    {
-        Query q = Run("SELECT text FROM tsql_modules WHERE name = '" + name.Replace("'", "''") + "' AND kind IN ('procedure', 'proc')", new());
-        if (q.Rows.Count == 0)
-            throw new SqlError(2812, "Could not find stored procedure '" + name + "'.");
-        string text = (string)q.Rows[0][0];
-        List<Tok> t = Lex(text);
-        int i = 2;
-        NameChain(t, ref i);
-        var local = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
-        var pars = new List<string>();
-        int header = i;
-        while (header < t.Count && !(t[header].Is("as") && t[header - 1].Kind != T.Var)) header++;
-        int end = header;
-        if (i < end && t[i].IsOp("(")) end = Close(t, i++);
-        foreach (var (s, e) in Split(t, i, end))
-        {
-            int k = s + 1;
-            if (t[k].Is("as")) k++;
-            int typeStart = k++;
-            if (k < e && t[k].IsOp("(")) k = Close(t, k) + 1;
-            string p = t[s].Text;
-            var v = new Variable(SqlType.Parse(Text(t, typeStart, k)), null);
-            if (k < e && t[k].IsOp("=")) v.Set(Eval(t.GetRange(k + 1, e - k - 1), local));
-            if (args.TryGetValue(p, out Variable a) || args.TryGetValue("#" + pars.Count, out a)) v.Set(a.Value);
-            local[p] = v;
-            pars.Add(p);
-        }
-        int body = header + 1;
-        var statements = ParseList(t, text, ref body, false);
-        try
-        {
-            foreach (Stmt st in statements)
-                Execute(st, local);
-        }
-        catch (ReturnSignal)
-        {
-        }
-        for (int n = 0; n < pars.Count; n++)
-        {
-            if (args.TryGetValue(pars[n], out Variable a)) a.Set(local[pars[n]].Value);
-            else if (args.TryGetValue("#" + n, out a)) a.Value = local[pars[n]].Value;
-        }
+        throw new SqlError(2812, "Could not find stored procedure '" + name + "'.");
     }
 
     /// <summary>Registers a function made with CREATE FUNCTION as a SQLite function that runs its body.</summary>

@@ -18,7 +18,7 @@ class SqlError : Exception
 record SqlType(string Name, int Length = 0, int Scale = 0)
 {
     public static readonly SqlType Int = new("int"), BigInt = new("bigint"), NVarChar = new("nvarchar", 4000),
-        Float = new("float"), DateTime = new("datetime"), VarBinary = new("varbinary", 8000), Numeric = new("numeric", 38);
+        Float = new("float"), DateTime = new("datetime"), Numeric = new("numeric", 38);
 
     public bool IsText => Name is "char" or "varchar" or "nchar" or "nvarchar" or "text" or "ntext" or "sysname" or "xml";
 
@@ -229,6 +229,9 @@ partial class Session
     /// <summary>Ends one statement: 0xC1 select, 0xC3 insert, 0xC4 delete, 0xC5 update.</summary>
     public void StatementDone(int command, long count) => Done(inProc ? 0xFF : 0xFD, count >= 0 ? 0x10 : 0, command, Math.Max(count, 0));
 
+    static bool IsFixed(SqlType t) => t.Name is "bigint" or "int" or "smallint" or "tinyint" or "bit" or "float" or "real" or "datetime" or "smalldatetime" or "decimal" or "numeric";
+
+    /// <summary>TYPE_INFO: INTN, BITN, FLTN, DATETIMN, DECIMALN, or NVARCHAR for all text.</summary>
     void TypeInfo(SqlType t, bool plp)
     {
         switch (t.Name)
@@ -239,11 +242,8 @@ partial class Session
             case "tinyint": B(0x26); B(1); break;
             case "bit": B(0x68); B(1); break;
             case "float": case "real": B(0x6D); B(8); break;
-            case "datetime": case "smalldatetime": case "date": B(0x6F); B(8); break;
-            case "decimal": case "numeric": case "money": case "smallmoney":
-                B(0x6A); B(17); B(t.Name.EndsWith("money") ? 19 : t.Length == 0 ? 18 : t.Length); B(t.Name.EndsWith("money") ? 4 : t.Scale); break;
-            case "uniqueidentifier": B(0x24); B(16); break;
-            case "binary": case "varbinary": case "image": case "timestamp": B(0xA5); U16(plp ? 0xFFFF : 8000); break;
+            case "datetime": case "smalldatetime": B(0x6F); B(8); break;
+            case "decimal": case "numeric": B(0x6A); B(17); B(t.Length == 0 ? 18 : t.Length); B(t.Scale); break;
             default: B(0xE7); U16(plp ? 0xFFFF : 8000); Bytes(Collation); break;
         }
     }
@@ -270,35 +270,27 @@ partial class Session
             case "float": case "real":
                 if (v == null) B(0); else { B(8); Bytes(BitConverter.GetBytes(Convert.ToDouble(v, Values.Invariant))); }
                 return;
-            case "datetime": case "smalldatetime": case "date":
+            case "datetime": case "smalldatetime":
             {
                 if (v == null) { B(0); return; }
                 DateTime d = Values.ToDateTime(v);
-                TimeSpan sinceBase = d - new DateTime(1900, 1, 1);
                 B(8);
-                U32(sinceBase.Days);
+                U32((d.Date - new DateTime(1900, 1, 1)).Days);
                 U32((long)Math.Round((d - d.Date).TotalMilliseconds * 0.3));
                 return;
             }
-            case "decimal": case "numeric": case "money": case "smallmoney":
+            case "decimal": case "numeric":
             {
                 if (v == null) { B(0); return; }
-                decimal m = Convert.ToDecimal(v, Values.Invariant);
-                int scale = t.Name.EndsWith("money") ? 4 : t.Scale;
-                m = Math.Round(m, scale) * (decimal)Math.Pow(10, scale);
+                decimal m = Math.Round(Convert.ToDecimal(v, Values.Invariant), t.Scale) * (decimal)Math.Pow(10, t.Scale);
                 int[] bits = decimal.GetBits(decimal.Truncate(m));
                 B(17);
                 B(m < 0 ? 0 : 1);
                 U32((uint)bits[0]); U32((uint)bits[1]); U32((uint)bits[2]); U32(0);
                 return;
             }
-            case "uniqueidentifier":
-                if (v == null) B(0); else { B(16); Bytes((v is Guid g ? g : Guid.Parse(v.ToString())).ToByteArray()); }
-                return;
         }
-        byte[] data = v == null ? null : t.Name is "binary" or "varbinary" or "image" or "timestamp"
-            ? (v as byte[] ?? Encoding.UTF8.GetBytes(Values.ToText(v)))
-            : Encoding.Unicode.GetBytes(Values.ToText(v));
+        byte[] data = v == null ? null : Encoding.Unicode.GetBytes(Values.ToText(v));
         if (!plp)
         {
             if (data == null) U16(0xFFFF); else { U16(data.Length); Bytes(data); }
@@ -313,9 +305,9 @@ partial class Session
         }
     }
 
+    /// <summary>Text goes as nvarchar(max) when it is declared so, is text/ntext, or is longer than 4000.</summary>
     static bool NeedsPlp(SqlType t, IEnumerable<object> values) =>
-        (t.IsText || t.Name is "binary" or "varbinary" or "image") &&
-        (t.Length < 0 || t.Name is "text" or "ntext" or "image" || values.Any(v => v is string s && s.Length > 4000 || v is byte[] b && b.Length > 8000));
+        !IsFixed(t) && (t.Length < 0 || t.Name is "text" or "ntext" || values.Any(v => v != null && v is not DBNull && Values.ToText(v).Length > 4000));
 
     /// <summary>Writes COLMETADATA and the ROW tokens of a result set.</summary>
     public void Result(ResultSet r)
@@ -465,20 +457,12 @@ partial class Session
         var vars = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
         bool ok = Run(() =>
         {
-            if (proc == "sp_executesql")
-            {
-                Dictionary<string, SqlType> declared = args.Count > 1 ? ParseDeclarations(Values.ToText(args[1].Value)) : new();
-                for (int i = 2; i < args.Count; i++)
-                    vars[args[i].Name] = new Variable(declared.GetValueOrDefault(args[i].Name) ?? args[i].Type, Values.ToSqlite(args[i].Value));
-                ExecuteBatch(Values.ToText(args[0].Value), vars);
-            }
-            else
-            {
-                foreach (var a in args)
-                    vars[a.Name] = new Variable(a.Type, Values.ToSqlite(a.Value));
-                int i = 0;
-                ExecuteProcedure(NameChain(Lex(proc), ref i).Last(), vars);
-            }
+            if (proc != "sp_executesql")
+                throw new SqlError(2812, "Could not find stored procedure '" + proc + "'.");
+            Dictionary<string, SqlType> declared = args.Count > 1 ? ParseDeclarations(Values.ToText(args[1].Value)) : new();
+            for (int i = 2; i < args.Count; i++)
+                vars[args[i].Name] = new Variable(declared.GetValueOrDefault(args[i].Name) ?? args[i].Type, Values.ToSqlite(args[i].Value));
+            ExecuteBatch(Values.ToText(args[0].Value), vars);
         });
         if (ok)
         {
@@ -505,17 +489,16 @@ partial class Session
         Send();
     }
 
-    /// <summary>Reads one RPC parameter's TYPE_INFO and value.</summary>
+    /// <summary>Reads one RPC parameter's TYPE_INFO and value: the INTN, BITN, FLTN and DATETIMN
+    /// numbers and the NVARCHAR and VARCHAR strings that the suite's parameters are sent as.</summary>
     static (SqlType, object) ReadParameter(byte[] d, ref int at)
     {
         byte t = d[at++];
         switch (t)
         {
-            case 0x26: case 0x68: case 0x6D: case 0x6F: case 0x6E: case 0x24: case 0x6A: case 0x6C:
+            case 0x26: case 0x68: case 0x6D: case 0x6F:
             {
                 int max = d[at++];
-                int scale = 0, precision = 0;
-                if (t is 0x6A or 0x6C) { precision = d[at++]; scale = d[at++]; }
                 int len = d[at++];
                 byte[] v = d[at..(at + len)];
                 at += len;
@@ -524,10 +507,7 @@ partial class Session
                     0x26 => max == 8 ? SqlType.BigInt : max == 4 ? SqlType.Int : max == 2 ? new SqlType("smallint") : new SqlType("tinyint"),
                     0x68 => new SqlType("bit"),
                     0x6D => SqlType.Float,
-                    0x6F => SqlType.DateTime,
-                    0x6E => new SqlType("money"),
-                    0x24 => new SqlType("uniqueidentifier"),
-                    _ => new SqlType("decimal", precision, scale),
+                    _ => SqlType.DateTime,
                 };
                 if (len == 0)
                     return (type, null);
@@ -536,22 +516,16 @@ partial class Session
                     0x26 => len == 8 ? BitConverter.ToInt64(v) : len == 4 ? BitConverter.ToInt32(v) : len == 2 ? BitConverter.ToInt16(v) : (long)v[0],
                     0x68 => (long)v[0],
                     0x6D => len == 8 ? BitConverter.ToDouble(v) : BitConverter.ToSingle(v),
-                    0x6F => len == 8
+                    _ => len == 8
                         ? new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(v)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(v, 4) / 0.3))
                         : new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(v)).AddMinutes(BitConverter.ToUInt16(v, 2)),
-                    0x6E => len == 8 ? ((long)BitConverter.ToInt32(v) << 32 | BitConverter.ToUInt32(v, 4)) / 10000m : BitConverter.ToInt32(v) / 10000m,
-                    0x24 => new Guid(v),
-                    _ => ReadDecimal(v, scale),
                 };
                 return (type, value);
             }
-            case 0xE7: case 0xA7: case 0xEF: case 0xAF: case 0xA5: case 0xAD:
+            case 0xE7: case 0xA7:
             {
                 int max = BitConverter.ToUInt16(d, at);
-                at += 2;
-                bool text = t is not (0xA5 or 0xAD);
-                if (text)
-                    at += 5;
+                at += 7; // maximum length and collation
                 byte[] v = null;
                 if (max == 0xFFFF)
                 {
@@ -572,33 +546,13 @@ partial class Session
                     at += 2;
                     if (len != 0xFFFF) { v = d[at..(at + len)]; at += len; }
                 }
-                string name = t switch { 0xE7 => "nvarchar", 0xA7 => "varchar", 0xEF => "nchar", 0xAF => "char", 0xA5 => "varbinary", _ => "binary" };
-                int length = max == 0xFFFF ? -1 : t is 0xE7 or 0xEF ? max / 2 : max;
-                object value = v == null ? null : !text ? v : t is 0xE7 or 0xEF ? Encoding.Unicode.GetString(v) : Encoding.Latin1.GetString(v);
-                return (new SqlType(name, length), value);
-            }
-            case 0x63: case 0x23: case 0x22:
-            {
-                at += 4;
-                if (t != 0x22)
-                    at += 5;
-                int len = BitConverter.ToInt32(d, at);
-                at += 4;
-                byte[] v = len < 0 ? null : d[at..(at + len)];
-                at += Math.Max(len, 0);
-                string name = t == 0x63 ? "ntext" : t == 0x23 ? "text" : "image";
-                object value = v == null ? null : t == 0x63 ? Encoding.Unicode.GetString(v) : t == 0x23 ? Encoding.Latin1.GetString(v) : v;
-                return (new SqlType(name, -1), value);
+                bool unicode = t == 0xE7;
+                var type = new SqlType(unicode ? "nvarchar" : "varchar", max == 0xFFFF ? -1 : unicode ? max / 2 : max);
+                return (type, v == null ? null : unicode ? Encoding.Unicode.GetString(v) : Encoding.Latin1.GetString(v));
             }
             default:
                 throw new SqlError(8016, "The stand-in does not take parameters of TDS type 0x" + t.ToString("X2") + ".");
         }
-    }
-
-    static decimal ReadDecimal(byte[] v, int scale)
-    {
-        decimal m = new decimal(BitConverter.ToInt32(v, 1), BitConverter.ToInt32(v, 5), BitConverter.ToInt32(v, 9), v[0] == 0, 0);
-        return m / (decimal)Math.Pow(10, scale);
     }
 
     /// <summary>TM_BEGIN_XACT (5), TM_COMMIT_XACT (7) and TM_ROLLBACK_XACT (8).</summary>

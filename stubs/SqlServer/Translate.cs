@@ -91,15 +91,7 @@ partial class Session
 
     static string Quote(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
 
-    string VarSql(string name) => name.ToLowerInvariant() switch
-    {
-        "@@identity" => "scope_identity()",
-        "@@rowcount" => rowCount.ToString(),
-        "@@error" => "0",
-        "@@trancount" => inTransaction ? "1" : "0",
-        "@@version" => "'Microsoft SQL Server (stand-in over SQLite)'",
-        _ => name.ToLowerInvariant(),
-    };
+    static string VarSql(string name) => name.Equals("@@identity", StringComparison.OrdinalIgnoreCase) ? "scope_identity()" : name.ToLowerInvariant();
 
     /// <summary>T-SQL's + joins strings: a + b becomes tsql_add(a, b), with * / % binding tighter.</summary>
     static void Plus(List<Unit> u)
@@ -150,9 +142,6 @@ partial class Session
     {
         "bit" => "tsql_bit(" + sql + ")",
         "bigint" or "int" or "smallint" or "tinyint" => "CAST(" + sql + " AS INTEGER)",
-        "float" or "real" => "CAST(" + sql + " AS REAL)",
-        "decimal" or "numeric" or "money" => "CAST(" + sql + " AS NUMERIC)",
-        "binary" or "varbinary" => "CAST(" + sql + " AS BLOB)",
         _ when type.IsText => type.Length > 0 ? "substr(CAST(" + sql + " AS TEXT), 1, " + type.Length + ")" : "CAST(" + sql + " AS TEXT)",
         _ => sql,
     };
@@ -278,7 +267,6 @@ partial class Session
                     null => raw.sqlite3_bind_null(st, p),
                     long l => raw.sqlite3_bind_int64(st, p, l),
                     double d => raw.sqlite3_bind_double(st, p, d),
-                    byte[] b => raw.sqlite3_bind_blob(st, p, b),
                     _ => raw.sqlite3_bind_text(st, p, Values.ToText(v)),
                 };
             }
@@ -301,7 +289,6 @@ partial class Session
                         raw.SQLITE_INTEGER => raw.sqlite3_column_int64(st, c),
                         raw.SQLITE_FLOAT => raw.sqlite3_column_double(st, c),
                         raw.SQLITE_TEXT => raw.sqlite3_column_text(st, c).utf8_to_string(),
-                        raw.SQLITE_BLOB => raw.sqlite3_column_blob(st, c).ToArray(),
                         _ => null,
                     };
                 q.Rows.Add(row);
@@ -371,7 +358,7 @@ partial class Session
             : a is double || b is double ? Convert.ToDouble(a) + Convert.ToDouble(b) : (object)((long)a + (long)b), isDeterministic: true);
         db.CreateFunction("tsql_bit", (object a) => a == null ? null : (object)(a is string s && bool.TryParse(s, out bool b) ? (b ? 1L : 0L) : Convert.ToDouble(a, Values.Invariant) != 0 ? 1L : 0L), isDeterministic: true);
         db.CreateFunction("len", (object a) => a == null ? null : (object)(long)Values.ToText(a).TrimEnd(' ').Length, isDeterministic: true);
-        db.CreateFunction("datalength", (object a) => a switch { null => null, string s => (long)s.Length, byte[] b => (long)b.Length, _ => (object)8L }, isDeterministic: true);
+        db.CreateFunction("datalength", (object a) => a switch { null => null, string s => (long)s.Length, _ => (object)8L }, isDeterministic: true);
         db.CreateFunction("charindex", (object[] a) =>
         {
             if (a[0] == null || a[1] == null) return null;
@@ -412,7 +399,6 @@ partial class Session
         if (values.Count == 0) return SqlType.NVarChar;
         if (values.All(v => v is long)) return values.All(v => (long)v is >= int.MinValue and <= int.MaxValue) ? SqlType.Int : SqlType.BigInt;
         if (values.All(v => v is long or double)) return SqlType.Float;
-        if (values.All(v => v is byte[])) return SqlType.VarBinary;
         return SqlType.NVarChar;
     }
 
