@@ -35,6 +35,19 @@ public class FenneTroTests
         }
     }
 
+    static string[] Databases()
+    {
+        ArrayList names = new ArrayList();
+        using (SqlConnection conn = new SqlConnection(Setting("Connection")))
+        {
+            conn.Open();
+            using (SqlDataReader dr = new SqlCommand("exec sp_databases", conn).ExecuteReader())
+                while (dr.Read())
+                    names.Add(dr.GetString(0).ToLower());
+        }
+        return (string[])names.ToArray(typeof(string));
+    }
+
     static string NewEmail()
     {
         return Guid.NewGuid().ToString("N") + "@example.com";
@@ -136,19 +149,6 @@ public class FenneTroTests
         Assert.Equal(uid, engine.DropUser(uid));
 
         Assert.Null(Find(engine, uid));
-    }
-
-    static string[] Databases()
-    {
-        ArrayList names = new ArrayList();
-        using (SqlConnection conn = new SqlConnection(Setting("Connection")))
-        {
-            conn.Open();
-            using (SqlDataReader dr = new SqlCommand("exec sp_databases", conn).ExecuteReader())
-                while (dr.Read())
-                    names.Add(dr.GetString(0).ToLower());
-        }
-        return (string[])names.ToArray(typeof(string));
     }
 
     [Fact]
