@@ -1026,6 +1026,7 @@ namespace RALVAVAN.lorreLix
             form_browser.noteLaunch +=new RalvavanBrowser.Form_browser.NoteLaunch(form_browser_noteLaunch);
             form_note.selectServerFromList +=new BelreTra.Form1.SelectServerFromList(form_note_selectServerFromList);
             lorreLixRemotable.loadNote += new lorreLixRemotable.LoadNoteDelegate(lorreLixRemotable_loadNote);
+            lorreLixRemotable.launchNoteBook += new lorreLixRemotable.LaunchNoteBook(lorreLixRemotable_launchNoteBook);
             
         }
 
