@@ -16,7 +16,7 @@ public class FenneTroTests
         return ConfigurationManager.OpenExeConfiguration(typeof(SQLEngine).Assembly.Location).AppSettings.Settings[key].Value;
     }
 
-    static IDbEngine Engine()
+    internal static IDbEngine Engine()
     {
         IDbEngine engine = new SQLEngine();
         engine.SetDescription(Setting("Description"));
@@ -48,7 +48,7 @@ public class FenneTroTests
         return (string[])names.ToArray(typeof(string));
     }
 
-    static string NewEmail()
+    internal static string NewEmail()
     {
         return Guid.NewGuid().ToString("N") + "@example.com";
     }

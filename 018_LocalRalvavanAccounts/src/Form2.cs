@@ -23,6 +23,13 @@ namespace LocalRalvavanAccounts
     public class Form2 : Form
     {
 
+        /// <summary>
+        /// TerminateProcesses makes a Form2 only to read account IDs through getUserIDs: no window.
+        /// </summary>
+        public Form2()
+        {
+        }
+
         public Form2(sqlTypes sqltype_)
         {
             this.sqltype = sqltype_;
@@ -583,10 +590,10 @@ namespace LocalRalvavanAccounts
 
 
         /// <summary>
-        /// Same rules as getAccountNames, but it returns bare UserIDs as strings. A None engine
-        /// type returns null without raising useraccount_click.
+        /// Same rules as getAccountNames, but for the engine type it is given, and it returns bare
+        /// UserIDs as strings. A None engine type returns null without raising useraccount_click.
         /// </summary>
-        public ArrayList getUserIDs()
+        public ArrayList getUserIDs(sqlTypes sqltype)
         {
             ArrayList retlst = new ArrayList();
             bool all_set = true;
