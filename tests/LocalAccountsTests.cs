@@ -54,7 +54,7 @@ public class LocalAccountsTests
         Listing.Ensure();
         FenneTroTests.Engine().CreateUser(FenneTroTests.NewEmail(), "Cy", "Type", Utils.MD5Hash2("pw"));
         string[] missing = { ": We are sorry. Cannot retrieve account list because of missing database engine type information in registry. Please logout and manually enter the account name." };
-        Registry2.SetValue(@"Software\Ralvavan\PCSecretary", "CurrentServerType", "");
+        Registry2.currentServerType = sqlTypes.None;
 
         Assert.Equal(missing, Run("none"));
         Assert.Equal(missing, Run("vistadb"));
@@ -62,38 +62,41 @@ public class LocalAccountsTests
         Assert.Equal(new[] { "listed" }, Run("SQL2000"));
         Assert.Empty(Run("quit"));
 
-        Registry2.SetValue(@"Software\Ralvavan\PCSecretary", "CurrentServerType", "sql2005");
+        Registry2.currentServerType = sqlTypes.MSSQL2005;
         Assert.Equal(new[] { "listed" }, Run("none"));
+        Registry2.currentServerType = sqlTypes.None;
     }
 
     /// <summary>
-    /// Runs LocalRalvavanAccounts.exe's Main here; a picker that lists accounts is ended with Done.
+    /// Runs LocalRalvavanAccounts.exe's Main here. A picker that lists accounts is disposed, which
+    /// ends its message loop: Done would end it through Application.Exit, which disposes every form
+    /// of the test run.
     /// </summary>
     static List<string> Run(string argument)
     {
         List<string> seen = new List<string>();
-        Timer done = new Timer();
-        done.Interval = 200;
-        done.Tick += delegate
+        Timer end = new Timer();
+        end.Interval = 200;
+        end.Tick += delegate
         {
             foreach (Form form in Application.OpenForms)
             {
                 if (form is Form2 && form.Visible && ((ListView)form.Controls["listView1"]).Items.Count > 0)
                 {
                     seen.Add("listed");
-                    ((Button)form.Controls["button_done"]).PerformClick();
+                    form.Dispose();
                     return;
                 }
             }
         };
-        done.Start();
+        end.Start();
         try
         {
             seen.AddRange(Dialogs.CloseAll(() => typeof(Form2).Assembly.EntryPoint.Invoke(null, new object[] { new string[] { argument } })));
         }
         finally
         {
-            done.Dispose();
+            end.Dispose();
         }
         return seen;
     }
