@@ -23,9 +23,7 @@ namespace LocalRalvavanAccounts
     public class Form2 : Form
     {
 
-        /// <summary>
-        /// TerminateProcesses makes a Form2 only to read account IDs through getUserIDs: no window.
-        /// </summary>
+        // TerminateProcesses makes one only to read account IDs through getUserIDs: no window.
         public Form2()
         {
         }
