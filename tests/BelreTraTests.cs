@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -93,7 +94,9 @@ public class BelreTraTests
         held.WaitOne();
         try
         {
-            Assert.Empty(Dialogs.CloseAll(() => RunBelreTra("noteid=42")));
+            List<string> boxes = null;
+            LorreLix.Remote(() => boxes = Dialogs.CloseAll(() => RunBelreTra("noteid=42")));
+            Assert.Empty(boxes);
         }
         finally
         {

@@ -66,7 +66,7 @@ public static class LorreLix
 
     /// <summary>
     /// Makes a remote call from another thread while this thread, the windows' own, pumps
-    /// messages, as lorreLix's message loop does.
+    /// messages, as lorreLix's message loop does; Form_Main's handlers wait for that.
     /// </summary>
     public static void Remote(Action call)
     {
@@ -88,6 +88,8 @@ public static class LorreLix
             Application.DoEvents();
             Thread.Sleep(10);
         }
+        // What the call queued to the windows runs now.
+        Application.DoEvents();
         if (error != null)
         {
             throw error;

@@ -99,6 +99,7 @@ public class LorreLixTests
         Form_Main main = LorreLix.Main;
         Settings.servers["http://localhost:2499/"] = "Local";
         Settings.servers_Type["http://localhost:2499/"] = sqlTypes.sql2005;
+        Settings.saveSettingToFile();
         LorreLix.Call("Form_Main_Load", main, EventArgs.Empty);
         ListView list = LorreLix.Get<ListView>("listView1");
         // The list keeps a selection once it has its window.

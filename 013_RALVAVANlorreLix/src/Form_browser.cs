@@ -86,8 +86,8 @@ namespace RalvavanBrowser
 
             thumbnailManager.RequestEnded += new WebThumbnailManager.WebThumbnailHandler(thumbnailManager_RequestEnded);
 
-            // Remoting calls arrive on other threads and are passed to the window's thread, so
-            // the window needs its handle from the start.
+            // Remoting calls arrive on other threads and are queued to the window's thread
+            // without waiting for it, so the window needs its handle from the start.
             CreateHandle();
             lorreLixRemotable.browserPopUp += new lorreLixRemotable.BrowserPopUpDelegate(browserPopUp);
             lorreLixRemotable.inquiryEvent += new lorreLixRemotable.BrowserInquiryDelegate(browserInquiry);
@@ -172,7 +172,7 @@ namespace RalvavanBrowser
         {
             if (InvokeRequired)
             {
-                Invoke(new lorreLixRemotable.BrowserPopUpDelegate(browserPopUp), refresh);
+                BeginInvoke(new lorreLixRemotable.BrowserPopUpDelegate(browserPopUp), refresh);
                 return;
             }
             this.Show();
@@ -190,7 +190,7 @@ namespace RalvavanBrowser
         {
             if (InvokeRequired)
             {
-                Invoke(new lorreLixRemotable.BrowserInquiryDelegate(browserInquiry), url);
+                BeginInvoke(new lorreLixRemotable.BrowserInquiryDelegate(browserInquiry), url);
                 return;
             }
             Navigate(url);
@@ -205,7 +205,7 @@ namespace RalvavanBrowser
         {
             if (InvokeRequired)
             {
-                Invoke(new lorreLixRemotable.DepositFilesDelegate(depositFiles), new object[] { urls });
+                BeginInvoke(new lorreLixRemotable.DepositFilesDelegate(depositFiles), new object[] { urls });
                 return;
             }
             panel_thumbnails.Visible = true;
@@ -224,7 +224,7 @@ namespace RalvavanBrowser
         {
             if (InvokeRequired)
             {
-                Invoke(new lorreLixRemotable.importReminderFromFileDelegate(importReminderFromFile), path);
+                BeginInvoke(new lorreLixRemotable.importReminderFromFileDelegate(importReminderFromFile), path);
                 return;
             }
             string folder = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path));
@@ -245,7 +245,7 @@ namespace RalvavanBrowser
         {
             if (InvokeRequired)
             {
-                Invoke(new lorreLixRemotable.AccountsSelectedDelegate(accountSelected), account);
+                BeginInvoke(new lorreLixRemotable.AccountsSelectedDelegate(accountSelected), account);
                 return;
             }
             label_address.Text = account.Trim() == "" ? "[logged out]" : account.Trim();

@@ -18,7 +18,8 @@ namespace ScreenCap
 
         public void DoCapture()
         {
-            Rectangle bounds = AppForm.Bounds;
+            // Only the part of the window that lies on its screen can be captured.
+            Rectangle bounds = Rectangle.Intersect(AppForm.Bounds, Screen.FromControl(AppForm).Bounds);
             CapImage = new Bitmap(bounds.Width, bounds.Height);
             using (Graphics g = Graphics.FromImage(CapImage))
             {
