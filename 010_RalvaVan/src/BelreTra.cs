@@ -110,6 +110,16 @@ namespace RalvaVan
 			return TableName;
 		}
 
+		private void GetPropertiesFromDB()
+		{
+			GetPropertiesFromDB(selectCommand_, "NoteObject");
+		}
+
+		private void Update()
+		{
+			Update(updateCommand_);
+		}
+
 		/// <summary>
 		/// Only the description changes, and Update saves it.
 		/// </summary>
@@ -343,6 +353,9 @@ namespace RalvaVan
 	[Serializable]
 	public class NoteTable:ContentObjectTable
 	{
+		private String mm;
+		private DataTable mn;
+
 		/// <summary>
 		/// The connection and the ID string are assigned before FillTable, which is called last.
 		/// </summary>
@@ -358,6 +371,12 @@ namespace RalvaVan
 		/// </summary>
 		public NoteTable()
 		{
+		}
+
+		public override void FillTable()
+		{
+			mn = FillTable(mm, Type, TableName, LocalIDField, DescriptionField, LocationField, AuthorField,
+				CreationDateField, LastModifiedDateField, LastAccessedDateField, CommentField);
 		}
 
 		//return the table

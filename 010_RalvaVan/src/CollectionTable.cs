@@ -206,6 +206,43 @@ namespace RalvaVan
 			return (collections.Count);
 		}
 
+		/// <summary>
+		/// The local IDs of the collections' objects of one type, as an IN list; with the
+		/// Selected filters only those of the selected collections.
+		/// </summary>
+		public string getObjectLocalIDs(string sType, CollectionTableFilter cFilter)
+		{
+			return getObjectIDs("LocalID", sType, cFilter);
+		}
+
+		public string getObjectGlobalIDs(string sType, CollectionTableFilter cFilter)
+		{
+			return getObjectIDs("ToGlobalID", sType, cFilter);
+		}
+
+		private string getObjectIDs(string column, string sType, CollectionTableFilter cFilter)
+		{
+			StringList ids = new StringList();
+			DataView tableView = null;
+			string f = null;
+
+			if (collectionTable_ != null)
+			{
+				f = "[Type]='" + (sType == null ? "" : sType.Replace("'", "''")) + "'";
+				if (cFilter == CollectionTableFilter.Selected ||
+					cFilter == CollectionTableFilter.SelectedContent)
+				{
+					f = f + " AND FromGlobalID IN " + selectedCollectionList_.ToString();
+				}
+				tableView = new DataView(collectionTable_, f, column, DataViewRowState.CurrentRows);
+				for (int i = 0; i < tableView.Count; i++)
+				{
+					ids.Add(tableView[i][column].ToString());
+				}
+			}
+			return ids.ToString();
+		}
+
 		public int countObjects(string sType)
 		{
 			System.Data.DataView dv = null;

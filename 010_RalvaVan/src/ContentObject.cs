@@ -1,4 +1,6 @@
 using System;
+using System.Data;
+using System.Data.SqlClient;
 using System.Windows.Forms;
 
 namespace RalvaVan
@@ -133,5 +135,94 @@ namespace RalvaVan
 		public new abstract string GetType();
 		public abstract string GetTableName();
 		public abstract void Rename(string newName);		
+
+		protected ContentObject()
+		{
+		}
+
+		/// <summary>
+		/// An object known by its local ID only; the subclass loads the rest.
+		/// </summary>
+		protected ContentObject(string sLocID)
+		{
+			localID_ = sLocID;
+		}
+
+		/// <summary>
+		/// Loads the row of localID_ with the subclass's select command: its GlobalID, and each
+		/// field that the object's section of RalvaVanConfig.xml names. Without a row, and for a
+		/// field that is not configured or NULL, the value stays as it is.
+		/// </summary>
+		protected void GetPropertiesFromDB(string selectCommand, string section)
+		{
+			DataTable table = new DataTable();
+			bool bConn = IsConnected();
+			if (!bConn) OpenConnection();
+
+			DBCommand_ = new SqlCommand(selectCommand, DBConnection_);
+			DBCommandParameter_ = DBCommand_.Parameters.Add("@pType", SqlDbType.SmallInt);
+			DBCommandParameter_.Value = GetType();
+			// Text, so that the empty ID of a failed insert finds no row.
+			DBCommandParameter_ = DBCommand_.Parameters.Add("@locID", SqlDbType.NVarChar, 50);
+			DBCommandParameter_.Value = localID_;
+			DBAdapter_ = new SqlDataAdapter(DBCommand_);
+			DBAdapter_.Fill(table);
+
+			if (!bConn) CloseConnection();
+
+			if (table.Rows.Count > 0)
+			{
+				DataRow row = table.Rows[0];
+				globalID_ = row["GlobalID"].ToString();
+				description_ = Convert.ToString(FieldValue(row, section, "DescriptionField", description_));
+				location_ = Convert.ToString(FieldValue(row, section, "LocationField", location_));
+				author_ = Convert.ToString(FieldValue(row, section, "AuthorField", author_));
+				comment_ = Convert.ToString(FieldValue(row, section, "CommentField", comment_));
+				thumbnailLocation_ = Convert.ToString(FieldValue(row, section, "ThumbnailLocationField", thumbnailLocation_));
+				creationDate_ = Convert.ToDateTime(FieldValue(row, section, "CreationDateField", creationDate_));
+				lastModifiedDate_ = Convert.ToDateTime(FieldValue(row, section, "LastModifiedDateField", lastModifiedDate_));
+				lastAccessedDate_ = Convert.ToDateTime(FieldValue(row, section, "LastAccessedDateField", lastAccessedDate_));
+			}
+		}
+
+		private static object FieldValue(DataRow row, string section, string key, object current)
+		{
+			string field = getConfigValue(section, key);
+			if (field.Equals("") || row[field] == DBNull.Value)
+				return current;
+			return row[field];
+		}
+
+		/// <summary>
+		/// Writes the properties back with the subclass's update command, which holds only the
+		/// configured columns; so only the parameters it names are given.
+		/// </summary>
+		protected void Update(string updateCommand)
+		{
+			bool bConn = IsConnected();
+			if (!bConn) OpenConnection();
+
+			DBCommand_ = new SqlCommand(updateCommand, DBConnection_);
+			AddUpdateParameter("@pDescription", SqlDbType.NVarChar, description_);
+			AddUpdateParameter("@pAuthor", SqlDbType.NVarChar, author_);
+			AddUpdateParameter("@pCreationDate", SqlDbType.DateTime, creationDate_);
+			AddUpdateParameter("@pLastModifiedDate", SqlDbType.DateTime, lastModifiedDate_);
+			AddUpdateParameter("@pLastAccessedDate", SqlDbType.DateTime, lastAccessedDate_);
+			AddUpdateParameter("@pComment", SqlDbType.NVarChar, comment_);
+			AddUpdateParameter("@pThumb", SqlDbType.NVarChar, thumbnailLocation_);
+			AddUpdateParameter("@pLocalID", SqlDbType.NVarChar, localID_);
+			DBCommand_.ExecuteNonQuery();
+
+			if (!bConn) CloseConnection();
+		}
+
+		private void AddUpdateParameter(string name, SqlDbType type, object value)
+		{
+			if (DBCommand_.CommandText.IndexOf(name) != -1)
+			{
+				DBCommandParameter_ = DBCommand_.Parameters.Add(name, type);
+				DBCommandParameter_.Value = (value == null) ? DBNull.Value : value;
+			}
+		}
 	}
 }

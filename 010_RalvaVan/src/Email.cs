@@ -82,6 +82,16 @@ namespace RalvaVan
             return (TableName);
         }
 
+        private void GetPropertiesFromDB()
+        {
+            GetPropertiesFromDB(selectCommand_, "EmailObject");
+        }
+
+        private void Update()
+        {
+            Update(updateCommand_);
+        }
+
         public override void Rename(String newName)
         {
             description_ = newName;

@@ -77,6 +77,16 @@ namespace RalvaVan
             return (TableName);
         }
 
+        private void GetPropertiesFromDB()
+        {
+            GetPropertiesFromDB(selectCommand_, "FileObject");
+        }
+
+        private void Update()
+        {
+            Update(updateCommand_);
+        }
+
         public override void Rename(String newName)
         {
             description_ = newName;

@@ -7,6 +7,9 @@ namespace RalvaVan
     [Serializable]
     public class FileTable : ContentObjectTable
     {
+        private String mm;
+        private DataTable mn;
+
         public FileTable(String sLocalIDs)
         {
             DBConnection_ = new SqlConnection(this.DBConnectionString);
@@ -18,6 +21,12 @@ namespace RalvaVan
 
         public FileTable()
         {
+        }
+
+        public override void FillTable()
+        {
+            mn = FillTable(mm, Type, TableName, LocalIDField, DescriptionField, LocationField, AuthorField,
+                CreationDateField, LastModifiedDateField, LastAccessedDateField, CommentField);
         }
 
 

@@ -8,6 +8,9 @@ namespace RalvaVan
 	[Serializable]
 	public class FolderTable : ContentObjectTable
 	{
+		private String localIDs_;
+		private DataTable table_;
+
 		/// <summary>
 		/// The connection and IDs must be set before FillTable, which runs at once.
 		/// </summary>
@@ -23,6 +26,11 @@ namespace RalvaVan
 		/// </summary>
 		public FolderTable()
 		{ }	
+
+		public override void FillTable()
+		{
+			table_ = FillTable(localIDs_, Type, TableName, LocalIDField, DescriptionField, PropertyField1, PropertyField2);
+		}
 
 		public override DataTable Table
 		{

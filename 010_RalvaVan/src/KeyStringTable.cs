@@ -52,6 +52,13 @@ namespace RalvaVan
 			else if(e.RalvaVanArgument.Equals("ByKeyStringIDs"))
 				tableByKeyStringIDs_ = raise_OnChange(this,e);
 		}
+		/// <summary>
+		/// The key strings of the search keyword come from the owner, through OnChange.
+		/// </summary>
+		private void FillTable()
+		{
+			RaiseChange(new RalvaVanEventArgs("ByKeyword"));
+		}
 		public static String Type
 		{
 			get{return type_;}

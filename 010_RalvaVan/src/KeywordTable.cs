@@ -42,6 +42,13 @@ namespace RalvaVan
 		{
 			get{return table_;}
 		}
+		/// <summary>
+		/// The table comes from the owner, through OnChange.
+		/// </summary>
+		private void FillTable()
+		{
+			RaiseChange();
+		}
 		private void RaiseChange()
 		{
 			// With several handlers, only the last one's table is kept. With none, it is null.

@@ -224,8 +224,17 @@ namespace RalvaVan
 			CloseConnection();
 		}
 
+		/// <summary>
+		/// The owner loads the paste buffer and returns it through OnRefresh; the adapter that
+		/// filled it is handed over with SetDataAdapter, so that Clear can write back.
+		/// </summary>
 		public void Refresh()
 		{
+			if(OnRefresh != null)
+			{
+				ds_ = OnRefresh(this, EventArgs.Empty);
+				table_ = ds_.Tables[0];
+			}
 		}
 		
 		/// <summary>
@@ -237,9 +246,13 @@ namespace RalvaVan
 		}
 		
 
+		/// <summary>
+		/// Rows are marked deleted, not dropped, so that the adapter deletes them in the database.
+		/// </summary>
 		public void Clear()
 		{
-			table_.Clear();
+			foreach(DataRow row in table_.Select())
+				row.Delete();
 			DBAdapter_.Update(ds_);
 		}
 		

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Text.RegularExpressions;
 using System.Runtime.CompilerServices;
 using System.Xml;
+using System.Security.Principal;
 
 using CherryTomato_Server;
 
@@ -1196,19 +1197,278 @@ namespace RalvaVan
 
         }
 
-        private string AddInListParameters(SqlCommand command, string prefix, StringList values, SqlDbType dbType)
+        /// <summary>
+        /// The keywords that begin with the keyword table's search string, in order.
+        /// </summary>
+        private DataTable KeywordTable_Change(object sender, RalvaVanEventArgs e)
         {
-            // An empty list yields "IN (NULL)", which matches no rows, so callers get an empty
-            // result rather than an SQL syntax error from "IN ()".
-            if (values.Count == 0) return "(NULL)";
+            KeywordTable kt = (KeywordTable)sender;
 
-            string[] names = new string[values.Count];
-            for (int i = 0; i < values.Count; i++)
+            DBCommand_ = new SqlCommand("	SELECT KeywordID, Keyword, Score FROM Keyword WHERE Keyword LIKE @pKeyword ORDER BY Keyword");
+            DBCommandParameter_ = DBCommand_.Parameters.Add("@pKeyword", SqlDbType.NVarChar, 255);
+            DBCommandParameter_.Value = kt.SearchString.Trim() + "%";
+
+            return this.FillTable("Keyword");
+        }
+
+        private DataTable GetKeyStringTableByString(object sender, RalvaVanEventArgs e)
+        {
+            KeyStringTable kst = (KeyStringTable)sender;
+
+            DBCommand_ = new SqlCommand("	SELECT GlobalID, [Value], LocalID FROM KeyStringView WHERE [Value] LIKE @pString");
+            DBCommandParameter_ = DBCommand_.Parameters.Add("@pString", SqlDbType.NVarChar, 2048);
+            DBCommandParameter_.Value = "%" + kst.SearchString + "%";
+
+            return this.FillTable("KeyString");
+        }
+
+        private DataTable GetKeyStringTableByKeyword(object sender, RalvaVanEventArgs e)
+        {
+            KeyStringTable kst = (KeyStringTable)sender;
+
+            DBCommand_ = new SqlCommand("	SELECT DISTINCT GlobalID, dbo.udf_GetKeyStringByID(GlobalID) AS [Value], LocalID FROM KeyString WHERE KeywordID=@pKeywordID");
+            DBCommandParameter_ = DBCommand_.Parameters.Add("@pKeywordID", SqlDbType.Int);
+            DBCommandParameter_.Value = kst.SearchKeyword.ID;
+
+            return this.FillTable("KeyString");
+        }
+
+        /// <summary>
+        /// The collections of the selected inquiry objects: every object that links to all of
+        /// them, a row for each of its links except those to the inquiry's own key strings.
+        /// </summary>
+        private DataTable retrieveCollectionTable(object sender, RalvaVanEventArgs e)
+        {
+            CollectionTable ct = (CollectionTable)sender;
+            StringList inquiryIDs = new StringList(ct.inquiry.ToString(InquiryTableFilter.Selected));
+            StringList keyStringIDs = new StringList(ct.inquiry.getKeyStringIDs(InquiryTableFilter.Selected));
+
+            DBCommand_ = new SqlCommand();
+            DBCommandString_ =
+                "	SELECT	CollectionView.FromGlobalID, CollectionView.ToGlobalID, "
+                + "			CollectionView.LocalID, CollectionView.[Type], KeyStringView.[Value] "
+                + "	FROM	(	SELECT		N1.FromGlobalID "
+                + "				FROM		Network N1 "
+                + "				WHERE		N1.ToGlobalID IN " + AddInListParameters(DBCommand_, "iid", inquiryIDs, SqlDbType.BigInt)
+                + "				GROUP BY	N1.FromGlobalID "
+                + "				HAVING		COUNT(N1.ToGlobalID) = @pCount "
+                + "			) T1 INNER JOIN "
+                + "			CollectionView ON T1.FromGlobalID = CollectionView.FromGlobalID LEFT OUTER JOIN "
+                + "			KeyStringView ON CollectionView.ToGlobalID = KeyStringView.GlobalID ";
+            // NOT IN (NULL) would match no row at all, so without key strings there is no WHERE.
+            if (keyStringIDs.Count > 0)
             {
-                names[i] = "@" + prefix + i.ToString();
-                command.Parameters.Add(names[i], dbType).Value = values[i];
+                DBCommandString_ += "	WHERE	CollectionView.ToGlobalID NOT IN " + AddInListParameters(DBCommand_, "ksid", keyStringIDs, SqlDbType.BigInt);
             }
-            return "(" + string.Join(",", names) + ")";
+            DBCommand_.CommandText = DBCommandString_;
+            DBCommandParameter_ = DBCommand_.Parameters.Add("@pCount", SqlDbType.Int);
+            DBCommandParameter_.Value = inquiryIDs.Count;
+
+            return this.FillTable("Collections");
+        }
+
+        /// <summary>
+        /// The key strings of the collections just read, with those of the inquiry. Their IDs are
+        /// kept for getCollectionKeyString_GlobalIDFullList.
+        /// </summary>
+        private DataTable retrieveCollectionKeyStringTable(object sender, RalvaVanEventArgs e)
+        {
+            CollectionTable ct = (CollectionTable)sender;
+            StringList collectionIDs = new StringList(ct.getCollectionIDs(CollectionTableFilter.All));
+            StringList keyStringIDs = new StringList();
+
+            for (int i = 0; i < collectionIDs.Count; i++)
+            {
+                keyStringIDs.Add(new StringList(this.GetCollectionKeyStringIDs(collectionIDs[i])));
+            }
+            this.keyStringGlobalID_list_ = keyStringIDs.ToString();
+
+            DBCommand_ = new SqlCommand();
+            DBCommand_.CommandText = "	SELECT GlobalID, [Value], LocalID FROM KeyStringView WHERE GlobalID IN "
+                + AddInListParameters(DBCommand_, "ks", keyStringIDs, SqlDbType.BigInt);
+
+            return this.FillTable("KeyString");
+        }
+
+        private DataTable retrieveRecentCollectionKeyStringTable(object sender, RalvaVanEventArgs e)
+        {
+            return this.retrieveCollectionKeyStringTable(sender, e);
+        }
+
+        /// <summary>
+        /// Deletes the object from the database, with its links and its key string words, and
+        /// takes it out of the inquiry.
+        /// </summary>
+        private void CollectionTable_Delete(object sender, RalvaVanObjectEventArgs e)
+        {
+            CollectionTable ct = (CollectionTable)sender;
+
+            bool bConn = this.IsConnected();
+            if (bConn == false) this.OpenConnection();
+
+            this.DBCommandString_ =
+                "	DELETE FROM Network WHERE FromGlobalID=@pGlobalID OR ToGlobalID=@pGlobalID"
+                + "	DELETE FROM KeyString WHERE GlobalID=@pGlobalID"
+                + "	DELETE FROM GlobalID WHERE GlobalID=@pGlobalID";
+            this.DBCommand_ = new SqlCommand(this.DBCommandString_, this.DBConnection_);
+            this.DBCommandParameter_ = this.DBCommand_.Parameters.Add("@pGlobalID", SqlDbType.BigInt, 8);
+            this.DBCommandParameter_.Value = e.GlobalID;
+            this.DBCommand_.ExecuteNonQuery();
+
+            if (bConn == false) this.CloseConnection();
+
+            ct.inquiry.remove(e.GlobalID);
+        }
+
+        /// <summary>
+        /// A content object takes the new name and comes back into the inquiry with it. A key
+        /// string is its words, so the key string of the new words takes its place.
+        /// </summary>
+        private void CollectionTable_Rename(object sender, RalvaVanObjectEventArgs e)
+        {
+            CollectionTable ct = (CollectionTable)sender;
+            ObjectInfo oi = new ObjectInfo(e.GlobalID);
+            ContentObject cObject = oi.GetContentObject();
+
+            if (cObject != null)
+            {
+                cObject.Rename(e.NewValue);
+                ct.inquiry.add(cObject);
+            }
+            else if (oi.Type.Equals(KeyString.Type))
+            {
+                this.CollectionTable_NewKeyString(sender, new RalvaVanObjectEventArgs("", "", e.NewValue));
+            }
+        }
+
+        /// <summary>
+        /// Puts the key string of the new words into the inquiry, in place of the object gID when
+        /// one is given. Nothing changes when the key string cannot be made.
+        /// </summary>
+        private void CollectionTable_NewKeyString(object sender, RalvaVanObjectEventArgs e)
+        {
+            CollectionTable ct = (CollectionTable)sender;
+            KeyString keyString = this.GetKeyString(e.NewValue);
+
+            if (keyString != null)
+            {
+                if (!e.GlobalID.Equals("")) ct.inquiry.remove(e.GlobalID);
+                ct.inquiry.add(keyString);
+            }
+        }
+
+        /// <summary>
+        /// Adds the current user's paste buffer to the inquiry: its selected rows, selected.
+        /// </summary>
+        private void CollectionTable_Paste(object sender, EventArgs e)
+        {
+            CollectionTable ct = (CollectionTable)sender;
+
+            DBCommand_ = new SqlCommand("	SELECT GlobalID, LocalID, ObjectType, [Value], Selected FROM PasteBuffer WHERE UserName=@pUserName");
+            DBCommandParameter_ = DBCommand_.Parameters.Add("@pUserName", SqlDbType.NVarChar, 255);
+            DBCommandParameter_.Value = WindowsIdentity.GetCurrent().Name;
+
+            ct.inquiry.add(this.FillTable("PasteBuffer"));
+        }
+
+        /// <summary>
+        /// The stored keywords of the words of str, in order; a new word is stored first. Words
+        /// are parted by white space.
+        /// </summary>
+        private ArrayList GetKeywordList(string str)
+        {
+            ArrayList keywordList = new ArrayList();
+            string[] words = str.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+
+            for (int i = 0; i < words.Length; i++)
+            {
+                keywordList.Add(this.GetKeyword(words[i]));
+            }
+            return keywordList;
+        }
+
+        /// <summary>
+        /// The KeywordID of the trimmed word, or "" when it is not stored.
+        /// </summary>
+        private string GetKeywordID(string str)
+        {
+            object keywordID = this.KeywordScalar("	SELECT KeywordID FROM Keyword WHERE Keyword=@pKeyword", str);
+
+            return (keywordID == null) ? "" : keywordID.ToString();
+        }
+
+        private Keyword CreateKeyword(string str)
+        {
+            object keywordID = this.KeywordScalar("	INSERT INTO Keyword(Keyword) VALUES (@pKeyword) SELECT SCOPE_IDENTITY()", str);
+
+            return new Keyword(keywordID.ToString(), str.Trim());
+        }
+
+        /// <summary>
+        /// Runs a command on the trimmed word as @pKeyword and returns its first value.
+        /// </summary>
+        private object KeywordScalar(string commandString, string str)
+        {
+            object result = null;
+
+            bool bConn = this.IsConnected();
+            if (bConn == false) this.OpenConnection();
+
+            this.DBCommand_ = new SqlCommand(commandString, this.DBConnection_);
+            this.DBCommandParameter_ = this.DBCommand_.Parameters.Add("@pKeyword", SqlDbType.NVarChar, 255);
+            this.DBCommandParameter_.Value = str.Trim();
+            result = this.DBCommand_.ExecuteScalar();
+
+            if (bConn == false) this.CloseConnection();
+
+            return result;
+        }
+
+        /// <summary>
+        /// Each keyword with its 1-based position appended, as an IN list: "(red1,car2)".
+        /// </summary>
+        private string GetKeywordInSequence(ArrayList keywordList)
+        {
+            StringList sl = new StringList();
+
+            for (int i = 0; i < keywordList.Count; i++)
+            {
+                sl.Add(((Keyword)keywordList[i]).Value + Convert.ToString(i + 1));
+            }
+            return sl.ToString();
+        }
+
+        private void UpdateInquiryTimeStamp(string gID)
+        {
+            bool bConn = this.IsConnected();
+            if (bConn == false) this.OpenConnection();
+
+            this.DBCommand_ = new SqlCommand("	UPDATE GlobalID SET LastAccess=GETDATE() WHERE GlobalID=@pGlobalID", this.DBConnection_);
+            this.DBCommandParameter_ = this.DBCommand_.Parameters.Add("@pGlobalID", SqlDbType.BigInt, 8);
+            this.DBCommandParameter_.Value = gID;
+            this.DBCommand_.ExecuteNonQuery();
+
+            if (bConn == false) this.CloseConnection();
+        }
+
+        /// <summary>
+        /// Runs DBCommand_ on this session's connection and returns its rows as a table of that
+        /// name.
+        /// </summary>
+        private DataTable FillTable(string tableName)
+        {
+            DataSet ds = new DataSet();
+
+            bool bConn = this.IsConnected();
+            if (bConn == false) this.OpenConnection();
+
+            DBCommand_.Connection = DBConnection_;
+            DBAdapter_ = new SqlDataAdapter(DBCommand_);
+            DBAdapter_.Fill(ds, tableName);
+
+            if (bConn == false) this.CloseConnection();
+
+            return ds.Tables[tableName];
         }
     }
 }

@@ -71,6 +71,9 @@ namespace RalvaVan
 	[Serializable]
 	public class WebPageTable:ContentObjectTable
 	{
+		private String mm;
+		private DataTable mn;
+
 		//constructor
 		public WebPageTable(String sLocalIDs)
 		{
@@ -82,6 +85,12 @@ namespace RalvaVan
 
 		public WebPageTable()
 		{
+		}
+
+		public override void FillTable()
+		{
+			mn = FillTable(mm, Type, TableName, LocalIDField, DescriptionField, LocationField, AuthorField,
+				CreationDateField, LastModifiedDateField, LastAccessedDateField, CommentField);
 		}
 
 		//return the table
@@ -223,5 +232,62 @@ namespace RalvaVan
 		public String LocalID;
 		public String Type;
 		public String Description;
+
+		/// <summary>
+		/// Reads the object of a GlobalID: its local ID and type from the GlobalID table, and as
+		/// its description a key string's words or a content object's description. An unknown
+		/// ID leaves them empty.
+		/// </summary>
+		public ObjectInfo(String sGlobalID)
+		{
+			SqlDataReader reader = null;
+			ContentObject cObject = null;
+
+			GlobalID = sGlobalID;
+			LocalID = "";
+			Type = "";
+			Description = "";
+
+			OpenConnection();
+			DBCommandString_ = "\tSELECT LocalID, [Type], dbo.udf_GetKeyStringByID(GlobalID)\t" +
+				"\tFROM GlobalID WHERE GlobalID=@pGlobalID";
+			DBCommand_ = new SqlCommand(DBCommandString_, DBConnection_);
+			DBCommandParameter_ = DBCommand_.Parameters.Add("@pGlobalID", SqlDbType.BigInt);
+			DBCommandParameter_.Value = sGlobalID;
+			reader = DBCommand_.ExecuteReader();
+			if(reader.Read())
+			{
+				LocalID = reader[0].ToString();
+				Type = reader[1].ToString();
+				Description = reader[2].ToString();
+			}
+			reader.Close();
+			CloseConnection();
+
+			cObject = GetContentObject();
+			if(cObject != null)
+				Description = cObject.Description;
+		}
+
+		/// <summary>
+		/// The content object of this type and local ID, or null for a key string or another
+		/// type.
+		/// </summary>
+		internal ContentObject GetContentObject()
+		{
+			if(Type.Equals(""))
+				return null;
+			if(Type.Equals(WebPage.Type))
+				return new WebPage(LocalID);
+			if(Type.Equals(File.Type))
+				return new File(LocalID);
+			if(Type.Equals(Folder.Type))
+				return new Folder(LocalID);
+			if(Type.Equals(Email.Type))
+				return new Email(LocalID);
+			if(Type.Equals(Note.Type))
+				return new Note(LocalID);
+			return null;
+		}
 	}
 }

@@ -23,8 +23,9 @@ namespace RalvaVan
 		private string[] item_;
 
 		/// <summary>
-		/// Pieces are split on commas and added as they are, without trimming, so "a, b" gives "a"
-		/// and " b". The text "(NULL)" in any letter case gives an empty list.
+		/// Reads ToString's form back: "(a,b)" gives a and b. Pieces are split on commas and added
+		/// as they are, without trimming, so "a, b" gives "a" and " b". The text "(NULL)" in any
+		/// letter case gives an empty list.
 		/// </summary>
 		public StringList(string str)
 		{						
@@ -32,6 +33,8 @@ namespace RalvaVan
 			sList_ = new ArrayList();
 			if(!str.ToUpper().Equals("(NULL)"))
 			{
+				if(str.StartsWith("(") && str.EndsWith(")"))
+					str = str.Substring(1, str.Length - 2);
 				item_ = str.Split(delimiter_);
 				for(int i=0; i<item_.Length; i++)				
 				{

@@ -93,6 +93,16 @@ namespace RalvaVan
             return TableName;
         }
 
+        private void GetPropertiesFromDB()
+        {
+            GetPropertiesFromDB(selectCommand_, "WebPageObject");
+        }
+
+        private void Update()
+        {
+            Update(updateCommand_);
+        }
+
         #endregion
 
         public override void Rename(string newName)
@@ -246,7 +256,7 @@ namespace RalvaVan
 		{
             // Each instance owns its own connection; Insert opens and closes it around the
             // command.
-            DBConnection_ = new SqlConnection(ContentObject.DBConnectionString);
+            DBConnection_ = new SqlConnection(DBConnectionString);
 			// Empty strings rather than null, so ToString, Equals and parameter values never see
 			// null fields.
 			globalID_="";

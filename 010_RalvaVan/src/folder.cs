@@ -329,6 +329,16 @@ namespace RalvaVan
 		{
 			return TableName;
 		}
+
+		private void GetPropertiesFromDB()
+		{
+			GetPropertiesFromDB(selectCommand_, "FolderObject");
+		}
+
+		private void Update()
+		{
+			Update(updateCommand_);
+		}
 		public override void Rename(string newName)
 		{
 			// Only the description changes. The stored location stays the same.
