@@ -168,6 +168,8 @@ namespace RalvaVan
 					// counter stays 0, so the loop ends when the view is empty.
 					dv.Delete(0);
 				}
+				// The rows are gone from the database already: accepted, they leave the table.
+				table_.AcceptChanges();
 			}
 			catch(Exception)
 			{
