@@ -65,10 +65,11 @@ public class RalvaVanContentTests
         {
             file.OpenContainingFolder();
             folder.OpenContainingFolder();
-            for (int i = 0; i < 50 && !System.IO.File.Exists(explorer + ".txt"); i++)
+            for (int i = 0; i < 50 && (!System.IO.File.Exists(explorer + ".txt") || System.IO.File.ReadAllLines(explorer + ".txt").Length < 2); i++)
                 System.Threading.Thread.Sleep(100);
-            System.Threading.Thread.Sleep(300);
-            Assert.Equal("/SELECT,/N," + path + "\n/SELECT,/N," + dir + "\n", System.IO.File.ReadAllText(explorer + ".txt"));
+            string[] calls = System.IO.File.ReadAllLines(explorer + ".txt");
+            Array.Sort(calls);
+            Assert.Equal(new[] { "/SELECT,/N," + dir, "/SELECT,/N," + path }, calls);
         }
         finally
         {
