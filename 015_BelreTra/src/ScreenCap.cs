@@ -27,22 +27,15 @@ namespace ScreenCap
             }
         }
 
-        /// <summary>
-        /// Returns the path of the saved image.
-        /// </summary>
-        public string AutoSave()
+        public void AutoSave()
         {
             string folder = Registry2.noteLocation;
-            if (!Directory.Exists(folder))
-            {
-                Directory.CreateDirectory(folder);
-            }
+            Directory.CreateDirectory(folder);
             string path = folder + "Capture " + DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss") + ".png";
             using (FileStream file = new FileStream(path, FileMode.Create))
             {
                 CapImage.Save(file, ImageFormat.Png);
             }
-            return path;
         }
     }
 }
