@@ -39,16 +39,6 @@ namespace vbWindowsUI
 
             form.Controls.AddRange(new Control[] { textBox, radioButton, treeView, toolbar });
 
-            // Where user32 is missing (Mono), the border repaint fails on each WM_PAINT: say so
-            // once and keep the window open.
-            Application.ThreadException += delegate(object sender, System.Threading.ThreadExceptionEventArgs e)
-            {
-                if (form.Tag == null)
-                {
-                    form.Tag = e.Exception.Message;
-                    Console.WriteLine("Border repaint is not available here: " + e.Exception.Message);
-                }
-            };
             Application.Run(form);
         }
     }

@@ -1,10 +1,13 @@
 using System;
-using System.Runtime.InteropServices;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
 
 namespace vbWindowsUI
 {
 	/// <summary>
-	/// The user32 calls and structures the flat controls use to repaint their window border.
+	/// The window calls and structures the flat controls use to repaint their window border,
+	/// served through Windows Forms and System.Drawing rather than user32, which Mono lacks.
 	/// </summary>
 	internal class Win32API
 	{
@@ -13,7 +16,6 @@ namespace vbWindowsUI
 			public const int WM_PAINT = 0x000F;
 		}
 
-		[StructLayout(LayoutKind.Sequential)]
 		public struct RECT
 		{
 			public int Left;
@@ -22,13 +24,50 @@ namespace vbWindowsUI
 			public int Bottom;
 		}
 
-		[DllImport("user32.dll")]
-		public static extern bool GetWindowRect(IntPtr hWnd, ref RECT lpRect);
+		// The Graphics behind each device context handed out, until ReleaseDC.
+		private static Dictionary<IntPtr, Graphics> deviceContexts = new Dictionary<IntPtr, Graphics>();
 
-		[DllImport("user32.dll")]
-		public static extern IntPtr GetWindowDC(IntPtr hWnd);
+		/// <summary>
+		/// The window's rectangle in screen coordinates. Under Mono a control's handle names the
+		/// window inside the border that Windows Forms draws, so this is the client rectangle.
+		/// </summary>
+		public static bool GetWindowRect(IntPtr hWnd, ref RECT lpRect)
+		{
+			Control control = Control.FromHandle(hWnd);
+			if (control == null)
+			{
+				return false;
+			}
+			Rectangle bounds = control.RectangleToScreen(control.ClientRectangle);
+			lpRect.Left = bounds.Left;
+			lpRect.Top = bounds.Top;
+			lpRect.Right = bounds.Right;
+			lpRect.Bottom = bounds.Bottom;
+			return true;
+		}
 
-		[DllImport("user32.dll")]
-		public static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
+		/// <summary>
+		/// A device context over the control's window, to be released with ReleaseDC.
+		/// </summary>
+		public static IntPtr GetWindowDC(IntPtr hWnd)
+		{
+			Graphics g = Graphics.FromHwnd(hWnd);
+			IntPtr hdc = g.GetHdc();
+			deviceContexts[hdc] = g;
+			return hdc;
+		}
+
+		public static int ReleaseDC(IntPtr hWnd, IntPtr hDC)
+		{
+			Graphics g;
+			if (!deviceContexts.TryGetValue(hDC, out g))
+			{
+				return 0;
+			}
+			deviceContexts.Remove(hDC);
+			g.ReleaseHdc(hDC);
+			g.Dispose();
+			return 1;
+		}
 	}
 }
