@@ -1,5 +1,6 @@
 using System.IO;
 using System.Text;
+using System.Threading;
 using RALVAVAN.Gzip;
 using Xunit;
 
@@ -39,6 +40,42 @@ public class GzipTests
         string archive = Path.Combine(TestPaths.NewFolder(), "empty.gz");
         Assert.Equal(0, new gZip().zip(archive));
         Assert.False(File.Exists(archive));
+    }
+
+    [Fact]
+    public void ZipSkipsAMissingFileAndReturnsTheSizeOfWhatItWrote()
+    {
+        string dir = TestPaths.NewFolder();
+        string spaced = Path.Combine(dir, " spaced.txt");
+        File.WriteAllText(spaced, "note");
+        gZip zipper = new gZip();
+        zipper.addFile(Path.Combine(dir, "missing.txt"));
+        zipper.addFile(spaced);
+        string archive = Path.Combine(dir, "some.gz");
+
+        int size = zipper.zip(archive);
+
+        Assert.Equal(32 + "spaced.txt".Length + 32 + 4, size);
+        Assert.Equal(new FileInfo(archive).Length, size);
+    }
+
+    [Fact]
+    public void UnzipOfATruncatedArchiveEndsWithAnError()
+    {
+        string dir = TestPaths.NewFolder();
+        string archive = Path.Combine(dir, "cut.gz");
+        using (FileStream fs = File.Create(archive))
+        {
+            WriteEntry(fs, "big.txt", new string('x', 20000));
+            fs.SetLength(fs.Length - 15000);
+        }
+        string result = "still running";
+        Thread unzip = new Thread(() => result = new gZip().unzip(archive, Path.Combine(dir, "out")));
+        unzip.IsBackground = true;
+        unzip.Start();
+
+        Assert.True(unzip.Join(20000), "unzip of a truncated archive does not end");
+        Assert.Equal(new EndOfStreamException().Message, result);
     }
 
     [Fact]

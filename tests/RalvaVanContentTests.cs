@@ -101,6 +101,18 @@ public class RalvaVanContentTests
     }
 
     [Fact]
+    public void AnObjectTheDatabaseRefusesIsNotMadeWithoutIDs()
+    {
+        string dir = TestPaths.NewFolder();
+
+        // A page's title, a file's and a folder's description and a mail's entry ID may not be NULL.
+        Assert.Throws<System.Data.SqlClient.SqlException>(() => new WebPage(KB.Unique("http://example.com/u/"), null));
+        Assert.Throws<System.Data.SqlClient.SqlException>(() => new RalvaVan.File(Path.Combine(dir, "b.txt"), null));
+        Assert.Throws<System.Data.SqlClient.SqlException>(() => new Folder(dir, null));
+        Assert.Throws<System.Data.SqlClient.SqlException>(() => new Email(null, "No entry"));
+    }
+
+    [Fact]
     public void TheContentTablesHoldTheCollectionsObjectsByLocalID()
     {
         RalvaVanDB db = KB.Session();
@@ -185,6 +197,20 @@ public class RalvaVanPocketTests
         pocket.AddObject(page.GlobalID, page.LocalID, WebPage.Type, page.Description);
         pocket.RemoveSelected();
         Assert.Equal(0, KB.Scalar("SELECT COUNT(*) FROM PasteBuffer"));
+    }
+
+    [Fact]
+    public void AnObjectAddedByLocalIDIsStoredUnderItsGlobalID()
+    {
+        KB.Scalar("DELETE FROM PasteBuffer");
+        WebPage page = new WebPage(KB.Unique("http://example.com/a/"), "Added");
+        Pocket pocket = new Pocket();
+
+        pocket.AddObject(page.LocalID, WebPage.Type, page.Description);
+
+        Assert.Equal(page.GlobalID, KB.Scalar("SELECT GlobalID FROM PasteBuffer WHERE LocalID='" + page.LocalID + "' AND ObjectType=" + WebPage.Type).ToString());
+        Assert.False(pocket.IsConnected());
+        Assert.Throws<System.Data.SqlClient.SqlException>(() => pocket.AddObject("999999999", WebPage.Type, "unknown"));
     }
 
     [Fact]

@@ -289,10 +289,10 @@ namespace RalvaVan
 		
 			}catch(Exception ie)
 			{
-				// The error is kept here and not rethrown, so the caller continues with whatever
-				// IDs are already set.
+				// The error is kept here and rethrown, so the caller gets no note without IDs.
 				ex=ie;
 				msg=ex.Message;
+				throw;
 			}
 			finally
 			{

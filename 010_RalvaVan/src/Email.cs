@@ -205,6 +205,7 @@ namespace RalvaVan
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {

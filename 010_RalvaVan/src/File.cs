@@ -231,6 +231,7 @@ namespace RalvaVan
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {

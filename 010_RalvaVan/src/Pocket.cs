@@ -20,8 +20,8 @@ namespace RalvaVan
 				OpenConnection();
 
 				DBCommandString_ = "\tINSERT INTO PasteBuffer\t" +
-					"\t\t(LocalID, ObjectType, ObjectValue, UserName)\t" +
-					"\tVALUES(@pGlobalID, @pLocalID, @pObjType, @pObjValue, @pUserName)\t";
+					"\t\t(GlobalID, LocalID, ObjectType, Value, UserName)\t" +
+					"\tVALUES((SELECT TOP 1 GlobalID FROM GlobalID WHERE LocalID=@pLocalID AND [Type]=@pObjType), @pLocalID, @pObjType, @pObjValue, @pUserName)\t";
 
 				DBCommand_ = new SqlCommand(DBCommandString_, DBConnection_);
 
@@ -45,20 +45,23 @@ namespace RalvaVan
 
 				DBCommandParameter_ = DBCommand_.Parameters.Add("@pSelected", SqlDbType.Bit );
 				DBCommandParameter_.Direction = ParameterDirection.Input;
-				DBCommandParameter_.Value = "1";
+				DBCommandParameter_.Value = "true";
 
 				DBCommand_.ExecuteNonQuery();
 			}
 			catch(Exception)
 			{
+				throw;
 			}
 			finally
 			{
+				CloseConnection();
 			}
 		}
 
 		/// <summary>
-		/// This overload also sets GlobalID and stores the row with the selected flag on.
+		/// This overload takes GlobalID from its caller, where the other looks it up by local ID and
+		/// type, and stores the row with the selected flag on.
 		/// </summary>
 		public void AddObject(string sGlobalID,
 								string locID,
@@ -102,6 +105,7 @@ namespace RalvaVan
 			}
 			catch(Exception)
 			{
+				throw;
 			}
 			finally
 			{

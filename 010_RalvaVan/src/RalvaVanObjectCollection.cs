@@ -50,16 +50,16 @@ namespace RalvaVan
 		//Add a string to the queue
         public void Add(string str)
         {
-            // Only a non-null, non-blank string evicts when Count has reached capacity. A null or
-            // blank string is still enqueued but evicts nothing, so Count can exceed capacity. For
-            // example, with capacity 3 holding a,b,c, Add("d") leaves b,c,d.
+            // Only a non-null, non-blank string is enqueued, evicting the oldest when Count has
+            // reached capacity; a null or blank string adds nothing. For example, with capacity 3
+            // holding a,b,c, Add("d") leaves b,c,d.
             if(str!=null)
 				{if(!str.Trim().Equals(""))
 				{
 					 if(sQueue_.Count>=capacity_)
 					 {sQueue_.Dequeue();}
+					 sQueue_.Enqueue(str);
 				}}
-            sQueue_.Enqueue(str);
         }
         public int Count
         {get{return sQueue_.Count;}}

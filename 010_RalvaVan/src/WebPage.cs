@@ -274,8 +274,7 @@ namespace RalvaVan
 
 		private void Insert(System.String location, System.String description)
 		{
-			// Any failure is swallowed, leaving localID_ and globalID_ empty; the following
-			// GetPropertiesFromDB then looks up an empty ID.
+			// Any failure reaches the caller, so no page is made with empty IDs.
 			try
 			{
 				//Open Connection
@@ -327,6 +326,7 @@ namespace RalvaVan
 			}
 			catch (System.Exception)
 			{				
+				throw;
 			}
 			finally
 			{

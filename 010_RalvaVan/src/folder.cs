@@ -114,7 +114,7 @@ namespace RalvaVan
 
 			}
 			catch(Exception)
-			{ }
+			{ throw; }
 			finally
 			{
 				CloseConnection();

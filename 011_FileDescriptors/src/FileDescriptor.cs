@@ -131,7 +131,7 @@ namespace FileDescriptors
 			Byte[] result = readBytes(stream, 2);
 
 			// Each pair of bytes is decoded as one UTF-16 code unit.
-			return System.Text.Encoding.Unicode.GetString(result).ToCharArray()[0];
+			return (char)BitConverter.ToUInt16(result, 0);
 		}
 
 		public static string readPath(MemoryStream stream)

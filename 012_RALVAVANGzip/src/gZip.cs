@@ -44,13 +44,13 @@ namespace RALVAVAN.Gzip
 
             foreach (string file in files)
             {
-                fsIn = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read);
                 try
                 {
                     UTF8Encoding enc = new System.Text.UTF8Encoding();
                     if (Path.IsPathRooted(file) && File.Exists(file))
                     {
-                        String FileName = Path.GetFileName(file);
+                        fsIn = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read);
+                        String FileName = Path.GetFileName(file).Trim();
                         Header hdr = new Header();
                         hdr.namesize = enc.GetByteCount(FileName);
                         hdr.filesize = (int)fsIn.Length;
@@ -235,9 +235,9 @@ namespace RALVAVAN.Gzip
                     {
                         string ext = Path.GetExtension(filename);
                         ExecutableTotalNumber++;
-                        // This is a substring test on the comma list, so an extension already
-                        // contained in the text is not added again.
-                        if (ExecutableExtensionList.IndexOf(ext) < 0)
+                        // The comma list is searched for the whole extension, so one already listed
+                        // is not added again.
+                        if (("," + ExecutableExtensionList).IndexOf("," + ext + ",") < 0)
                         {
                             ExecutableExtensionList = ExecutableExtensionList + ext + ",";
                         }
@@ -285,14 +285,18 @@ namespace RALVAVAN.Gzip
                         if (remaining >= buffer.Length)
                         {
                             n = fsIn.Read(buffer, 0, buffer.Length);
+                            if (n == 0)
+                            {
+                                throw new EndOfStreamException();
+                            }
 
                             fsOut.Write(buffer, 0, n);
                             remaining -= n;
                         }
                         else
                         {
-                            fsIn.Read(buffer, 0, remaining);
-                            fsOut.Write(buffer, 0, remaining);
+                            n = fsIn.Read(buffer, 0, remaining);
+                            fsOut.Write(buffer, 0, n);
                             break;
                         }
                     }
