@@ -162,7 +162,7 @@ namespace RalvaVan
 			DBCommand_ = new SqlCommand(selectCommand, DBConnection_);
 			DBCommandParameter_ = DBCommand_.Parameters.Add("@pType", SqlDbType.SmallInt);
 			DBCommandParameter_.Value = GetType();
-			// Text, so that the empty ID of a failed insert finds no row.
+			// Text, so that an empty ID finds no row.
 			DBCommandParameter_ = DBCommand_.Parameters.Add("@locID", SqlDbType.NVarChar, 50);
 			DBCommandParameter_.Value = localID_;
 			DBAdapter_ = new SqlDataAdapter(DBCommand_);
