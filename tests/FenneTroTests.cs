@@ -152,6 +152,40 @@ public class FenneTroTests
     }
 
     [Fact]
+    public void DroppingAUserWhosePictureHasCapitalsDropsItsDatabase()
+    {
+        IDbEngine engine = Engine();
+        engine.SetDbPicture("PcSec");
+        long uid = engine.CreateUser(NewEmail(), "Ed", "Upper", Utils.MD5Hash2("pw"));
+        Assert.Contains("pcsec" + uid, Databases());
+
+        Assert.Equal(uid, engine.DropUser(uid));
+
+        Assert.DoesNotContain("pcsec" + uid, Databases());
+    }
+
+    [Fact]
+    public void UserDatabasesAreFoundBesideOneWhoseNameNeedsBrackets()
+    {
+        Scalar("master", "CREATE DATABASE [Old Archive]");
+        try
+        {
+            IDbEngine engine = Engine();
+            long uid = 0;
+
+            var boxes = Dialogs.CloseAll(() => uid = engine.CreateUser(NewEmail(), "Fay", "Beside", Utils.MD5Hash2("pw")));
+            boxes.AddRange(Dialogs.CloseAll(() => engine.DropUser(uid)));
+
+            Assert.Empty(boxes);
+            Assert.DoesNotContain(engine.GetDbPicture() + uid, Databases());
+        }
+        finally
+        {
+            Scalar("master", "DROP DATABASE [Old Archive]");
+        }
+    }
+
+    [Fact]
     public void TheAdminPasswordAndItsHintAreSetAndReadBack()
     {
         Scalar("PCSECRETARY", "IF EXISTS (SELECT * FROM dbo.sysobjects WHERE id = object_id(N'[dbo].[Parameters]')) DROP TABLE Parameters");

@@ -126,6 +126,32 @@ public class MagicFolderTests
     }
 
     [Fact]
+    public void ATopicWithoutWordsIsNotAdded()
+    {
+        string folder = Save(null, "red car").ID;
+
+        Assert.NotNull(folder);
+        Assert.Equal(folder, Save(null, "red car", "").ID);
+    }
+
+    [Fact]
+    public void AFolderWhoseLinksCannotBeWrittenIsRolledBackWithoutAnID()
+    {
+        // a Network table with a further column that takes no NULL, so no link can be inserted
+        UserDatabase.Rows(database, "DROP TABLE Network");
+        UserDatabase.Rows(database, "CREATE TABLE Network (FromGlobalID bigint NOT NULL, ToGlobalID bigint NOT NULL, Note nvarchar(50) NOT NULL)");
+        string path = Path.Combine(TestPaths.NewFolder(), "magicfolder.log");
+        Logger log = new Logger(path);
+
+        MagicFolder folder = Save(log, "red car");
+        log.Close();
+
+        Assert.Null(folder.ID);
+        Assert.Empty(UserDatabase.Rows(database, "SELECT GlobalID FROM GlobalID"));
+        Assert.Contains("MagicFolder.CreateMagicFolderInDatabase():\tCannot insert the value NULL", File.ReadAllText(path));
+    }
+
+    [Fact]
     public void AUriThatIsNotAbsoluteIsRefusedBeforeItIsListed()
     {
         MagicFolder folder = Save(null, "red car");

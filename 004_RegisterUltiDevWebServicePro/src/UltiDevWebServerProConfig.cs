@@ -100,9 +100,8 @@ namespace RegisterUltiDevWebServicePro
             }
             catch (Exception ex)
             {
-                // Only the message and the inner exception of the caught error are kept, so its
-                // own stack trace is lost.
-                throw new Exception("Encounter an error trying to register application on Ultidev server. Error 1110151007! Details:" + ex.Message, ex.InnerException);
+                // The caught error is kept as the inner exception, with its own stack trace.
+                throw new Exception("Encounter an error trying to register application on Ultidev server. Error 1110151007! Details:" + ex.Message, ex);
             }
         }
 
@@ -133,8 +132,8 @@ namespace RegisterUltiDevWebServicePro
             }
             catch (Exception ex)
             {
-                // ex itself is not kept, only its inner exception, which may be null.
-                throw new Exception("Failed to register enumDB to the UltiDev Web server Pro. Error code: 1109161108", ex.InnerException);
+                // ex itself is kept as the inner exception.
+                throw new Exception("Failed to register enumDB to the UltiDev Web server Pro. Error code: 1109161108", ex);
             }
             
         }
@@ -163,7 +162,7 @@ namespace RegisterUltiDevWebServicePro
             }
             catch (Exception ex)
             {
-                throw new Exception("Failed to register sql2005 to the UltiDev Web server Pro. Error code: 1109161108", ex.InnerException);
+                throw new Exception("Failed to register sql2005 to the UltiDev Web server Pro. Error code: 1109161108", ex);
             }
 
         }

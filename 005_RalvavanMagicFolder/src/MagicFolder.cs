@@ -49,10 +49,10 @@ namespace Ralvavan.MagicFolder
 			// before anything is added to the list.
 			Uri uri = new Uri(path);
 
-			FileInfo info = new FileInfo(path);
+			FileInfo info = ((uri.IsFile)? new FileInfo(path) : null);
 			
-			// FileInfo is built even for web URIs, but only its Name is used, and only for file
-			// URIs. Web URIs always get the title "[Untitled]".
+			// FileInfo is built only for file URIs, whose title is its Name. Web URIs always get
+			// the title "[Untitled]".
 			title_ = ((uri.IsFile)? info.Name : "[Untitled]" );
 
 			type_ = ((uri.IsFile)? "6" : "7");
@@ -284,7 +284,7 @@ namespace Ralvavan.MagicFolder
 			parentMagicFoler_ = parent;
 
 			// If the topic text is null or empty, keywords_ stays null, and Value, Save and
-			// ToString then throw on it.
+			// ToString then throw on it; addTopic adds no such topic.
 			if(strTopic != null && strTopic != "")
 			{
 				string strSeperators = " \t";
@@ -440,6 +440,10 @@ namespace Ralvavan.MagicFolder
 		#region Methods
 		public void addTopic(string strTopic)
 		{
+			// A topic without words (null, "" or only blanks) has nothing to be matched on, so it
+			// is not added.
+			if(strTopic == null || strTopic.Trim(' ', '\t') == "")
+				return;
 			if(topics_ == null)
 				topics_ = new TopicDictionary();
 			Topic topic = new Topic(strTopic, this);
@@ -491,6 +495,7 @@ namespace Ralvavan.MagicFolder
 			{
 				if(Logger != null)
 					Logger.Write("MagicFolder.CreateMagicFolderInDatabase():" + "\t" + ex.Message);
+				throw ex;
 			}
 			finally
 			{
@@ -544,7 +549,7 @@ namespace Ralvavan.MagicFolder
 				{
 					// No folder has exactly these topics, so a new folder is created inside the
 					// same transaction. Errors inside CreateMagicFolderInDatabase are logged and
-					// not rethrown, so the commit below still runs after a partial write.
+					// rethrown, so the partial write is rolled back below instead of committed.
 					CreateMagicFolderInDatabase();
 				}
 				else

@@ -83,7 +83,7 @@ class Utils
 		if (process.Id != current.Id)
 		{
           // Make sure that the process is running from the exe file. 
-          if (Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == current.MainModule.FileName)
+          if (Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == process.MainModule.FileName)
 			{
 				// Only the first other match is returned.
 				return(process);   //Return the other process instance. 

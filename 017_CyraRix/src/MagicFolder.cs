@@ -104,8 +104,13 @@ namespace CyraRix {
 
                 myParameter = myCommand.Parameters.Add("@pCount", System.Data.SqlDbType.TinyInt);
                 myParameter.Direction = System.Data.ParameterDirection.Input;
-                // @pCount is TinyInt, so a list of more than 255 topics cannot be sent.
-                myParameter.Value = topicGlobalIDs_.Count.ToString();
+                // @pCount is TinyInt, so a list of more than 255 topics cannot be sent. Only the
+                // distinct all-digit entries get a link, so only they are counted.
+                ArrayList counted = new ArrayList();
+                foreach(object tpID in topicGlobalIDs_)
+                    if(IsNumeric(tpID.ToString()) && !counted.Contains(tpID.ToString()))
+                        counted.Add(tpID.ToString());
+                myParameter.Value = counted.Count.ToString();
 
                 // ExecuteScalar returns only the first matching row, so if several folders match,
                 // one is picked without any set order.

@@ -82,10 +82,12 @@ namespace Ralvavan.Config
             catch (Exception e)
             {
                 string s = e.Message;
+                throw;
             }
             finally
             {
-                keyApp.Close();
+                if (keyApp != null)
+                    keyApp.Close();
             }
 
 

@@ -84,7 +84,7 @@ namespace FenneTro
 				"	[Authors] [varchar] (500)  NULL ,",
 				"	[Presenters] [varchar] (500)  NULL ,",
 				"	[RalvaVan] AS (convert(bit,isnull([GlobalID],0))) ,",
-				"	[Complete] AS (convert(bit,isnull((datalength([ConferenceTitle]) * datalength([SessionTitle]) * datalength([PresentationCode]) * datalength([PresentationTitle]) * datalength([Date_Time]) * convert(bit,datalength([Place])) * convert(bit,datalength([authors])) * convert(bit,datalength([Presenters])) * convert(bit,datalength([Abstract]))),0))) ", 
+				"	[Complete] AS (convert(bit,isnull((datalength([ConferenceTitle]) * convert(bit,datalength([SessionTitle])) * convert(bit,datalength([PresentationCode])) * convert(bit,datalength([PresentationTitle])) * convert(bit,datalength([Date_Time])) * convert(bit,datalength([Place])) * convert(bit,datalength([authors])) * convert(bit,datalength([Presenters])) * convert(bit,datalength([Abstract]))),0))) ", 
 				") ON [PRIMARY] TEXTIMAGE_ON [PRIMARY]",
 				"GO",
 				"GRANT SELECT, INSERT, UPDATE, DELETE ON [Conference] TO public",
@@ -401,7 +401,7 @@ namespace FenneTro
 			long ret = -1;
 			long result = -1;
 			string sCmd = "	INSERT INTO UserTable(FirstName, LastName, Email, Password, Status, TOKEN, SecretToken) " +
-				"\tVALUES(@pFirstName, @pLastName, @pEmail, @pPassword, 2147483647, @PToken, @pSecretToken)";
+				"\tVALUES(@pFirstName, @pLastName, @pEmail, @pPassword, 2147483647, @PToken, @pSecretToken) SELECT SCOPE_IDENTITY()";
 
 			using(SqlConnection conn = new SqlConnection())
 			{
@@ -448,14 +448,9 @@ namespace FenneTro
 						pm.Direction = ParameterDirection.Input;
 						pm.Value = Utils.GenerateToken(20);
 
-						cmd.ExecuteNonQuery();
-						// IDENT_CURRENT gives the last identity value of UserTable from any
-						// session, not only from this insert.
-						using (SqlCommand cmd2 = new SqlCommand("SELECT IDENT_CURRENT('UserTable')", conn))
-						{
-							string s = cmd2.ExecuteScalar().ToString();
-							result = Convert.ToInt64(s);
-						}
+						// SCOPE_IDENTITY in the insert's own batch gives the identity of this
+						// insert only, whatever other sessions insert meanwhile.
+						result = Convert.ToInt64(cmd.ExecuteScalar().ToString());
 						// Each user database is named picture plus user id. For example, picture
 						// "psu" and id 42 give "psu42". DropUser builds the same name to find the
 						// database.
@@ -466,7 +461,7 @@ namespace FenneTro
 							int iPos = 0, iFound = -1;
 							foreach (DBase db in dList)
 							{
-								if (db.Database.ToLower() == sDbName)
+								if (db.Database.ToLower() == sDbName.ToLower())
 								{
 									iFound = iPos;
 									break;
@@ -662,7 +657,7 @@ namespace FenneTro
 				int iPos = 0, iFound = -1;
 				foreach (DBase db in dList)
 				{
-					if (db.Database.ToLower() == sDbName)
+					if (db.Database.ToLower() == sDbName.ToLower())
 					{
 						iFound = iPos;
 						break;
@@ -711,8 +706,9 @@ namespace FenneTro
 		/// Lists the databases that have a file whose name, without its folder, starts with the
 		/// picture. For example, picture "psu" matches "D:\Data\psu42.mdf". The file name must be
 		/// longer than the picture. Each database is entered with USE and read with sp_helpfile, so
-		/// this connection ends up in the last database listed. Returns the number of matches, or
-		/// -1 after an error, which callers testing &gt; 0 treat as none found.
+		/// this connection ends up in the last database listed; one this login cannot enter is
+		/// left out. Returns the number of matches, or -1 after an error, which callers testing
+		/// &gt; 0 treat as none found.
 		/// </summary>
 		private int EnumDatabases(ref ArrayList RalvavanDb)
 		{
@@ -739,9 +735,17 @@ namespace FenneTro
 				}
 				foreach (DBase db in allDbs)
 				{
-					using (SqlCommand cmd = new SqlCommand("use " + db.Database, conn))
+					using (SqlCommand cmd = new SqlCommand("use [" + db.Database.Replace("]", "]]") + "]", conn))
 					{
-						cmd.ExecuteNonQuery();
+						try
+						{
+							cmd.ExecuteNonQuery();
+						}
+						catch (SqlException)
+						{
+							// A database this login cannot enter holds no user's files here.
+							continue;
+						}
 					}
 					using(SqlCommand cmd3 = new SqlCommand("exec sp_helpfile", conn))
 					{
