@@ -44,6 +44,31 @@ public class BelreTraTests
     }
 
     [Fact]
+    public void ANoteNameCannotLeadOutOfTheNoteFolder()
+    {
+        Form1 notebook = new Form1();
+        string parent = TestPaths.NewFolder();
+        string up = ".." + Path.DirectorySeparatorChar;
+        File.WriteAllText(Path.Combine(parent, "letter.txt"), "private");
+        Assert.True(notebook.setNoteLocation(Path.Combine(parent, "Notes") + Path.DirectorySeparatorChar));
+
+        notebook.SaveNote(up + "n.htm", "x");
+
+        Assert.False(File.Exists(Path.Combine(parent, "n.htm")));
+        Assert.Equal("", notebook.ReadNote(up + "letter.txt"));
+        notebook.setNoteLocation();
+    }
+
+    [Fact]
+    public void APageWithoutTheNoteListFrameCompletesWithoutAnError()
+    {
+        Form1 notebook = new Form1();
+        MethodInfo completed = typeof(Form1).GetMethod("webBrowser1_DocumentCompleted", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        completed.Invoke(notebook, new object[] { notebook, new System.Windows.Forms.WebBrowserDocumentCompletedEventArgs(new Uri("about:blank")) });
+    }
+
+    [Fact]
     public void OpenObjectFailsWithTheHiddenKey()
     {
         Form1 notebook = new Form1();

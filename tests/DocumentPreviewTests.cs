@@ -32,7 +32,7 @@ public class DocumentPreviewTests
     }
 
     [Fact]
-    public void ASlideBecomesASquareGifWhenPowerPointHasNoWindow()
+    public void A4To3SlideBecomesAGifOfItsShape()
     {
         string ppt = Source("slides.pptx", "slide");
         string gif = null;
@@ -42,7 +42,7 @@ public class DocumentPreviewTests
         using (FileStream stream = File.OpenRead(gif))
         using (Image image = Image.FromStream(stream))
         {
-            Assert.Equal(new Size(400, 400), image.Size);
+            Assert.Equal(new Size(400, 300), image.Size);
         }
     }
 

@@ -73,8 +73,45 @@ public class FlatControlsTests
         }
     }
 
+    [Fact]
+    public void ADropDownArrowIsDrawnInsideItsButtonOnTheSecondRow()
+    {
+        using (Form form = new Form())
+        {
+            ClickableToolbar toolbar = new ClickableToolbar();
+            toolbar.DropDownArrows = true;
+            toolbar.Wrappable = true;
+            toolbar.Buttons.Add(new ToolBarButton("First"));
+            ToolBarButton dropDown = new ToolBarButton("More");
+            dropDown.Style = ToolBarButtonStyle.DropDownButton;
+            toolbar.Buttons.Add(dropDown);
+            form.Controls.Add(toolbar);
+            form.ClientSize = new Size(dropDown.Rectangle.Width + 10, 200);
+            form.Show();
+            Application.DoEvents();
+            Rectangle r = dropDown.Rectangle;
+            Assert.True(r.Y > 0);
+
+            using (Bitmap bitmap = new Bitmap(toolbar.Width, toolbar.Height))
+            {
+                toolbar.PaintTo(bitmap);
+                // Inside the arrow: 7 from the button's right, a row below its top edge.
+                Color arrow = bitmap.GetPixel(r.Right - 7, r.Y + 1 + (r.Height - 6) / 2 + 1);
+                Assert.Equal(SystemColors.ControlDarkDark.ToArgb(), arrow.ToArgb());
+            }
+        }
+    }
+
     class ClickableToolbar : FlatToolbar
     {
+        public void PaintTo(Bitmap bitmap)
+        {
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                OnPaint(new PaintEventArgs(g, ClientRectangle));
+            }
+        }
+
         public void ClickAt(Point p)
         {
             OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));

@@ -14,6 +14,7 @@ public class RsaTests
 
         Assert.NotEqual("user@example.com|secret", System.Text.Encoding.UTF8.GetString(coded));
         Assert.Equal("user@example.com|secret", rsa.Decode(coded, rsa.PrivateKey));
+        Assert.Equal("message too long", Assert.Throws<Exception>(() => rsa.Encode(new string('a', 200), rsa.PublicKey)).Message);
     }
 
     [Fact]

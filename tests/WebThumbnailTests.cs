@@ -123,6 +123,28 @@ public class WebThumbnailTests
         Assert.Equal(second + " " + DocumentToImage.GetFutureOutputFilePath(second), events.Ended[1]);
     }
 
+    [Fact]
+    public void ARequestQueuedAfterTheCleanupHasRunIsStillMade()
+    {
+        WebThumbnailManager manager = new WebThumbnailManager();
+        Recorder events = new Recorder(manager);
+        System.Timers.Timer timer = (System.Timers.Timer)typeof(WebThumbnailManager).GetField("thread_cleanupTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+        for (int i = 0; i < 11; i++)
+        {
+            manager.Add("http://localhost/" + Guid.NewGuid().ToString("N"));
+        }
+        // The pages wait out their 5 s one by one, so the cleanup finds every slot taken.
+        timer.Interval = 100;
+        Assert.True(Until(delegate { return !timer.Enabled; }));
+        string doc = DrivePath("queued.doc", "text");
+
+        manager.Add(doc);
+        manager.StopThread();
+
+        Assert.True(Until(delegate { return manager.FinishedRequests == 1; }));
+        Assert.Equal(new[] { doc + " " + DocumentToImage.GetFutureOutputFilePath(doc) }, events.Ended);
+    }
+
     /// <summary>
     /// A path "folder/C:\name" in a fresh folder, its file written unless text is null.
     /// </summary>

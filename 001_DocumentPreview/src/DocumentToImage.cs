@@ -76,9 +76,8 @@ namespace DocumentPreview
 				string thumbNail = "";
 				try
 				{
-					// The extension comparison is case sensitive here, so ".DOC" falls to the
-					// default branch even though the path helpers lower-case it.
-					switch (fileInfo.Extension)
+					// The extension is compared in lower case, as the path helpers do.
+					switch (fileInfo.Extension.ToLower())
 					{
 						case ".doc":
 						case ".docx":
@@ -244,12 +243,11 @@ namespace DocumentPreview
 
 				try
 				{
-					// Slide collections are 1-based; the first slide's application window size
-					// supplies the aspect ratio, defaulting to square.
-					if (presentation.Slides[1].Design.Application.Height > 0 
-						&& presentation.Slides[1].Design.Application.Width > 0)
-					widthDivHeight = System.Convert.ToDouble (presentation.Slides[1].Design.Application.Width) 
-						/System.Convert.ToDouble(presentation.Slides[1].Design.Application.Height);
+					// The presentation's slide size supplies the aspect ratio, defaulting to square.
+					if (presentation.PageSetup.SlideHeight > 0 
+						&& presentation.PageSetup.SlideWidth > 0)
+					widthDivHeight = System.Convert.ToDouble (presentation.PageSetup.SlideWidth) 
+						/System.Convert.ToDouble(presentation.PageSetup.SlideHeight);
 				}
 				catch
 				{
@@ -310,7 +308,7 @@ namespace DocumentPreview
 
             object WorkBookFile = System.Type.Missing;
 
-            // The browser is created but never disposed in this method.
+            // The browser is disposed when the method ends.
             WebBrowser browser = new WebBrowser();
             try
             {
@@ -342,6 +340,7 @@ namespace DocumentPreview
             }
             finally
             {
+                browser.Dispose();
                 if (book != null)
                 {
                     book.Close(System.Type.Missing, System.Type.Missing, System.Type.Missing);

@@ -137,9 +137,9 @@ namespace vbWindowsUI
                         if (blnIsDropDown)
                         {
                             int X = checked(rDropDown.X + 2);
-                            // Y is measured from the top of the toolbar, not from rDropDown.Y.
-                            // With a height of 20 the arrow starts at 8 and is 8 wide and 4 tall.
-                            int Y = checked(rDropDown.Height - 4) / 2;
+                            // The arrow is centred in rDropDown: with a height of 20 it starts 8
+                            // below rDropDown.Y and is 8 wide and 4 tall.
+                            int Y = checked(rDropDown.Y + (rDropDown.Height - 4) / 2);
                             Point[] pt = new Point[] { new Point(checked(X + 2), Y), new Point(checked(X + 10), Y), checked(new Point(X + 6, Y + 4)) };
                             if (btn.Enabled)
                             {

@@ -14,7 +14,7 @@ namespace Ralvavan.Security.Server
         public RSAClass()
         {
             bitSize = 512;
-            nMaxMessageSize = 1024;
+            nMaxMessageSize = bitSize * 2 / 8 - 1;
         }
 
         public void GenerateKeyPair()

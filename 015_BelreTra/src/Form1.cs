@@ -62,8 +62,6 @@ namespace BelreTra {
 			NoteRemotingInit();
 			webBrowser1.ScriptErrorsSuppressed = true;
 
-			this.Activated +=new EventHandler(Form1_Activated);
-
 			this.GotFocus+= new EventHandler(Form1_GotFocus);
 		}
 
@@ -303,15 +301,19 @@ namespace BelreTra {
 			}
 		}
 		private void webBrowser1_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e) {
-			
-			HtmlDocument htmlDoc = this.webBrowser1.Document;
-			HtmlWindowCollection col = this.webBrowser1.Document.Window.Frames;
-			HtmlWindow iFrame = col["NoteListFrame"];
-			HtmlElementCollection headElements = iFrame.Document.GetElementsByTagName("head");
-			HtmlElement headerElement = headElements[0];
+			string title;
+			try {
+				HtmlDocument htmlDoc = this.webBrowser1.Document;
+				HtmlWindowCollection col = this.webBrowser1.Document.Window.Frames;
+				HtmlWindow iFrame = col["NoteListFrame"];
+				HtmlElementCollection headElements = iFrame.Document.GetElementsByTagName("head");
+				HtmlElement headerElement = headElements[0];
 
-			HtmlElementCollection titles = headerElement.GetElementsByTagName("title");
-			string title = titles[0].InnerText;
+				HtmlElementCollection titles = headerElement.GetElementsByTagName("title");
+				title = titles[0].InnerText;
+			} catch {
+				return;
+			}
 
 			if (title.ToLower().IndexOf("error") > -1 && pageLoadTries<3) {
 				panel_browserStatus_Indicator.BackColor = Color.Red;
@@ -439,6 +441,9 @@ namespace BelreTra {
 			string noteLocation = readNoteLocation();
 			try {
 				if (Path.IsPathRooted(noteLocation)) {
+					if (!Path.GetFullPath(noteLocation + fileName).StartsWith(Path.GetFullPath(noteLocation))) {
+						return;
+					}
 					if (!Directory.Exists(noteLocation)) {
 						Directory.CreateDirectory(noteLocation);
 					}
@@ -461,7 +466,7 @@ namespace BelreTra {
 			string html = "";
 			string noteLocation = readNoteLocation();
 			FileInfo fi = new FileInfo(noteLocation + fileName);
-			if (fi.Exists) {
+			if (fi.Exists && fi.FullName.StartsWith(Path.GetFullPath(noteLocation))) {
 				StreamReader OUTfile = new StreamReader(fi.FullName, Encoding.UTF8);
 				html = OUTfile.ReadToEnd();
 				OUTfile.Close();

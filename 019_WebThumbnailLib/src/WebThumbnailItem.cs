@@ -95,6 +95,7 @@ namespace WebThumbnailLib
         private void webBrowser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
             int count = 0;
+            Bitmap bmp = null;
             try
             {
                 if (webBrowser.Document.Window.Frames != null)
@@ -113,7 +114,8 @@ namespace WebThumbnailLib
 
             try
             {
-                Bitmap bmp = GetBitmap();
+                thumbnailPath = "";
+                bmp = GetBitmap();
                 
                 title = webBrowser.DocumentTitle.ToLower();
 
@@ -178,13 +180,17 @@ namespace WebThumbnailLib
             catch { }
             finally
             {
+                if (bmp != null)
+                {
+                    bmp.Dispose();
+                }
                 if (count < 1)
                 {
                     webpageLoaded.Set();
                 }
 
                 // Runs in finally, so the manager frees the slot even when the save fails.
-                manager.requestEnd(new WebThumbnailEventArgs(webBrowser.Url.ToString(), "", webBrowser.DocumentTitle));
+                manager.requestEnd(new WebThumbnailEventArgs(webBrowser.Url.ToString(), thumbnailPath, webBrowser.DocumentTitle));
                 webBrowser.Stop();
             }            
             
@@ -314,7 +320,9 @@ namespace WebThumbnailLib
             
             bitmap = new Bitmap(rectangle.Width, webBrowser.Bounds.Height);
             webBrowser.DrawToBitmap(bitmap, webBrowser.Bounds);
+            Bitmap page = bitmap;
             bitmap = (Bitmap)bitmap.GetThumbnailImage(thumbnailWidth, thumbnailHeight, null, IntPtr.Zero);
+            page.Dispose();
             
             return bitmap;
         }

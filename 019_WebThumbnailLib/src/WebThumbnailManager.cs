@@ -140,11 +140,14 @@ namespace WebThumbnailLib
         void DocumentToImage_requestEnd(string fileName, string thumbNailName)
         {
             int hashName = fileName.ToLower().GetHashCode();
-            if (threadTable.Contains(hashName))
+            lock (threadTable)
             {
-                
-                requestEnd(new WebThumbnailEventArgs(fileName, thumbNailName, ""));
-                
+                if (threadTable.Contains(hashName))
+                {
+                    
+                    requestEnd(new WebThumbnailEventArgs(fileName, thumbNailName, ""));
+                    
+                }
             }
         }
                
@@ -292,6 +295,7 @@ namespace WebThumbnailLib
                     if (threadTable.Count > MaxNumberOfThreads)
                     {
                         urlbackLogTable.Add(url);
+                        thread_cleanupTimer.Start();
                         return;
                     }
 
@@ -349,7 +353,10 @@ namespace WebThumbnailLib
                     System.Windows.Forms.Application.DoEvents();
                 }
             }
-            threadTable.Clear();
+            lock (threadTable)
+            {
+                threadTable.Clear();
+            }
         }
         #endregion
 
@@ -400,12 +407,12 @@ namespace WebThumbnailLib
 
         }
         /// <summary>
-        /// Runs on the thread that raised the request end. It takes a lock on this, not on
-        /// threadTable, so it does not exclude Add or the cleanup pass.
+        /// Runs on the thread that raised the request end, under the threadTable lock that Add and
+        /// the cleanup pass take.
         /// </summary>
         private void OnRequestEnded(WebThumbnailEventArgs args)
         {
-            lock (this)
+            lock (threadTable)
             {
                 int hashName = args.Url.ToLower().GetHashCode();
                 if (threadTable.Contains(hashName))
@@ -493,7 +500,7 @@ namespace WebThumbnailLib
                 }
             }
 
-            // Called outside the lock because Add takes the threadTable lock again.
+            // The refill takes the threadTable lock itself, as Add does.
             refillThreadsFromBackLog();
         }
 
@@ -503,21 +510,25 @@ namespace WebThumbnailLib
         /// </summary>
         private void refillThreadsFromBackLog()
         {
-            if(urlbackLogTable.Count<1)
-                 return;
-                try
-                {
-                    while (urlbackLogTable.Count > 0)
+            lock (threadTable)
+            {
+                if(urlbackLogTable.Count<1)
+                     return;
+                    try
                     {
-                        if (threadTable.Count > RefillThreadsThreshHold)
+                        while (urlbackLogTable.Count > 0)
                         {
-                            break;
+                            if (threadTable.Count > RefillThreadsThreshHold)
+                            {
+                                thread_cleanupTimer.Start();
+                                break;
+                            }
+                            Add(urlbackLogTable[urlbackLogTable.Count - 1]);
+                            urlbackLogTable.Remove(urlbackLogTable[urlbackLogTable.Count - 1]);
                         }
-                        Add(urlbackLogTable[urlbackLogTable.Count - 1]);
-                        urlbackLogTable.Remove(urlbackLogTable[urlbackLogTable.Count - 1]);
                     }
-                }
-                catch{ }
+                    catch{ }
+            }
         }
 
         /// <summary>
@@ -526,11 +537,14 @@ namespace WebThumbnailLib
         private bool IsThreadAlive()
         {
             bool result = false;
-            IDictionaryEnumerator enumerator = threadTable.GetEnumerator();
-            while (enumerator.MoveNext())
+            lock (threadTable)
             {
-                Thread_TimeLog thread = (Thread_TimeLog)enumerator.Value;
-                result = result || thread.thread.IsAlive;
+                IDictionaryEnumerator enumerator = threadTable.GetEnumerator();
+                while (enumerator.MoveNext())
+                {
+                    Thread_TimeLog thread = (Thread_TimeLog)enumerator.Value;
+                    result = result || thread.thread.IsAlive;
+                }
             }
             return result;
         }

@@ -1,8 +1,8 @@
 // Stand-in for Microsoft PowerPoint's interop (Microsoft.Office.Interop.PowerPoint): PowerPoint is
 // a host program that is not on this platform. Only the members DocumentToImage (001) calls:
-// opening reads the file into a presentation of one blank slide, and a slide's Export writes a
-// blank GIF (the one filter the caller asks for) of the asked size. The application has no
-// window here, so its Width and Height are 0.
+// opening reads the file into a presentation of one blank slide in PowerPoint's default slide
+// size (720 by 540 points, 4:3), and a slide's Export writes a blank GIF (the one filter the
+// caller asks for) of the asked size.
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -16,12 +16,8 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public ApplicationClass()
         {
-            presentations = new Presentations(this);
+            presentations = new Presentations();
         }
-
-        public float Width { get; set; }
-
-        public float Height { get; set; }
 
         public Presentations Presentations
         {
@@ -35,32 +31,36 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public class Presentations
     {
-        private ApplicationClass application;
-
-        internal Presentations(ApplicationClass application)
+        internal Presentations()
         {
-            this.application = application;
         }
 
         public Presentation Open(string fileName, MsoTriState readOnly, MsoTriState untitled, MsoTriState withWindow)
         {
             File.ReadAllBytes(fileName);
-            return new Presentation(application);
+            return new Presentation();
         }
     }
 
     public class Presentation
     {
         private Slides slides;
+        private PageSetup pageSetup;
 
-        internal Presentation(ApplicationClass application)
+        internal Presentation()
         {
-            slides = new Slides(new Slide[] { new Slide(new Design(application)) });
+            slides = new Slides(new Slide[] { new Slide() });
+            pageSetup = new PageSetup();
         }
 
         public Slides Slides
         {
             get { return slides; }
+        }
+
+        public PageSetup PageSetup
+        {
+            get { return pageSetup; }
         }
 
         public void Close()
@@ -88,16 +88,8 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public class Slide
     {
-        private Design design;
-
-        internal Slide(Design design)
+        internal Slide()
         {
-            this.design = design;
-        }
-
-        public Design Design
-        {
-            get { return design; }
         }
 
         public void Export(string fileName, string filterName, int scaleWidth, int scaleHeight)
@@ -112,18 +104,19 @@ namespace Microsoft.Office.Interop.PowerPoint
         }
     }
 
-    public class Design
+    /// <summary>
+    /// The slide size in points.
+    /// </summary>
+    public class PageSetup
     {
-        private ApplicationClass application;
-
-        internal Design(ApplicationClass application)
+        public float SlideWidth
         {
-            this.application = application;
+            get { return 720; }
         }
 
-        public ApplicationClass Application
+        public float SlideHeight
         {
-            get { return application; }
+            get { return 540; }
         }
     }
 }
