@@ -82,7 +82,8 @@ public class LorreLixTests
         Assert.Contains("Please enter server name.", Dialogs.CloseAll(() => LorreLix.Call("button2_Click", main, EventArgs.Empty))[0]);
         name.Text = "Office";
         LorreLix.Call("button2_Click", main, EventArgs.Empty);
-        address.Text = "http://office:2499/";
+        // The same address in capitals renames that server.
+        address.Text = "http://OFFICE:2499/";
         name.Text = "Office 2";
         LorreLix.Call("button2_Click", main, EventArgs.Empty);
 
@@ -113,6 +114,38 @@ public class LorreLixTests
         Assert.Equal(sqlTypes.sql2005, Settings.CurrentServerSQLType);
         Settings.loadSettingFromFile();
         Assert.Equal("http://localhost:2499/", Settings.CurrentServerURL);
+    }
+
+    [Fact]
+    public void ChoosingNoServerLeavesTheBrowserHidden()
+    {
+        Form_Main main = LorreLix.Main;
+        Settings.servers["http://localhost:2499/"] = "Local";
+        Settings.saveSettingToFile();
+        LorreLix.Call("Form_Main_Load", main, EventArgs.Empty);
+        ListView list = LorreLix.Get<ListView>("listView1");
+        list.Handle.ToString();
+        ListViewItem local = ItemsNamed(list, "Local")[0];
+        local.Selected = true;
+        Form_browser browser = LorreLix.Get<Form_browser>("form_browser");
+        browser.Hide();
+
+        Assert.Empty(Dialogs.CloseAll(() => local.Selected = false));
+
+        Assert.False(browser.Visible);
+    }
+
+    [Fact]
+    public void EachRemoteRequestIsHandledOnceAfterTheListIsReloaded()
+    {
+        Form_Main main = LorreLix.Main;
+        // As adding a server and the tray's select-server item do.
+        LorreLix.Call("Form_Main_Load", main, EventArgs.Empty);
+
+        // The notebook reports an address it cannot open once for each time it is asked.
+        List<string> shown = Dialogs.CloseAll(() => LorreLix.Remote(() => lorreLixRemotable.Client_loadNotePage().loadNotePage("http://")));
+
+        Assert.Single(shown);
     }
 
     [Fact]

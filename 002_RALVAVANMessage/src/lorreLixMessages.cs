@@ -43,6 +43,7 @@ namespace RALVAVAN.Message
         
         public lorreLixMessages() { }
         
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static void showFlashMessage(string message_enter, int time_enter, double opacity_enter ) 
         {
             // We need to use a delegate to call the flash message.
@@ -52,13 +53,14 @@ namespace RALVAVAN.Message
             // A background thread does not keep the process alive on exit.
             System.Threading.Thread t = new System.Threading.Thread(new System.Threading.ThreadStart(showFlashMessageThread));
             t.IsBackground = true; t.Start();
+            // The thread reads the shared fields before the next call (calls take turns) sets them.
+            t.Join();
         }
 
         private static void showFlashMessageThread()
         {
-            // Reads the shared static fields, so a second call made before this thread runs can
-            // replace the values the first call set. Empty text or a non-positive time shows
-            // nothing.
+            // Reads the shared static fields, which showFlashMessage keeps until this thread has
+            // run. Empty text or a non-positive time shows nothing.
             if (string.IsNullOrEmpty(message_) || time_ <= 0) return;
             // The background thread never touches the form directly; BeginInvoke queues Show onto
             // the thread that owns flashmessage's handle and returns at once. Opacity is taken as

@@ -365,8 +365,8 @@ namespace RALVAVAN.lorreLix
         }
 
         /// <summary>
-        /// Ends every running process whose name matches isRalvavanProcess. This includes "Ralvavan
-        /// lorreLix", so call it only on the way out.
+        /// Ends every running process whose name matches isRalvavanProcess, other than this one.
+        /// This includes other copies of "Ralvavan lorreLix", so call it only on the way out.
         /// </summary>
         private void kill_RalvavanProcesses()
         {
@@ -375,7 +375,7 @@ namespace RALVAVAN.lorreLix
             {
                 try
                 {
-                    if (isRalvavanProcess(p.ProcessName))
+                    if (isRalvavanProcess(p.ProcessName) && p.Id != Process.GetCurrentProcess().Id)
                         p.Kill();
                 }
                 catch
@@ -902,19 +902,16 @@ namespace RALVAVAN.lorreLix
                     notifyIcon1.Dispose();
                     try
                     {
-                        for (int i = 0; i < Process.GetProcessesByName("RalvavanBrowser").Length - 1; i++)
+                        foreach (Process p in Process.GetProcessesByName("RalvavanBrowser"))
                         {
-                            Process p = Process.GetProcessesByName("RalvavanBrowser")[i];
                             p.Kill();
                         }
-                        for (int i = 0; i < Process.GetProcessesByName("Ralvavan File Sync").Length - 1; i++)
+                        foreach (Process p in Process.GetProcessesByName("Ralvavan File Sync"))
                         {
-                            Process p = Process.GetProcessesByName("Ralvavan File Sync")[i];
                             p.Kill();
                         }
-                        for (int i = 0; i < Process.GetProcessesByName("LocalRalvavanAccounts").Length - 1; i++)
+                        foreach (Process p in Process.GetProcessesByName("LocalRalvavanAccounts"))
                         {
-                            Process p = Process.GetProcessesByName("LocalRalvavanAccounts")[i];
                             p.Kill();
                         }
                     }
@@ -927,7 +924,9 @@ namespace RALVAVAN.lorreLix
         {
             // Runs again whenever the list must be rebuilt: after adding a server and from the
             // tray's select-server item. Clear also removes the column, so the column is added
-            // back each time.
+            // back each time. Handlers are attached and the file sync helper started on the first
+            // load only.
+            bool firstLoad = isFirstLoad;
             loadSettings();
             System.Collections.IDictionaryEnumerator i = UserSetting.UserSetting.servers.GetEnumerator();
 
@@ -966,13 +965,17 @@ namespace RALVAVAN.lorreLix
             }
             versionToolStripMenuItem.Text = "Version: " + Application.ProductVersion;
             licenseform.validLicenseEvent += new MainForm.ValidLicenseEventHandler(licenseform_validLicenseEvent);
-            listView1.AfterLabelEdit += new LabelEditEventHandler(listView1_AfterLabelEdit);
-            listView1.SelectedIndexChanged += new System.EventHandler(this.listView1_SelectedIndexChanged);
-            listView1.DoubleClick += new System.EventHandler(this.listView1_DoubleClick);
+            if (firstLoad)
+            {
+                listView1.AfterLabelEdit += new LabelEditEventHandler(listView1_AfterLabelEdit);
+                listView1.SelectedIndexChanged += new System.EventHandler(this.listView1_SelectedIndexChanged);
+                listView1.DoubleClick += new System.EventHandler(this.listView1_DoubleClick);
+            }
             createIconMenuStructure();
 
             // check if the auto pop up is on or off
-            checkBox_popup.CheckStateChanged+= new EventHandler(checkBox_popup_CheckStateChanged);
+            if (firstLoad)
+                checkBox_popup.CheckStateChanged+= new EventHandler(checkBox_popup_CheckStateChanged);
 
             //autopopuplist
             UserSetting.UserSetting.loadSettingFromFile();
@@ -992,7 +995,8 @@ namespace RALVAVAN.lorreLix
                 this.ShowInTaskbar = false;
                 this.Opacity = 0;
             }
-            launchRALVAVANFileSync(false);
+            if (firstLoad)
+                launchRALVAVANFileSync(false);
 
             // The child windows are created only once. Later reloads reuse the same instances.
             if (form_browser == null)
@@ -1015,18 +1019,21 @@ namespace RALVAVAN.lorreLix
             }
 
 
-            form_browser.accountSelectClickEvent += new RalvavanBrowser.Form_browser.AccountSelectClickDelegate(form_browser_accountSelectClickEvent);
-            form_browser.selectServerEvent += new RalvavanBrowser.Form_browser.SelectServerEventDelegate(form_browser_selectServerEvent);
-            form_note.findReminders += new BelreTra.Form1.FindReminders(form_note_findReminders);
-            form_browser.changeAccount += new RalvavanBrowser.Form_browser.ChangeAccount(this.form_browser_changeAccount);
-            form_note.requestRalvavanBrowserPopUpEvent +=new BelreTra.Form1.ReQuestRALVAVANBrowserPopUp(form_note_requestRalvavanBrowserPopUpEvent);
-            form_browser.requestBelreTra += new RalvavanBrowser.Form_browser.RequestBelreTra(form_browser_requestBelreTra);
-            form_browser.noteAddedEvent += new RalvavanBrowser.Form_browser.NoteAddedEvent(form_browser_noteAddedEvent);
-            form_browser.noteDeletedEvent += new RalvavanBrowser.Form_browser.NoteDeletedEvent(form_browser_noteDeletedEvent);
-            form_browser.noteLaunch +=new RalvavanBrowser.Form_browser.NoteLaunch(form_browser_noteLaunch);
-            form_note.selectServerFromList +=new BelreTra.Form1.SelectServerFromList(form_note_selectServerFromList);
-            lorreLixRemotable.loadNote += new lorreLixRemotable.LoadNoteDelegate(lorreLixRemotable_loadNote);
-            lorreLixRemotable.launchNoteBook += new lorreLixRemotable.LaunchNoteBook(lorreLixRemotable_launchNoteBook);
+            if (firstLoad)
+            {
+                form_browser.accountSelectClickEvent += new RalvavanBrowser.Form_browser.AccountSelectClickDelegate(form_browser_accountSelectClickEvent);
+                form_browser.selectServerEvent += new RalvavanBrowser.Form_browser.SelectServerEventDelegate(form_browser_selectServerEvent);
+                form_note.findReminders += new BelreTra.Form1.FindReminders(form_note_findReminders);
+                form_browser.changeAccount += new RalvavanBrowser.Form_browser.ChangeAccount(this.form_browser_changeAccount);
+                form_note.requestRalvavanBrowserPopUpEvent +=new BelreTra.Form1.ReQuestRALVAVANBrowserPopUp(form_note_requestRalvavanBrowserPopUpEvent);
+                form_browser.requestBelreTra += new RalvavanBrowser.Form_browser.RequestBelreTra(form_browser_requestBelreTra);
+                form_browser.noteAddedEvent += new RalvavanBrowser.Form_browser.NoteAddedEvent(form_browser_noteAddedEvent);
+                form_browser.noteDeletedEvent += new RalvavanBrowser.Form_browser.NoteDeletedEvent(form_browser_noteDeletedEvent);
+                form_browser.noteLaunch +=new RalvavanBrowser.Form_browser.NoteLaunch(form_browser_noteLaunch);
+                form_note.selectServerFromList +=new BelreTra.Form1.SelectServerFromList(form_note_selectServerFromList);
+                lorreLixRemotable.loadNote += new lorreLixRemotable.LoadNoteDelegate(lorreLixRemotable_loadNote);
+                lorreLixRemotable.launchNoteBook += new lorreLixRemotable.LaunchNoteBook(lorreLixRemotable_launchNoteBook);
+            }
             
         }
 
@@ -1170,6 +1177,7 @@ namespace RALVAVAN.lorreLix
             if (url == "" || url == null || !url.ToLower().StartsWith("http"))
             {
                 MessageBox.Show("Issue: The selected RALVAVAN server does not have a valid URL.");
+                return;
             }
             if (!url.EndsWith("/"))
             {
@@ -1212,19 +1220,16 @@ namespace RALVAVAN.lorreLix
             {
                 notifyIcon1.Visible = false;
                 notifyIcon1.Dispose();
-                for (int i = 0; i < Process.GetProcessesByName("RalvavanBrowser").Length - 1; i++)
+                foreach (Process p in Process.GetProcessesByName("RalvavanBrowser"))
                 {
-                    Process p = Process.GetProcessesByName("RalvavanBrowser")[i];
                     p.Kill();
                 }
-                for (int i = 0; i < Process.GetProcessesByName("Ralvavan File Sync").Length - 1; i++)
+                foreach (Process p in Process.GetProcessesByName("Ralvavan File Sync"))
                 {
-                    Process p = Process.GetProcessesByName("Ralvavan File Sync")[i];
                     p.Kill();
                 }
-                for (int i = 0; i < Process.GetProcessesByName("LocalRalvavanAccounts").Length - 1; i++)
+                foreach (Process p in Process.GetProcessesByName("LocalRalvavanAccounts"))
                 {
-                    Process p = Process.GetProcessesByName("LocalRalvavanAccounts")[i];
                     p.Kill();
                 }
             }
@@ -1252,6 +1257,7 @@ namespace RALVAVAN.lorreLix
         /// </summary>
         private void listView1_SelectedIndexChanged(object sender, System.EventArgs e)
         {
+            if (listView1.SelectedItems.Count != 1) { return; }
             if (listView1.SelectedItems.Count == 1)
             {
                 textBox_selectedURL.Text = listView1.SelectedItems[0].Tag.ToString();
@@ -1306,15 +1312,15 @@ namespace RALVAVAN.lorreLix
                 return;
             }
 
-            // The URL is the key and the nickname is the value. Adding a URL that already exists
-            // only renames it.
-            if (UserSetting.UserSetting.servers.ContainsKey(textBox_serverURL.Text) == false)
+            // The URL, lowercased as every lookup does, is the key and the nickname is the value.
+            // Adding a URL that already exists only renames it.
+            if (UserSetting.UserSetting.servers.ContainsKey(textBox_serverURL.Text.ToLower()) == false)
             {
-                UserSetting.UserSetting.servers.Add(textBox_serverURL.Text, textBox_serverName.Text);
+                UserSetting.UserSetting.servers.Add(textBox_serverURL.Text.ToLower(), textBox_serverName.Text);
             }
             else
             {
-                UserSetting.UserSetting.servers[textBox_serverURL.Text] = textBox_serverName.Text;
+                UserSetting.UserSetting.servers[textBox_serverURL.Text.ToLower()] = textBox_serverName.Text;
             }
             saveSettings();
             // Rebuilds the list view from the updated settings.

@@ -65,6 +65,7 @@ namespace ElvaLio
                 }
                 catch (Exception ex)
                 {
+                    channelTemp = null;//a channel that failed to register is not kept
                     portNum = portNum+1;//one way to deal with it if the port is busted and I did have some experience
                     continue;//try again
                 }

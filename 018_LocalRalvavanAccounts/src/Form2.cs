@@ -474,10 +474,11 @@ namespace LocalRalvavanAccounts
                             }
                             catch(Exception e12)
                             {
-                                // A failure mid-read drops every row gathered so far and shows no
-                                // message.
+                                // A failure mid-read drops every row gathered so far and shows the
+                                // error.
                                 string t = e12.Message;
                                 all_set = false;
+                                MessageBox.Show(t + "Error: #LocalRalvavanAccounts-080311");
                             }
 
                         } // End of using
@@ -558,6 +559,7 @@ namespace LocalRalvavanAccounts
                             {
                                 string t = e12.Message;
                                 all_set = false;
+                                MessageBox.Show(t + "Error: #LocalRalvavanAccounts-080311");
                             }
 
                         } // End of using

@@ -28,14 +28,16 @@ namespace LocalRalvavanAccounts
             System.Diagnostics.Process curProcess;
             if (args != null)
             {
-                // "quit" kills running LocalRalvavanAccounts processes and exits without opening
-                // the form. The process list is fetched again on each pass.
+                // "quit" kills the other running LocalRalvavanAccounts processes and exits without
+                // opening the form. The process list is fetched once.
                 if (args.Length >0 && args[0].ToLower() == "quit")
                 {
-                    for (i = 0; i < System.Diagnostics.Process.GetProcessesByName("LocalRalvavanAccounts").Length - 1; i++)
+                    System.Diagnostics.Process[] running = System.Diagnostics.Process.GetProcessesByName("LocalRalvavanAccounts");
+                    for (i = 0; i < running.Length; i++)
                     {
-                        curProcess = System.Diagnostics.Process.GetProcessesByName("LocalRalvavanAccounts")[i];
-                        curProcess.Kill();
+                        curProcess = running[i];
+                        if (curProcess.Id != System.Diagnostics.Process.GetCurrentProcess().Id)
+                            curProcess.Kill();
                     }
 
                     return;
@@ -77,26 +79,34 @@ namespace LocalRalvavanAccounts
             // it is free.
             System.Threading.Mutex m4 = new System.Threading.Mutex(true, appguid1, out off);
 
-            // Any exception escaping Run is swallowed, so the process ends with no message.
+            // Any exception escaping Run is shown before the process ends.
             try
             {
                 // A mutex owned from creation passes at once. If another copy keeps it for over a
-                // second, processes with this name are killed and the form is shown anyway.
+                // second, the other processes with this name are killed and the form is shown
+                // anyway.
                 if (m4.WaitOne(1000, false))
                 {
                     Application.Run(new Form2(Names.stringToSqlTypes(databaseType)));
                 }
                 else
                 {
-                    for (int j = 0; j < System.Diagnostics.Process.GetProcessesByName("LocalRalvavanAccounts").Length; j++)
+                    System.Diagnostics.Process[] running = System.Diagnostics.Process.GetProcessesByName("LocalRalvavanAccounts");
+                    for (int j = 0; j < running.Length; j++)
                     {
-                        curProcess = System.Diagnostics.Process.GetProcessesByName("LocalRalvavanAccounts")[j];
-                        curProcess.Kill();
+                        curProcess = running[j];
+                        if (curProcess.Id != System.Diagnostics.Process.GetCurrentProcess().Id)
+                            curProcess.Kill();
                     }
                     Application.Run(new Form2(Names.stringToSqlTypes(databaseType)));
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            // Keeps the mutex, and so the single-instance claim, alive until the form has closed.
+            GC.KeepAlive(m4);
         }
     }
 }

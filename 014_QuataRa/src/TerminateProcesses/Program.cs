@@ -84,9 +84,9 @@ namespace TerminateProcesses
             {
                 string[] folders = Directory.GetDirectories(folderStart);
                 if (folders == null) return;
-                // The date parts are taken from the short date split on '/', so this assumes a
-                // month/day/year format; e.g. "3/5/2024" gives "2024-3-5".
-                string[] timeParts = DateTime.Now.ToShortDateString().Split('/');
+                // The date parts are taken from the month/day/year date split on '/', whatever the
+                // system's date format; e.g. "3/5/2024" gives "2024-3-5".
+                string[] timeParts = DateTime.Now.ToString("M/d/yyyy", System.Globalization.CultureInfo.InvariantCulture).Split('/');
                 string dateStamp = timeParts[2] + "-" + timeParts[0] + "-" + timeParts[1];
 
                 string timeStamp_folder = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Ralvavan Saved Files\\SQL backup\\VistaDb\\" + dateStamp + "_uninstall event";
@@ -199,7 +199,7 @@ namespace TerminateProcesses
                             string tmp;
                             if (folder != "")
                             {
-                                 tmp = System.Environment.GetFolderPath(Environment.SpecialFolder.Programs) + "\\Ralvavan\\One Album Server\\WWWROOT_vistaDb\\Data";
+                                 tmp = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\Ralvavan\\One Album Server\\WWWROOT_vistaDb\\Data";
                                 Process.Start("Explorer.exe", folder);
                                 // The pause lets Explorer open before the message box appears.
                                 System.Threading.Thread.Sleep(1000);
@@ -301,6 +301,8 @@ namespace TerminateProcesses
                 return;
             }
             if (ARRAY == null) return;
+            // Deepest folders first, so each folder is emptied before its parent is deleted.
+            ARRAY.Reverse();
             foreach (string current in ARRAY)
             {
                 // Folders whose path contains "\prep" are left in place.
@@ -325,8 +327,7 @@ namespace TerminateProcesses
                         }
                         try
                         {
-                            // Deeper folders come later in ARRAY, so a parent is tried before its
-                            // children are emptied and may stay behind.
+                            // ARRAY is reversed above, so a parent's subfolders are already gone.
                             Directory.Delete(current);
                         }
                         catch
