@@ -79,7 +79,7 @@ namespace LocalRalvavanAccounts
             // it is free.
             System.Threading.Mutex m4 = new System.Threading.Mutex(true, appguid1, out off);
 
-            // Any exception escaping Run is shown before the process ends.
+            // Any exception escaping Run is swallowed, so the process ends with no message.
             try
             {
                 // A mutex owned from creation passes at once. If another copy keeps it for over a
@@ -101,10 +101,7 @@ namespace LocalRalvavanAccounts
                     Application.Run(new Form2(Names.stringToSqlTypes(databaseType)));
                 }
             }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message);
-            }
+            catch { }
             // Keeps the mutex, and so the single-instance claim, alive until the form has closed.
             GC.KeepAlive(m4);
         }
