@@ -147,11 +147,12 @@ namespace UserSetting
                     CurrentServerSQLType = sqlTypes.ORACLE;
                 //Load Server List
                 XmlNodeList xmlServerList = settingDocument.SelectNodes("ServerList/Server");
-				// The server list is cleared before reloading, but servers_Type is not, so types
-				// from a previous load stay in it.
+				// The server list and servers_Type are cleared before reloading, so each type is the
+				// file's.
 				if (xmlServerList != null)
 				{
 					servers.Clear();
+					servers_Type.Clear();
 					foreach (XmlNode xmlServer in xmlServerList)
 					{
 						try
