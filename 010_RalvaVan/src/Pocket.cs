@@ -19,9 +19,11 @@ namespace RalvaVan
 			{
 				OpenConnection();
 
-				DBCommandString_ = "\tINSERT INTO PasteBuffer\t" +
+				DBCommandString_ = "\tDECLARE @pGlobalID bigint\t" +
+					"\tSELECT TOP 1 @pGlobalID=GlobalID FROM GlobalID WHERE LocalID=@pLocalID AND [Type]=@pObjType\t" +
+					"\tINSERT INTO PasteBuffer\t" +
 					"\t\t(GlobalID, LocalID, ObjectType, Value, UserName)\t" +
-					"\tVALUES((SELECT TOP 1 GlobalID FROM GlobalID WHERE LocalID=@pLocalID AND [Type]=@pObjType), @pLocalID, @pObjType, @pObjValue, @pUserName)\t";
+					"\tVALUES(@pGlobalID, @pLocalID, @pObjType, @pObjValue, @pUserName)\t";
 
 				DBCommand_ = new SqlCommand(DBCommandString_, DBConnection_);
 
