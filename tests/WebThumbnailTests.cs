@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -133,6 +134,11 @@ public class WebThumbnailTests
         {
             manager.Add("http://localhost/" + Guid.NewGuid().ToString("N"));
         }
+        List<Thread> pages = new List<Thread>();
+        foreach (Thread_TimeLog page in ((Hashtable)typeof(WebThumbnailManager).GetField("threadTable", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager)).Values)
+        {
+            pages.Add(page.thread);
+        }
         // The pages wait out their 5 s one by one, so the cleanup finds every slot taken.
         timer.Interval = 100;
         Assert.True(Until(delegate { return !timer.Enabled; }));
@@ -143,6 +149,14 @@ public class WebThumbnailTests
 
         Assert.True(Until(delegate { return manager.FinishedRequests == 1; }));
         Assert.Equal(new[] { doc + " " + DocumentToImage.GetFutureOutputFilePath(doc) }, events.Ended);
+
+        // The queued request's Add cleared the stop signal, so the other pages would each wait out
+        // their 5 s while later tests run; stop them again and wait for them.
+        ((ManualResetEvent)typeof(WebThumbnailManager).GetField("stopThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager)).Set();
+        foreach (Thread page in pages)
+        {
+            Assert.True(page.Join(5000));
+        }
     }
 
     /// <summary>
