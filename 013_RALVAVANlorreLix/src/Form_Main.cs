@@ -1257,7 +1257,6 @@ namespace RALVAVAN.lorreLix
         /// </summary>
         private void listView1_SelectedIndexChanged(object sender, System.EventArgs e)
         {
-            if (listView1.SelectedItems.Count != 1) { return; }
             if (listView1.SelectedItems.Count == 1)
             {
                 textBox_selectedURL.Text = listView1.SelectedItems[0].Tag.ToString();
@@ -1265,6 +1264,7 @@ namespace RALVAVAN.lorreLix
 
                 form_browser.updateServerName(textBox_selectedURL.Text);
             }
+            else { return; }
             form_browser.Show();
             form_browser.Activate();
             Process[] ps = Process.GetProcessesByName("BelreTra");
