@@ -117,8 +117,7 @@ public class WebThumbnailTests
         Assert.Equal(1, manager.FinishedRequests);
 
         // The cleanup timer runs 60 s after the start; bring it forward.
-        FieldInfo field = typeof(WebThumbnailManager).GetField("thread_cleanupTimer", BindingFlags.NonPublic | BindingFlags.Instance);
-        ((System.Timers.Timer)field.GetValue(manager)).Interval = 100;
+        Field<System.Timers.Timer>(manager, "thread_cleanupTimer").Interval = 100;
 
         Assert.True(Until(delegate { return manager.FinishedRequests == 2; }));
         Assert.Equal(second + " " + DocumentToImage.GetFutureOutputFilePath(second), events.Ended[1]);
@@ -129,13 +128,13 @@ public class WebThumbnailTests
     {
         WebThumbnailManager manager = new WebThumbnailManager();
         Recorder events = new Recorder(manager);
-        System.Timers.Timer timer = (System.Timers.Timer)typeof(WebThumbnailManager).GetField("thread_cleanupTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+        System.Timers.Timer timer = Field<System.Timers.Timer>(manager, "thread_cleanupTimer");
         for (int i = 0; i < 11; i++)
         {
             manager.Add("http://localhost/" + Guid.NewGuid().ToString("N"));
         }
         List<Thread> pages = new List<Thread>();
-        foreach (Thread_TimeLog page in ((Hashtable)typeof(WebThumbnailManager).GetField("threadTable", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager)).Values)
+        foreach (Thread_TimeLog page in Field<Hashtable>(manager, "threadTable").Values)
         {
             pages.Add(page.thread);
         }
@@ -152,7 +151,7 @@ public class WebThumbnailTests
 
         // The queued request's Add cleared the stop signal, so the other pages would each wait out
         // their 5 s while later tests run; stop them again and wait for them.
-        ((ManualResetEvent)typeof(WebThumbnailManager).GetField("stopThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager)).Set();
+        Field<ManualResetEvent>(manager, "stopThread").Set();
         foreach (Thread page in pages)
         {
             Assert.True(page.Join(5000));
@@ -171,6 +170,11 @@ public class WebThumbnailTests
             File.WriteAllText(path, text);
         }
         return path;
+    }
+
+    static T Field<T>(WebThumbnailManager manager, string name)
+    {
+        return (T)typeof(WebThumbnailManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
     }
 
     static bool Until(Func<bool> done)
