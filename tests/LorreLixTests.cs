@@ -76,16 +76,16 @@ public class LorreLixTests
         TextBox address = LorreLix.Get<TextBox>("textBox_serverURL"), name = LorreLix.Get<TextBox>("textBox_serverName");
 
         address.Text = "ftp://server/";
-        Assert.Contains("The server address is not a valid URL.", Dialogs.CloseAll(() => LorreLix.Call("button2_Click", main, EventArgs.Empty))[0]);
+        Assert.Contains("The server address is not a valid URL.", Dialogs.CloseAll(() => LorreLix.Call("button_newServerOk_Click", main, EventArgs.Empty))[0]);
         address.Text = "http://office:2499";
         name.Text = "";
-        Assert.Contains("Please enter server name.", Dialogs.CloseAll(() => LorreLix.Call("button2_Click", main, EventArgs.Empty))[0]);
+        Assert.Contains("Please enter server name.", Dialogs.CloseAll(() => LorreLix.Call("button_newServerOk_Click", main, EventArgs.Empty))[0]);
         name.Text = "Office";
-        LorreLix.Call("button2_Click", main, EventArgs.Empty);
+        LorreLix.Call("button_newServerOk_Click", main, EventArgs.Empty);
         // The same address in capitals renames that server.
         address.Text = "http://OFFICE:2499/";
         name.Text = "Office 2";
-        LorreLix.Call("button2_Click", main, EventArgs.Empty);
+        LorreLix.Call("button_newServerOk_Click", main, EventArgs.Empty);
 
         Assert.Equal("Office 2", Settings.servers["http://office:2499/"]);
         ListView list = LorreLix.Get<ListView>("listView1");

@@ -53,8 +53,8 @@ namespace RALVAVAN.lorreLix
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.Label label2;
         private System.Windows.Forms.Label label3;
-        private System.Windows.Forms.Button button2;
-        private System.Windows.Forms.Button button3;
+        private System.Windows.Forms.Button button_newServerOk;
+        private System.Windows.Forms.Button button_newServerCancel;
         private System.Windows.Forms.Button button_addNewServer;
         private System.Windows.Forms.Button button_RemoveServer;
         private System.Windows.Forms.Panel panel_newServer;
@@ -469,8 +469,8 @@ namespace RALVAVAN.lorreLix
       this.richTextBox1 = new System.Windows.Forms.RichTextBox();
       this.textBox_serverName = new System.Windows.Forms.TextBox();
       this.label4 = new System.Windows.Forms.Label();
-      this.button3 = new System.Windows.Forms.Button();
-      this.button2 = new System.Windows.Forms.Button();
+      this.button_newServerCancel = new System.Windows.Forms.Button();
+      this.button_newServerOk = new System.Windows.Forms.Button();
       this.label3 = new System.Windows.Forms.Label();
       this.label2 = new System.Windows.Forms.Label();
       this.textBox_serverURL = new System.Windows.Forms.TextBox();
@@ -625,8 +625,8 @@ namespace RALVAVAN.lorreLix
       this.panel_newServer.Controls.Add(this.richTextBox1);
       this.panel_newServer.Controls.Add(this.textBox_serverName);
       this.panel_newServer.Controls.Add(this.label4);
-      this.panel_newServer.Controls.Add(this.button3);
-      this.panel_newServer.Controls.Add(this.button2);
+      this.panel_newServer.Controls.Add(this.button_newServerCancel);
+      this.panel_newServer.Controls.Add(this.button_newServerOk);
       this.panel_newServer.Controls.Add(this.label3);
       this.panel_newServer.Controls.Add(this.label2);
       this.panel_newServer.Controls.Add(this.textBox_serverURL);
@@ -677,31 +677,31 @@ namespace RALVAVAN.lorreLix
       this.label4.Text = "Examples:  http://localhost:1234/,  http://funalbum.vendor.example/,  http://[compu" +
           "ter name]:[port number]/.";
       // 
-      // button3
+      // button_newServerCancel
       // 
-      this.button3.Cursor = System.Windows.Forms.Cursors.Hand;
-      this.button3.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-      this.button3.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
-      this.button3.Location = new System.Drawing.Point(186, 160);
-      this.button3.Name = "button3";
-      this.button3.Size = new System.Drawing.Size(72, 24);
-      this.button3.TabIndex = 9;
-      this.button3.Text = "Cancel";
-      this.button3.Click += new System.EventHandler(this.button3_Click);
+      this.button_newServerCancel.Cursor = System.Windows.Forms.Cursors.Hand;
+      this.button_newServerCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+      this.button_newServerCancel.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
+      this.button_newServerCancel.Location = new System.Drawing.Point(186, 160);
+      this.button_newServerCancel.Name = "button_newServerCancel";
+      this.button_newServerCancel.Size = new System.Drawing.Size(72, 24);
+      this.button_newServerCancel.TabIndex = 9;
+      this.button_newServerCancel.Text = "Cancel";
+      this.button_newServerCancel.Click += new System.EventHandler(this.button_newServerCancel_Click);
       // 
-      // button2
+      // button_newServerOk
       // 
-      this.button2.BackColor = System.Drawing.SystemColors.Control;
-      this.button2.Cursor = System.Windows.Forms.Cursors.Hand;
-      this.button2.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-      this.button2.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
-      this.button2.Location = new System.Drawing.Point(48, 160);
-      this.button2.Name = "button2";
-      this.button2.Size = new System.Drawing.Size(72, 24);
-      this.button2.TabIndex = 8;
-      this.button2.Text = "Ok";
-      this.button2.UseVisualStyleBackColor = false;
-      this.button2.Click += new System.EventHandler(this.button2_Click);
+      this.button_newServerOk.BackColor = System.Drawing.SystemColors.Control;
+      this.button_newServerOk.Cursor = System.Windows.Forms.Cursors.Hand;
+      this.button_newServerOk.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+      this.button_newServerOk.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
+      this.button_newServerOk.Location = new System.Drawing.Point(48, 160);
+      this.button_newServerOk.Name = "button_newServerOk";
+      this.button_newServerOk.Size = new System.Drawing.Size(72, 24);
+      this.button_newServerOk.TabIndex = 8;
+      this.button_newServerOk.Text = "Ok";
+      this.button_newServerOk.UseVisualStyleBackColor = false;
+      this.button_newServerOk.Click += new System.EventHandler(this.button_newServerOk_Click);
       // 
       // label3
       // 
@@ -1287,7 +1287,7 @@ namespace RALVAVAN.lorreLix
             }
         }
 
-        private void button2_Click(object sender, System.EventArgs e)
+        private void button_newServerOk_Click(object sender, System.EventArgs e)
         {
             if (textBox_serverURL == null)
             {
@@ -1328,7 +1328,7 @@ namespace RALVAVAN.lorreLix
             panel_newServer.Visible = false;
         }
 
-        private void button3_Click(object sender, System.EventArgs e)
+        private void button_newServerCancel_Click(object sender, System.EventArgs e)
         {
             panel_newServer.Visible = false;
         }
