@@ -72,7 +72,7 @@ namespace RALVAVAN.lorreLix
         private System.Windows.Forms.ContextMenuStrip contextMenuStrip1;
         private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem1_notebook;
         private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem1_browser;
-        private System.Windows.Forms.ToolStripSeparator toolStripMenuItem1;
+        private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
         private System.Windows.Forms.ToolStripMenuItem loginToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem quitToolStripMenuItem;
         private System.Windows.Forms.RichTextBox richTextBox1;
@@ -456,7 +456,7 @@ namespace RALVAVAN.lorreLix
       this.loginToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
       this.toolStripMenuItem1_browser = new System.Windows.Forms.ToolStripMenuItem();
       this.toolStripMenuItem1_notebook = new System.Windows.Forms.ToolStripMenuItem();
-      this.toolStripMenuItem1 = new System.Windows.Forms.ToolStripSeparator();
+      this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
       this.toolBoxToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
       this.activateLicenseToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
       this.versionToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -507,7 +507,7 @@ namespace RALVAVAN.lorreLix
             this.loginToolStripMenuItem,
             this.toolStripMenuItem1_browser,
             this.toolStripMenuItem1_notebook,
-            this.toolStripMenuItem1,
+            this.toolStripSeparator1,
             this.toolBoxToolStripMenuItem,
             this.activateLicenseToolStripMenuItem,
             this.versionToolStripMenuItem,
@@ -545,11 +545,11 @@ namespace RALVAVAN.lorreLix
       this.toolStripMenuItem1_notebook.Text = "RALVAVAN NoteBook";
       this.toolStripMenuItem1_notebook.Click += new System.EventHandler(this.toolStripMenuItem1_notebook_Click);
       // 
-      // toolStripMenuItem1
+      // toolStripSeparator1
       // 
-      this.toolStripMenuItem1.BackColor = System.Drawing.Color.WhiteSmoke;
-      this.toolStripMenuItem1.Name = "toolStripMenuItem1";
-      this.toolStripMenuItem1.Size = new System.Drawing.Size(229, 6);
+      this.toolStripSeparator1.BackColor = System.Drawing.Color.WhiteSmoke;
+      this.toolStripSeparator1.Name = "toolStripSeparator1";
+      this.toolStripSeparator1.Size = new System.Drawing.Size(229, 6);
       // 
       // toolBoxToolStripMenuItem
       // 
