@@ -41,7 +41,7 @@ namespace RALVAVAN.lorreLix
         RalvavanBrowser.Form_browser form_browser;
 
         BelreTra.Form1 form_note;
-        public string crruentServerName;
+        public string currentServerName;
         public string currentServerURL;
         private MainForm licenseform = new MainForm(lorreLixProductPackage.Exchange);
 
@@ -1552,7 +1552,7 @@ namespace RALVAVAN.lorreLix
                 {
                     label_currentServer.Text = UserSetting.UserSetting.CurrentServerName;
                     label_currentServer.Tag = UserSetting.UserSetting.CurrentServerURL;
-                    crruentServerName = UserSetting.UserSetting.CurrentServerName;
+                    currentServerName = UserSetting.UserSetting.CurrentServerName;
                     currentServerURL = UserSetting.UserSetting.CurrentServerURL;
                 }
                 catch (Exception ex)
