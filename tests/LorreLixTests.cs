@@ -163,7 +163,7 @@ public class LorreLixTests
         Settings.servers["http://localhost:2400/"] = "RALVAVAN Server (Local):mssql2008";
         Settings.saveSettingToFile();
 
-        LorreLix.Call("updateSeverList", local.GetEnumerator());
+        LorreLix.Call("updateServerList", local.GetEnumerator());
 
         Assert.False(Settings.servers.ContainsKey("http://localhost:2400/"));
         Assert.Equal("RALVAVAN Server (Local):mssql2008", Settings.servers["http://localhost:2500/"]);

@@ -193,7 +193,7 @@ namespace RALVAVAN.lorreLix
                 if (isFine && ultiDevWebServerPro != null)
                 {
                     isrv = ultiDevWebServerPro.ralvavanServerList.GetEnumerator();
-                    updateSeverList(isrv);
+                    updateServerList(isrv);
                 }
             }
             catch (Exception ex)
@@ -1464,7 +1464,7 @@ namespace RALVAVAN.lorreLix
         /// Merges the locally registered servers into the saved list, keyed by lowercased URL. Each
         /// one is named "RALVAVAN Server (Local):" followed by its type.
         /// </summary>
-        private void updateSeverList(System.Collections.IDictionaryEnumerator isrv)
+        private void updateServerList(System.Collections.IDictionaryEnumerator isrv)
         {
             UserSetting.UserSetting.loadSettingFromFile();
             try
