@@ -112,7 +112,7 @@ namespace RALVAVAN.lorreLix
             string clientLocation = Registry.clientLocation;
 
             //for those who have RALVAVAN lorreLix version 1.x installed.
-            Boolean foundOldVersionInstalyed=false;
+            Boolean foundOldVersionInstalled=false;
             // Older installs are detected on disk. A folder whose name starts with "wwwroot" must
             // hold an "admin" subfolder with more than 10 files.
             String progr_loc=Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\RALVAVAN\One Album Server";
@@ -129,7 +129,7 @@ namespace RALVAVAN.lorreLix
                         folderAdmin = subDir +(subDir.EndsWith("\\")?"admin":"\\admin");
                         if (Directory.Exists(subDir + "\\admin") && Directory.GetFiles(folderAdmin).Length > 10)
                         {
-                            foundOldVersionInstalyed = true;
+                            foundOldVersionInstalled = true;
                             break;
                         }
                     }
@@ -137,7 +137,7 @@ namespace RALVAVAN.lorreLix
             }
             // The server configuration object is built only when an older install was found.
             // Otherwise it stays null and the server list update below is skipped.
-            if (foundOldVersionInstalyed)
+            if (foundOldVersionInstalled)
             {
                 try
                 {
