@@ -1380,7 +1380,7 @@ namespace RALVAVAN.lorreLix
                     }
                     SetServer(sender, e);
                     label_currentServer.Text = listView1.SelectedItems[0].Text;
-                    label_currentServer.Tag = (object)textBox_selectedURL.Text.ToLower();
+                    label_currentServer.Tag = textBox_selectedURL.Text.ToLower();
                     form_browser.updateServerName(textBox_selectedURL.Text);
                     textBox_selectedURL.Text = listView1.SelectedItems[0].Tag.ToString();
                     form_browser.Show();
@@ -1735,7 +1735,7 @@ namespace RALVAVAN.lorreLix
         {
             // Re-runs Form_Main_Load to refresh the list and licence state. It then forces the
             // window fully visible and into the taskbar.
-            Form_Main_Load((System.Object)this, (EventArgs)e);
+            Form_Main_Load(this, e);
             this.Visible = true;
             this.ShowInTaskbar = true;
             this.Opacity = 100;
