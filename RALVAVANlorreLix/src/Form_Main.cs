@@ -1429,14 +1429,14 @@ namespace RALVAVAN.lorreLix
             {
                 if (UserSetting.UserSetting.servers.ContainsKey(listView1.SelectedItems[0].Tag.ToString().ToLower()))
                 {
-                    String label_ = e.Label.ToString();
+                    String nickname = e.Label;
                     // A blank nickname is refused and the old one is kept.
-                    if (label_ == "")
+                    if (nickname == "")
                     {
                         e.CancelEdit = true;
                         return;
                     }
-                    UserSetting.UserSetting.servers[listView1.SelectedItems[0].Tag.ToString().ToLower()] = label_;
+                    UserSetting.UserSetting.servers[listView1.SelectedItems[0].Tag.ToString().ToLower()] = nickname;
                     saveSettings();
                 }
             }
