@@ -216,8 +216,7 @@ namespace RALVAVAN.lorreLix
         private string toolFolder()
         {
             String progr_loc = Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles);
-            String filetosearch = progr_loc + @"\Ralvavan\One Album Server\Tools\";
-            return filetosearch;
+            return progr_loc + @"\Ralvavan\One Album Server\Tools\";
         }
 
 
