@@ -355,11 +355,11 @@ namespace RALVAVAN.lorreLix
             // ProcessName has no ".exe" extension, so matching is a plain substring search of this
             // list. A name counts when it appears anywhere in the list, including inside a longer
             // entry.
-            String excludeList = "Ralvavan File Sync.exe, ralvavan_browser2.exe, BelreTra.exe, " +
+            String ralvavanProcesses = "Ralvavan File Sync.exe, ralvavan_browser2.exe, BelreTra.exe, " +
                 "Ralvavan_Update_Check.exe thumbnails_spinOff.exe, FenneTro.exe, PSImport.exe, " +
                 "Ralvavan Folder Scanner_Local.exe, PSBGui.exe, PSBackup RALVAVAN.FlashMessage.exe, "+
             "LocalRalvavanAccounts.exe, RALVAVAN_QuickNote.exe, Portfolio.exe, Ralvavan lorreLix.exe, RegisterCassiniWebServices.exe";
-            if (excludeList.IndexOf(name) > -1) { return true; }
+            if (ralvavanProcesses.IndexOf(name) > -1) { return true; }
             return false;
         }
 
