@@ -19,7 +19,7 @@ namespace ElvaLio
         public static event NoteExitDelegate killNote;
 
         public delegate void DepositFilesDelegate(string [] urls);
-        public static event DepositFilesDelegate depositFilesDelegate;
+        public static event DepositFilesDelegate depositFilesEvent;
         
         public delegate void BrowserPopUpDelegate(bool refresh);
         public static event BrowserPopUpDelegate browserPopUp;
@@ -178,9 +178,9 @@ namespace ElvaLio
 
         public bool browserDepositFiles(string [] urls)
         {
-            if (depositFilesDelegate != null)
+            if (depositFilesEvent != null)
             {
-                depositFilesDelegate(urls);//fire
+                depositFilesEvent(urls);//fire
             }
             else
             {

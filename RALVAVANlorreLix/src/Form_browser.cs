@@ -91,7 +91,7 @@ namespace RalvavanBrowser
             CreateHandle();
             lorreLixRemotable.browserPopUp += new lorreLixRemotable.BrowserPopUpDelegate(browserPopUp);
             lorreLixRemotable.inquiryEvent += new lorreLixRemotable.BrowserInquiryDelegate(browserInquiry);
-            lorreLixRemotable.depositFilesDelegate += new lorreLixRemotable.DepositFilesDelegate(depositFiles);
+            lorreLixRemotable.depositFilesEvent += new lorreLixRemotable.DepositFilesDelegate(depositFiles);
             lorreLixRemotable.importReminderFromFileEvent += new lorreLixRemotable.importReminderFromFileDelegate(importReminderFromFile);
             lorreLixRemotable.accountSelected += new lorreLixRemotable.AccountsSelectedDelegate(accountSelected);
         }
