@@ -21,8 +21,7 @@ namespace ElvaLio
         public static void Server_Register()//Pump out the file sync TCP Port and register service for remoting under a number of URIs for functions
         {
             //open port and service
-            bool boolTemp = rmt.reg_RemotingPort(ElvaLio.lorreLixRemoting.FileSyncRemotingPort);
-            if (boolTemp == false)
+            if (rmt.reg_RemotingPort(ElvaLio.lorreLixRemoting.FileSyncRemotingPort) == false)
             {
                 System.Windows.Forms.MessageBox.Show("RALVAVAN issue: Failed to register .NET remoting for Account List. #0903241913");
                 return;

@@ -40,8 +40,7 @@ namespace ElvaLio
         public static void Server_Register()//Pump out the lorrelix TCP Port and register service for remoting under a number of URIs for functions
         {
             //open port and service
-            bool boolTemp = rmt.reg_RemotingPort(ElvaLio.lorreLixRemoting.lorreLixRemotingPort);
-            if (boolTemp == false)
+            if (rmt.reg_RemotingPort(ElvaLio.lorreLixRemoting.lorreLixRemotingPort) == false)
             {
                 System.Windows.Forms.MessageBox.Show("RALVAVAN issue: Failed to register .NET remoting for Account List. #0903241913");
                 return;
