@@ -151,8 +151,7 @@ namespace ElvaLio
             }
             
             //Retrive portnumber within a given key 
-            string port = Ralvavan.Config.Registry2.GetValue(RegKey, portLocationKeyName);
-            return port;
+            return Ralvavan.Config.Registry2.GetValue(RegKey, portLocationKeyName);
 
         }
 
