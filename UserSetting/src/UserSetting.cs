@@ -157,9 +157,9 @@ namespace UserSetting
 					{
 						try
 						{
-							if (xmlServer.Attributes[ServerName_Attribute].Value.ToString() != "" &&
-								xmlServer.Attributes[ServerURL_Attribute].Value.ToString() != "" &&
-								xmlServer.Attributes[ServerURL_Attribute].Value.ToString().ToLower().StartsWith("http://") &&
+							if (xmlServer.Attributes[ServerName_Attribute].Value != "" &&
+								xmlServer.Attributes[ServerURL_Attribute].Value != "" &&
+								xmlServer.Attributes[ServerURL_Attribute].Value.ToLower().StartsWith("http://") &&
 								!servers.ContainsKey(xmlServer.Attributes[ServerURL_Attribute].Value.ToLower()))
 							{
 								servers.Add(xmlServer.Attributes[ServerURL_Attribute].Value.ToLower(), xmlServer.Attributes[ServerName_Attribute].Value);
