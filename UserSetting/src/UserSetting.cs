@@ -131,18 +131,18 @@ namespace UserSetting
             settingDocument.XmlResolver = null;
             settingDocument.Load(configPath);
             // SelectSingleNode("ServerList") matches only a root element with that name.
-            XmlNode xmlServeList = settingDocument.SelectSingleNode("ServerList");
-            if (xmlServeList != null)
+            XmlNode xmlServerListNode = settingDocument.SelectSingleNode("ServerList");
+            if (xmlServerListNode != null)
             {
-                if (xmlServeList.Attributes["autoPopupServerList"] != null)
-                    autoPopupServerList = xmlServeList.Attributes["autoPopupServerList"].Value;
+                if (xmlServerListNode.Attributes["autoPopupServerList"] != null)
+                    autoPopupServerList = xmlServerListNode.Attributes["autoPopupServerList"].Value;
                 // These attributes are read without a null check, so a file lacking them throws
                 // out of this method.
-                CurrentServerName = xmlServeList.Attributes["CurrentServerName"].Value;
-                CurrentServerURL = xmlServeList.Attributes["CurrentServerURL"].Value;
+                CurrentServerName = xmlServerListNode.Attributes["CurrentServerName"].Value;
+                CurrentServerURL = xmlServerListNode.Attributes["CurrentServerURL"].Value;
                 //CurrentServer SQLType
-                if (xmlServeList.Attributes["CurrentServerSQLType_Attribte"] != null)
-                    CurrentServerSQLType = Names.stringToSqlTypes(xmlServeList.Attributes["CurrentServerSQLType_Attribte"].Value);
+                if (xmlServerListNode.Attributes["CurrentServerSQLType_Attribte"] != null)
+                    CurrentServerSQLType = Names.stringToSqlTypes(xmlServerListNode.Attributes["CurrentServerSQLType_Attribte"].Value);
                 else
                     CurrentServerSQLType = sqlTypes.ORACLE;
                 //Load Server List
