@@ -119,9 +119,9 @@ namespace Ralvavan.SQL
                             return list;
                         }
 
-                        foreach (Ralvavan.WebServices.RalvavanTypes.webList list1 in mato.info)
+                        foreach (Ralvavan.WebServices.RalvavanTypes.webList entry in mato.info)
                         {
-                            sqlTypes stype = stringToSqlTypes(list1.engine);
+                            sqlTypes stype = stringToSqlTypes(entry.engine);
                             if (!list.Contains(stype))
                                 list.Add(stype);
                             else
@@ -156,11 +156,11 @@ namespace Ralvavan.SQL
                 if (mato!=null)
                     if (mato.info.Length > 0)
                 {
-                    foreach (Ralvavan.WebServices.RalvavanTypes.webList list1 in mato.info)
+                    foreach (Ralvavan.WebServices.RalvavanTypes.webList entry in mato.info)
                     {
-                        if (list1.engine.ToLower() == sqlTypesToString(type_).ToLower())
+                        if (entry.engine.ToLower() == sqlTypesToString(type_).ToLower())
                         {
-                            return list1.prefix;
+                            return entry.prefix;
                         }
                     }
 
@@ -194,15 +194,15 @@ namespace Ralvavan.SQL
             if (mato.info.Length < 1)
                 return;
 
-            foreach (Ralvavan.WebServices.RalvavanTypes.webList list1 in mato.info)
+            foreach (Ralvavan.WebServices.RalvavanTypes.webList entry in mato.info)
             {
-                switch (list1.engine.ToLower())
+                switch (entry.engine.ToLower())
                 {
                     case "sql2000":
-                        sql2000_Cstring = list1.connection;
+                        sql2000_Cstring = entry.connection;
                         break;
                     case "sql2005":
-                        sql2005_Cstring = list1.connection;
+                        sql2005_Cstring = entry.connection;
                         break;
                 }
               
@@ -300,11 +300,11 @@ namespace Ralvavan.SQL
             if (mato.info.Length<1)
                 return "";
 
-            foreach (Ralvavan.WebServices.RalvavanTypes.webList list1 in mato.info)
+            foreach (Ralvavan.WebServices.RalvavanTypes.webList entry in mato.info)
             {
-                if (list1.engine.ToLower() == Names.sqlTypesToString(type_).ToLower())
+                if (entry.engine.ToLower() == Names.sqlTypesToString(type_).ToLower())
                 {
-                    return list1.connection;
+                    return entry.connection;
                 }
 
             }
