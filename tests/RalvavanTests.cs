@@ -64,10 +64,10 @@ public class RalvavanTests
         Assert.Equal(new List<sqlTypes> { sqlTypes.sql2000, sqlTypes.sql2005 }, Names.InstalledList);
         Assert.Equal("pcsec", Names.getDatabasePrefix(sqlTypes.sql2005));
         Assert.Equal("", Names.getDatabasePrefix(sqlTypes.vistaDB));
-        Assert.Equal(Listing.Sql2005, ConnectionString.getSring(sqlTypes.sql2005));
-        Assert.Equal(Listing.Sql2000.Replace("database=PCSECRETARY", "database=pcsec7"), ConnectionString.getSring(sqlTypes.sql2000, "pcsec7"));
-        Assert.Equal(Listing.Sql2005.Replace("Catalog=PCSECRETARY", "catalog=pcsec7"), ConnectionString.getSring(sqlTypes.sql2005, "pcsec7"));
-        Assert.Equal("", ConnectionString.getSring(sqlTypes.vistaDB, "pcsec7"));
+        Assert.Equal(Listing.Sql2005, ConnectionString.getString(sqlTypes.sql2005));
+        Assert.Equal(Listing.Sql2000.Replace("database=PCSECRETARY", "database=pcsec7"), ConnectionString.getString(sqlTypes.sql2000, "pcsec7"));
+        Assert.Equal(Listing.Sql2005.Replace("Catalog=PCSECRETARY", "catalog=pcsec7"), ConnectionString.getString(sqlTypes.sql2005, "pcsec7"));
+        Assert.Equal("", ConnectionString.getString(sqlTypes.vistaDB, "pcsec7"));
     }
 
     [Fact]

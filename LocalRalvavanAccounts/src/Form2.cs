@@ -406,7 +406,7 @@ namespace LocalRalvavanAccounts
             {
                 if (sqltype != sqlTypes.None)
                 {
-                    tempstr = ConnectionString.getSring(sqltype);
+                    tempstr = ConnectionString.getString(sqltype);
                 }
                 else
                 {
@@ -601,7 +601,7 @@ namespace LocalRalvavanAccounts
             string tempstr = "";
             if (sqltype != sqlTypes.None)
             {
-                 tempstr = ConnectionString.getSring(sqltype);
+                 tempstr = ConnectionString.getString(sqltype);
             }
             else
             {

@@ -219,9 +219,9 @@ namespace Ralvavan.SQL
         /// "server=x;database=new;". The key is always rewritten in lower case. String.Replace
         /// changes every copy of that substring. Other types give "".
         /// </summary>
-        public static string getSring(sqlTypes stype,string databaseName)
+        public static string getString(sqlTypes stype,string databaseName)
         {
-            string cs = getSring(stype);
+            string cs = getString(stype);
 
             if (cs == null || cs == "")
                 return "";
@@ -285,7 +285,7 @@ namespace Ralvavan.SQL
             }
         }
         /// <summary>
-        /// Created once, when the class is first used. The constructor and both getSring overloads
+        /// Created once, when the class is first used. The constructor and both getString overloads
         /// read from this one instance.
         /// </summary>
         public static Ralvavan.WebServices.RalvavanTypes mato = new Ralvavan.WebServices.RalvavanTypes();
@@ -294,7 +294,7 @@ namespace Ralvavan.SQL
         /// Returns the connection of the first entry matching the type, ignoring case. Returns ""
         /// if none match.
         /// </summary>
-        public static string getSring(sqlTypes type_)
+        public static string getString(sqlTypes type_)
         {
 
             if (mato.info.Length<1)
@@ -367,7 +367,7 @@ class Ralvavan_SqlConnectionString
         /// <summary>
         /// sql2005 returns null. Any type outside the listed cases gets the sql2000 string.
         /// </summary>
-        public string getSring()
+        public string getString()
         {
             string connectionString_ = null;
 
