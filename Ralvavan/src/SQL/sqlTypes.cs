@@ -20,13 +20,13 @@ namespace Ralvavan.SQL
 
         MSSQL2000 = sql2000,
 
-        MSSQL2005 = 2,
+        MSSQL2005 = sql2005,
 
         BuiltIn = sql2000,
 
         sql2005,
 
-        VistaDB = 3,
+        VistaDB = vistaDB,
 
         Local = sql2005,
 
