@@ -19,13 +19,13 @@ namespace Ralvavan.Security.Server
 
         public void GenerateKeyPair()
         {
-            BigInteger d = BigInteger.genPseudoPrime(bitSize, 10, new CryptoRandom());
-            BigInteger e;
+            BigInteger p = BigInteger.genPseudoPrime(bitSize, 10, new CryptoRandom());
+            BigInteger q;
             do
-                e = BigInteger.genPseudoPrime(bitSize, 10, new CryptoRandom());
-            while (d == e);
-            BigInteger n = d * e;
-            BigInteger ton = (d - new BigInteger(1)) * (e - new BigInteger(1));
+                q = BigInteger.genPseudoPrime(bitSize, 10, new CryptoRandom());
+            while (p == q);
+            BigInteger n = p * q;
+            BigInteger ton = (p - new BigInteger(1)) * (q - new BigInteger(1));
             BigInteger mE = ton.genCoPrime(bitSize, new CryptoRandom());
             BigInteger mD = mE.modInverse(ton);
             Console.WriteLine("modulus:" + n);
