@@ -45,8 +45,7 @@ namespace Ralvavan.Security.Server
         }
         public byte[] Encode(string message, string key)
         {
-            string strKey = key;
-            string[] keys = strKey.Split(' ');
+            string[] keys = key.Split(' ');
             if (keys.Length != 2)
             {
                 throw new Exception("invalid key");
@@ -60,14 +59,12 @@ namespace Ralvavan.Security.Server
             }
             BigInteger strCoded = new BigInteger(bdata);
             BigInteger bResult = strCoded.modPow(eK, eE);
-            byte[] strMessageToSend = bResult.getBytes();
 
-            return strMessageToSend;
+            return bResult.getBytes();
         }
         public string Decode(byte[] data, string key)
         {
-            string strKey = key;
-            string[] keys = strKey.Split(' ');
+            string[] keys = key.Split(' ');
             if (keys.Length != 2)
             {
                 throw new Exception("invalid key");
