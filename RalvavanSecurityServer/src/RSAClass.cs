@@ -50,15 +50,15 @@ namespace Ralvavan.Security.Server
             {
                 throw new Exception("invalid key");
             }
-            BigInteger eE = new BigInteger(keys[1], 10);
-            BigInteger eK = new BigInteger(keys[0], 10);
+            BigInteger modulus = new BigInteger(keys[1], 10);
+            BigInteger exponent = new BigInteger(keys[0], 10);
             byte[] bdata = Encoding.UTF8.GetBytes(message);
             if (bdata.Length > nMaxMessageSize)
             {
                 throw new Exception("message too long");
             }
             BigInteger strCoded = new BigInteger(bdata);
-            BigInteger bResult = strCoded.modPow(eK, eE);
+            BigInteger bResult = strCoded.modPow(exponent, modulus);
 
             return bResult.getBytes();
         }
@@ -69,10 +69,10 @@ namespace Ralvavan.Security.Server
             {
                 throw new Exception("invalid key");
             }
-            BigInteger nE = new BigInteger(keys[1],10);
-            BigInteger nK = new BigInteger(keys[0],10);
+            BigInteger modulus = new BigInteger(keys[1],10);
+            BigInteger exponent = new BigInteger(keys[0],10);
             BigInteger messageCoded  =new BigInteger(data);
-            BigInteger messageDecoded = messageCoded.modPow(nK, nE);
+            BigInteger messageDecoded = messageCoded.modPow(exponent, modulus);
             return Encoding.UTF8.GetString(messageDecoded.getBytes());
         }
 
