@@ -57,8 +57,8 @@ namespace Ralvavan.Security.Server
             {
                 throw new Exception("message too long");
             }
-            BigInteger strCoded = new BigInteger(bdata);
-            BigInteger bResult = strCoded.modPow(exponent, modulus);
+            BigInteger messagePlain = new BigInteger(bdata);
+            BigInteger bResult = messagePlain.modPow(exponent, modulus);
 
             return bResult.getBytes();
         }
