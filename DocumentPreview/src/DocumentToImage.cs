@@ -306,7 +306,7 @@ namespace DocumentPreview
             // Convert later looks for.
             OutputPath = (OutputPath as string).Substring(0, (OutputPath as string).Length - 4) + ".htm";
 
-            object WorkBookFile = System.Type.Missing;
+            object oMissing = System.Type.Missing;
 
             // The browser is disposed when the method ends.
             WebBrowser browser = new WebBrowser();
@@ -319,13 +319,13 @@ namespace DocumentPreview
                 // The fifth argument is a format code and the trailing flags keep the workbook
                 // read only and hidden from the recent files list.
                 book = (Workbook)excel.Workbooks.Open(fileName,
-                                    0, true, 5, WorkBookFile, WorkBookFile, false,
-                                     XlPlatform.xlWindows, WorkBookFile, true,
+                                    0, true, 5, oMissing, oMissing, false,
+                                     XlPlatform.xlWindows, oMissing, true,
                                       false, 0, true, false, false);
 
                 book.SaveAs(OutputPath, XlFileFormat.xlHtml,
-                                       WorkBookFile, WorkBookFile, false, false, XlSaveAsAccessMode.xlNoChange,
-                                     WorkBookFile, WorkBookFile, WorkBookFile, WorkBookFile, WorkBookFile);
+                                       oMissing, oMissing, false, false, XlSaveAsAccessMode.xlNoChange,
+                                     oMissing, oMissing, oMissing, oMissing, oMissing);
 
                 if (File.Exists((string)OutputPath))
                 {
