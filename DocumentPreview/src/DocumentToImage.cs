@@ -167,7 +167,7 @@ namespace DocumentPreview
 			// ".htm" for Word files, so this leaves it unchanged.
 			object WordDestFileName = ResultFileName.Substring(0, ResultFileName.Length - 4) + ".htm";
 			object saveFormat = Microsoft.Office.Interop.Word.WdSaveFormat.wdFormatHTML; 
-			object FileFormat = MsoEncoding.msoEncodingUTF8;
+			object encoding = MsoEncoding.msoEncodingUTF8;
 
 
             try
@@ -187,7 +187,7 @@ namespace DocumentPreview
                 doc.SaveAs(ref WordDestFileName, ref saveFormat, ref oFalse,
                     ref oMissing, ref oTrue, ref oMissing, ref oFalse,
                     ref oTrue, ref oTrue, ref oMissing,
-                    ref oTrue, ref FileFormat, ref oMissing,
+                    ref oTrue, ref encoding, ref oMissing,
                     ref oTrue, ref oMissing, ref oMissing);
 
 				if (File.Exists ((string)WordDestFileName))
