@@ -268,7 +268,7 @@ namespace DocumentPreview
 				else
 				{
 					Width = System.Convert.ToInt32 (ResizeSetting.Width * widthDivHeight);
-					Height = System.Convert.ToInt32 (ResizeSetting.Height);
+					Height = ResizeSetting.Height;
 				}
 				
 				presentation.Slides[1].Export (OutputPath, "gif", Width, Height);
@@ -304,7 +304,7 @@ namespace DocumentPreview
             string OutputPath = GetFutureOutputFilePath(fileName);
             // Replaces the four-character ".htm" ending with the same text, keeping the path
             // Convert later looks for.
-            OutputPath = (OutputPath as string).Substring(0, (OutputPath as string).Length - 4) + ".htm";
+            OutputPath = OutputPath.Substring(0, OutputPath.Length - 4) + ".htm";
 
             object oMissing = System.Type.Missing;
 
@@ -318,7 +318,7 @@ namespace DocumentPreview
 
                 // The fifth argument is a format code and the trailing flags keep the workbook
                 // read only and hidden from the recent files list.
-                book = (Workbook)excel.Workbooks.Open(fileName,
+                book = excel.Workbooks.Open(fileName,
                                     0, true, 5, oMissing, oMissing, false,
                                      XlPlatform.xlWindows, oMissing, true,
                                       false, 0, true, false, false);
@@ -327,9 +327,9 @@ namespace DocumentPreview
                                        oMissing, oMissing, false, false, XlSaveAsAccessMode.xlNoChange,
                                      oMissing, oMissing, oMissing, oMissing, oMissing);
 
-                if (File.Exists((string)OutputPath))
+                if (File.Exists(OutputPath))
                 {
-                    return (string)OutputPath;
+                    return OutputPath;
                 }
                 else return "";
             }
@@ -481,7 +481,7 @@ namespace DocumentPreview
 					Graphics g = Graphics.FromImage(resizedImage);
 
 					g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.Bilinear;
-					g.DrawImage((Image)bitmap, 0, 0, destWidth, destHeight);
+					g.DrawImage(bitmap, 0, 0, destWidth, destHeight);
 					g.Dispose();
 					
 					// The GIF is written beside the source image with the same base name.
