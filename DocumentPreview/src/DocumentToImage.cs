@@ -424,7 +424,7 @@ namespace DocumentPreview
 			}
 		}
 		#region Threads
-        private static void saveClipbardData()
+        private static void saveClipboardData()
 		{
 			if (Clipboard.GetDataObject() != null)
 			{
