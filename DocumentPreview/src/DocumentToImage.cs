@@ -352,11 +352,11 @@ namespace DocumentPreview
 
                     // ReleaseComObject returns the remaining reference count, so the loop runs
                     // until the wrapper holds no references to Excel.
-                    int i = 0;
+                    int refCount = 0;
                     do
                     {
-                        i = System.Runtime.InteropServices.Marshal.ReleaseComObject(excel);
-                    } while (i > 0);
+                        refCount = System.Runtime.InteropServices.Marshal.ReleaseComObject(excel);
+                    } while (refCount > 0);
                 }
 
                 excel = null;
