@@ -71,7 +71,7 @@ namespace WebThumbnailLib
         /// before the cap is hit again.
         /// </summary>
         private int RefillThreadsThreshHold = 5;
-        private int currentIndex;
+        private int finishedRequests;
         private string outputPath;
         private ManualResetEvent stopThread;
         private ManualResetEvent threadStopped;
@@ -95,7 +95,7 @@ namespace WebThumbnailLib
         #region Constructors
         public WebThumbnailManager()
         {
-            currentIndex = 0;
+            finishedRequests = 0;
             // Default folder; the OutputDir setter can replace it, but WebThumbnailItem writes to
             // its own static destination.
             outputPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Ralvavan Saved Files\\webThumbnails";
@@ -176,7 +176,7 @@ namespace WebThumbnailLib
         {
             get
             {
-                return currentIndex;
+                return finishedRequests;
             }
         }
 
@@ -417,7 +417,7 @@ namespace WebThumbnailLib
                 int hashName = args.Url.ToLower().GetHashCode();
                 if (threadTable.Contains(hashName))
                     threadTable.Remove(hashName);
-                currentIndex++;
+                finishedRequests++;
 
                 if (requestEnded != null)
                 {
