@@ -314,12 +314,12 @@ namespace WebThumbnailLib
                     // office converter.
                     thread.SetApartmentState(ApartmentState.STA);
                     thread.Priority = ThreadPriority.Lowest;
-                    Thread_TimeLog t = new Thread_TimeLog();
-                    t.thread = thread;
-                    t.startTime = DateTime.Now;
+                    Thread_TimeLog entry = new Thread_TimeLog();
+                    entry.thread = thread;
+                    entry.startTime = DateTime.Now;
                     // The entry is added before Start so a thread that finishes right away finds
                     // its key when it removes it.
-                    threadTable.Add(url.ToLower().GetHashCode(), t);
+                    threadTable.Add(url.ToLower().GetHashCode(), entry);
                     thread.Start(url);
                     if (!thread_cleanupTimer.Enabled)
                     {
@@ -542,8 +542,8 @@ namespace WebThumbnailLib
                 IDictionaryEnumerator enumerator = threadTable.GetEnumerator();
                 while (enumerator.MoveNext())
                 {
-                    Thread_TimeLog thread = (Thread_TimeLog)enumerator.Value;
-                    result = result || thread.thread.IsAlive;
+                    Thread_TimeLog entry = (Thread_TimeLog)enumerator.Value;
+                    result = result || entry.thread.IsAlive;
                 }
             }
             return result;
