@@ -276,11 +276,11 @@ namespace WebThumbnailLib
                     webBrowser.Navigate(webAddress, false); 
                     // The timer only sets timeUp, so a page slower than 5 s is left to its own
                     // DocumentCompleted event.
-                    System.Timers.Timer timer2 = new System.Timers.Timer();
-                    timer2.AutoReset = false;
-                    timer2.Interval = 5000;
-                    timer2.Start();
-                    timer2.Elapsed += new ElapsedEventHandler(timer2_Elapsed);
+                    System.Timers.Timer timeoutTimer = new System.Timers.Timer();
+                    timeoutTimer.AutoReset = false;
+                    timeoutTimer.Interval = 5000;
+                    timeoutTimer.Start();
+                    timeoutTimer.Elapsed += new ElapsedEventHandler(timeoutTimer_Elapsed);
                     timeUp = false;
                     // Each pass waits up to 200 ms for the load and 200 ms for a stop before
                     // DoEvents lets the browser run.
@@ -308,7 +308,7 @@ namespace WebThumbnailLib
             }
       }
 
-        void timer2_Elapsed(object sender, ElapsedEventArgs e)
+        void timeoutTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             timeUp = true;
         }
