@@ -33,9 +33,8 @@ namespace vbWindowsUI
             b.Positions = new float[] { 0f, 1f };
             b.Factors = new float[2];
 
-            foreach (ToolBarButton item in Buttons)
+            foreach (ToolBarButton btn in Buttons)
             {
-                ToolBarButton btn = item;
                 Rectangle r = btn.Rectangle;
 
                 if (rClip.IntersectsWith(r))
