@@ -283,7 +283,6 @@ namespace vbWindowsUI
                 ContextMenu mnu = (ContextMenu)btn.DropDownMenu;
                 mnu.Show(this, new Point(btn.Rectangle.X, btn.Rectangle.Bottom));
 			}
-			btn = null;
 		}
 
 		public FlatToolbar()
