@@ -52,7 +52,7 @@ namespace vbWindowsUI
                     {
                         // Separator line sits at the button's horizontal middle: X 40 and width 9
                         // give a line at 44.
-                        int X = (int)Microsoft.VisualBasic.Conversion.Int(r.X + (r.Width - 1) / 2);
+                        int X = Microsoft.VisualBasic.Conversion.Int(r.X + (r.Width - 1) / 2);
                         checked
                         {
                             g.DrawLine(SystemPens.ControlDark, X, r.Y + 1, X, r.Bottom - 3);
@@ -170,7 +170,7 @@ namespace vbWindowsUI
                             else
                             {
                                 X = checked(r.X + (Width - Convert.ToInt32(sText.Width)) / 2);
-                                Y = checked(checked(r.Y + ImageSize.Height) + (r.Height - ImageSize.Height - Convert.ToInt32(sText.Height)) / 2 + 2);
+                                Y = checked(r.Y + ImageSize.Height + (r.Height - ImageSize.Height - Convert.ToInt32(sText.Height)) / 2 + 2);
                             }
                             if (btn.Enabled)
                             {
