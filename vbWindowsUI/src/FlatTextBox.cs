@@ -88,7 +88,7 @@ namespace vbWindowsUI
             if (ReadOnly || !Enabled)
             {
                 g.FillRectangle(SystemBrushes.Window, rc);
-                if (!(Text == string.Empty))
+                if (Text != string.Empty)
                 {
                     StringFormat sf = new StringFormat();
                     // Single-line auto-sized boxes centre the text vertically in the window

@@ -155,7 +155,7 @@ namespace vbWindowsUI
                         int Width = checked(r.Width - rDropDown.Width);
 
                         SizeF sText;
-                        if (!(btn.Text == string.Empty))
+                        if (btn.Text != string.Empty)
                         {
                             sText = g.MeasureString(btn.Text, Font);
                             int X;
