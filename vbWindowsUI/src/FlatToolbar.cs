@@ -41,8 +41,8 @@ namespace vbWindowsUI
                 {
                     // Factor 0.2 at both ends gives a flat background mix, 20% of the way from
                     // Control toward Window.
-                    b.Factors[0] = (float)(0.2);
-                    b.Factors[1] = (float)(0.2);
+                    b.Factors[0] = 0.2f;
+                    b.Factors[1] = 0.2f;
                     LinearGradientBrush lgb = new LinearGradientBrush(r, SystemColors.Control, SystemColors.Window, LinearGradientMode.Horizontal);
                     lgb.Blend = b;
                     g.FillRectangle(lgb, r);
@@ -94,13 +94,13 @@ namespace vbWindowsUI
                             // pressed button shows more highlight color.
                             if (mouseDown)
                             {
-                                b.Factors[0] = (float)(0.6);
-                                b.Factors[1] = (float)(0.6);
+                                b.Factors[0] = 0.6f;
+                                b.Factors[1] = 0.6f;
                             }
                             else
                             {
-                                b.Factors[0] = (float)(0.7);
-                                b.Factors[1] = (float)(0.7);
+                                b.Factors[0] = 0.7f;
+                                b.Factors[1] = 0.7f;
                             }
                             lgb = new LinearGradientBrush(r, SystemColors.Highlight, SystemColors.Window, LinearGradientMode.Horizontal);
                             lgb.Blend = b;
@@ -115,8 +115,8 @@ namespace vbWindowsUI
                             {
                                 if (mouseDown)
                                 {
-                                    b.Factors[0] = (float)(0.7);
-                                    b.Factors[1] = (float)(0.7);
+                                    b.Factors[0] = 0.7f;
+                                    b.Factors[1] = 0.7f;
                                     lgb = new LinearGradientBrush(rDropDown, SystemColors.Highlight, SystemColors.Window, LinearGradientMode.Horizontal);
                                     lgb.Blend = b;
                                     g.FillRectangle(lgb, rDropDown);
