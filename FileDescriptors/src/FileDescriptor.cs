@@ -62,11 +62,11 @@ namespace FileDescriptors
 			}
 
 			ulong result = 0;
-			byte* pTTwoBits = (byte*)&result;
+			byte* pSixtyFourBits = (byte*)&result;
 
 			for (int i = 0; i < sixtyfourBitBuffer.Length; ++i)
 			{
-				pTTwoBits[i] = sixtyfourBitBuffer[i];
+				pSixtyFourBits[i] = sixtyfourBitBuffer[i];
 			}
 
 			return result;
