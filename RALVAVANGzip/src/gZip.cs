@@ -40,7 +40,7 @@ namespace RALVAVAN.Gzip
                 return 0;
             }
 
-            int i = 0;
+            int expectedSize = 0;
 
             foreach (string file in files)
             {
@@ -56,7 +56,7 @@ namespace RALVAVAN.Gzip
                         hdr.filesize = (int)fsIn.Length;
                         // This is the expected archive size: two 32-byte headers plus the name and
                         // content bytes. For example, "a.txt" with 100 bytes adds 32+32+5+100=169.
-                        i = i + hdr.NameSize.Length + hdr.FileSize.Length + hdr.namesize + hdr.filesize;
+                        expectedSize = expectedSize + hdr.NameSize.Length + hdr.FileSize.Length + hdr.namesize + hdr.filesize;
                     }
                 }
                 catch
@@ -73,7 +73,7 @@ namespace RALVAVAN.Gzip
                 }
             }
 
-            int f = 0;
+            int writtenSize = 0;
             string gzFilePath = gZipFilePath;
 
 
@@ -102,7 +102,7 @@ namespace RALVAVAN.Gzip
                             hdr.filesize = (int)fsIn.Length;
                             enc.GetBytes(hdr.filesize.ToString()).CopyTo(hdr.FileSize, 0);
                             fsOut.Write(hdr.FileSize, 0, hdr.FileSize.Length);
-                            f = f + hdr.NameSize.Length + namedata.Length + hdr.FileSize.Length;
+                            writtenSize = writtenSize + hdr.NameSize.Length + namedata.Length + hdr.FileSize.Length;
                             int len = 0;
                             // Copying stops at the first read that returns less than a full
                             // buffer. A read of 0 writes nothing.
@@ -110,7 +110,7 @@ namespace RALVAVAN.Gzip
                             {
                                 len = fsIn.Read(buffer, 0, buffer.Length);
                                 fsOut.Write(buffer, 0, len);
-                                f += len;
+                                writtenSize += len;
                             }
                             while (buffer.Length == len);
                         }
@@ -166,9 +166,9 @@ namespace RALVAVAN.Gzip
                 fsOut = null;
             }
 
-            if (f == i)
+            if (writtenSize == expectedSize)
             {
-                return f;
+                return writtenSize;
             }
             else
             {
