@@ -74,10 +74,9 @@ namespace RALVAVAN.Gzip
             }
 
             int writtenSize = 0;
-            string gzFilePath = gZipFilePath;
 
 
-            fsOut = new FileStream(gzFilePath, FileMode.Create, FileAccess.Write, FileShare.Read);
+            fsOut = new FileStream(gZipFilePath, FileMode.Create, FileAccess.Write, FileShare.Read);
             try
             {
                 foreach (string file in files)
