@@ -46,7 +46,6 @@ namespace RALVAVAN.Gzip
             {
                 try
                 {
-                    UTF8Encoding enc = new System.Text.UTF8Encoding();
                     if (Path.IsPathRooted(file) && File.Exists(file))
                     {
                         fsIn = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read);
