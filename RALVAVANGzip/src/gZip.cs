@@ -229,7 +229,7 @@ namespace RALVAVAN.Gzip
                     fsIn.Read(filenamedata, 0, hdr.namesize);
                     IndexInStream += hdr.namesize;
                     String filename = enc.GetString(filenamedata);
-                    if (checkExecutalbe(filename))
+                    if (checkExecutable(filename))
                     {
                         string ext = Path.GetExtension(filename);
                         ExecutableTotalNumber++;
@@ -247,18 +247,18 @@ namespace RALVAVAN.Gzip
                     int remaining = hdr.filesize;
 
                     // Check if filename already exist ??
-                    string fileanmeToCreate = destinationFolderPath + @"\" + filename;
+                    string fileNameToCreate = destinationFolderPath + @"\" + filename;
                     // The entry name must be a bare file name, and its full path must stay inside
                     // the destination folder. Any other name aborts the whole import with an
                     // IOException, whose message becomes the return value.
                     string destinationRoot = Path.GetFullPath(destinationFolderPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                     if (filename != Path.GetFileName(filename) ||
-                        !Path.GetFullPath(fileanmeToCreate).StartsWith(destinationRoot, StringComparison.OrdinalIgnoreCase))
+                        !Path.GetFullPath(fileNameToCreate).StartsWith(destinationRoot, StringComparison.OrdinalIgnoreCase))
                     {
                         throw new IOException("Invalid file name in archive: " + filename);
                     }
                     int Iteration = 0;
-                    string uniqueFileName = fileanmeToCreate;
+                    string uniqueFileName = fileNameToCreate;
                     // Taken names get a counter before the extension, so "a.txt" becomes
                     // "a(1).txt", then "a(2).txt". Each try is rebuilt from the original name, so
                     // suffixes never stack up as "a(1)(2).txt".
@@ -266,7 +266,7 @@ namespace RALVAVAN.Gzip
                     {
                         Iteration += 1;
                         uniqueFileName = Path.GetDirectoryName(uniqueFileName) + @"\" +
-                        Path.GetFileNameWithoutExtension(fileanmeToCreate) + "(" + Iteration.ToString() + ")" + Path.GetExtension(fileanmeToCreate);
+                        Path.GetFileNameWithoutExtension(fileNameToCreate) + "(" + Iteration.ToString() + ")" + Path.GetExtension(fileNameToCreate);
                     }
 
                     // FileMode.Create is used with a name already found to be unused. The stream
@@ -344,7 +344,7 @@ namespace RALVAVAN.Gzip
             return null;
         }
 
-        private bool checkExecutalbe(string fileName)
+        private bool checkExecutable(string fileName)
         {
             // Lower-casing makes the comparison ignore case, so ".EXE" also counts. A name with no
             // extension gives an empty string and returns false.
