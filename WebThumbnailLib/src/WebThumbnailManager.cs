@@ -70,7 +70,7 @@ namespace WebThumbnailLib
         /// The backlog refill stops once the table holds more than this many entries, leaving room
         /// before the cap is hit again.
         /// </summary>
-        private int RefillThreadsThreshHold = 5;
+        private int RefillThreadsThreshold = 5;
         private int finishedRequests;
         private string outputPath;
         private ManualResetEvent stopThread;
@@ -506,7 +506,7 @@ namespace WebThumbnailLib
 
         /// <summary>
         /// Drains the backlog from its end, through Add, until the table holds more than
-        /// RefillThreadsThreshHold entries.
+        /// RefillThreadsThreshold entries.
         /// </summary>
         private void refillThreadsFromBackLog()
         {
@@ -518,7 +518,7 @@ namespace WebThumbnailLib
                     {
                         while (urlbackLogTable.Count > 0)
                         {
-                            if (threadTable.Count > RefillThreadsThreshHold)
+                            if (threadTable.Count > RefillThreadsThreshold)
                             {
                                 thread_cleanupTimer.Start();
                                 break;
