@@ -427,7 +427,7 @@ namespace BelreTra {
 		public static int pageLoadTries = 0; 
 		public void ScreenCapture() {
 			ScreenCap.Capture cap = new ScreenCap.Capture();
-			cap.AppForm = (Form)this;
+			cap.AppForm = this;
 			cap.DoCapture();
 
 			if (cap.CapImage != null) {

@@ -39,7 +39,7 @@ namespace BelreTra
 				if (mutex.WaitOne(1000, false)) {
 					MessageBox.Show("Please launch RALVAVAN then try again.");
 				} else {
-					ElvaLio.lorreLixInterface obj = (ElvaLio.lorreLixInterface)ElvaLio.lorreLixRemotable.Client_loadNotePage();
+					ElvaLio.lorreLixInterface obj = ElvaLio.lorreLixRemotable.Client_loadNotePage();
 					if (obj == null) {
 						MessageBox.Show("Failed to send note to Ralvavan Notebook Application. Issue#BelreTra 0801231213a");
 					} else {
