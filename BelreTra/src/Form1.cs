@@ -94,33 +94,33 @@ namespace BelreTra {
 		void Form1_Activated(object sender, EventArgs e) {
 			this.TopMost=false;
 
-			bool nvp = false;
-			bool sln = false;
-			string sl = "";
+			bool noPage = false;
+			bool noServer = false;
+			string serverUrl = "";
 			if (this.webBrowser1.Url != null) {
 				if (this.webBrowser1.Url.ToString() == "") {
-					nvp = true;
+					noPage = true;
 				}
 			} else {
-				nvp = true;
+				noPage = true;
 			}
-			if (nvp) {
-				sl = Ralvavan.Config.Registry2.serverLocation;
-				if (string.IsNullOrEmpty(sl)) {
-					sln = true;
+			if (noPage) {
+				serverUrl = Ralvavan.Config.Registry2.serverLocation;
+				if (string.IsNullOrEmpty(serverUrl)) {
+					noServer = true;
 				}
 			}
 
-			if (nvp && !sln == false) {
+			if (noPage && !noServer == false) {
 				if (!isFirstLoad) {
 					MessageBox.Show("Cannot load RALVAVAN Notebook properly because RALVAVAN server is not selected. Please select a server first then try again.");
 				}
-			} else if (nvp && !sln) {
-				if (!(sl.Trim().EndsWith("/"))) {
-					sl += "/";
+			} else if (noPage && !noServer) {
+				if (!(serverUrl.Trim().EndsWith("/"))) {
+					serverUrl += "/";
 				}
-				sl+="notes.aspx";
-				webBrowser1.Navigate(new Uri(sl));
+				serverUrl+="notes.aspx";
+				webBrowser1.Navigate(new Uri(serverUrl));
 			}
 			if (RefreshFlg) {
 				RefreshWeb();
