@@ -199,10 +199,10 @@ namespace BelreTra {
 		public void promptSave() {
             try
             {
-                HtmlWindowCollection col1 = this.webBrowser1.Document.Window.Frames;
+                HtmlWindowCollection col = this.webBrowser1.Document.Window.Frames;
                 HtmlWindow editorNoteFrame = null;
-                if (col1 != null)
-                    editorNoteFrame = col1["NoteEditorFrame"];
+                if (col != null)
+                    editorNoteFrame = col["NoteEditorFrame"];
                 editorNoteFrame.Document.InvokeScript("promptSave");
             }
             catch { 
@@ -467,9 +467,9 @@ namespace BelreTra {
 			string noteLocation = readNoteLocation();
 			FileInfo fi = new FileInfo(noteLocation + fileName);
 			if (fi.Exists && fi.FullName.StartsWith(Path.GetFullPath(noteLocation))) {
-				StreamReader OUTfile = new StreamReader(fi.FullName, Encoding.UTF8);
-				html = OUTfile.ReadToEnd();
-				OUTfile.Close();
+				StreamReader infile = new StreamReader(fi.FullName, Encoding.UTF8);
+				html = infile.ReadToEnd();
+				infile.Close();
 			}
 			return html;
 		}
