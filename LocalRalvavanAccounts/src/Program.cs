@@ -17,11 +17,11 @@ namespace LocalRalvavanAccounts
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             
-            const string appguid1 = "f29db482-ff70-4982-917c-95984ac81416";
+            const string appguid = "f29db482-ff70-4982-917c-95984ac81416";
            
    
          
-            bool off;
+            bool createdNew;
             
             string databaseType = "none";
             int i;
@@ -75,9 +75,9 @@ namespace LocalRalvavanAccounts
             }
 
 
-            // A named mutex keyed by appguid1 is shared across processes and taken at creation if
+            // A named mutex keyed by appguid is shared across processes and taken at creation if
             // it is free.
-            System.Threading.Mutex m4 = new System.Threading.Mutex(true, appguid1, out off);
+            System.Threading.Mutex mutex = new System.Threading.Mutex(true, appguid, out createdNew);
 
             // Any exception escaping Run is swallowed, so the process ends with no message.
             try
@@ -85,7 +85,7 @@ namespace LocalRalvavanAccounts
                 // A mutex owned from creation passes at once. If another copy keeps it for over a
                 // second, the other processes with this name are killed and the form is shown
                 // anyway.
-                if (m4.WaitOne(1000, false))
+                if (mutex.WaitOne(1000, false))
                 {
                     Application.Run(new Form2(Names.stringToSqlTypes(databaseType)));
                 }
@@ -103,7 +103,7 @@ namespace LocalRalvavanAccounts
             }
             catch { }
             // Keeps the mutex, and so the single-instance claim, alive until the form has closed.
-            GC.KeepAlive(m4);
+            GC.KeepAlive(mutex);
         }
     }
 }
