@@ -358,18 +358,18 @@ namespace LocalRalvavanAccounts
 
         void button_ManageAccounts_Click(object sender, EventArgs e)
         {
-            string pf1, pf2, qf1;
-            pf1 = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            string programFiles, fenneTroPath, fullPath;
+            programFiles = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
            
-            pf2 = @"\Ralvavan\One Album Server\Tools\Manage Users\FenneTro.exe";
+            fenneTroPath = @"\Ralvavan\One Album Server\Tools\Manage Users\FenneTro.exe";
            
 
-            qf1 = pf1 + pf2;
+            fullPath = programFiles + fenneTroPath;
           
 
             // The path is empty when neither the Program Files nor the Program Files (x86) copy
             // exists, and then nothing is started. A start failure is ignored without a message.
-            string path = get_program_location(qf1);
+            string path = get_program_location(fullPath);
             if (!string.IsNullOrEmpty(path))
             {
                 try
