@@ -396,7 +396,7 @@ namespace LocalRalvavanAccounts
 
 
 
-            string tempstr = null;
+            string connectionString = null;
             bool all_set = true;
 
             ArrayList retlst = new ArrayList();
@@ -406,7 +406,7 @@ namespace LocalRalvavanAccounts
             {
                 if (sqltype != sqlTypes.None)
                 {
-                    tempstr = ConnectionString.getString(sqltype);
+                    connectionString = ConnectionString.getString(sqltype);
                 }
                 else
                 {
@@ -424,7 +424,7 @@ namespace LocalRalvavanAccounts
 
             if (sqltype == sqlTypes.MSSQL2000 || sqltype == sqlTypes.MSSQL2005)
             {
-                using (SqlConnection cn = new SqlConnection(tempstr))
+                using (SqlConnection cn = new SqlConnection(connectionString))
                 {
                     if (cn == null) return null;
 
@@ -506,7 +506,7 @@ namespace LocalRalvavanAccounts
             } //  SQL Server Check
             else if (sqltype == sqlTypes.VistaDB)
             {
-                using (VistaDB.Provider.VistaDBConnection cn = new VistaDB.Provider.VistaDBConnection(tempstr))
+                using (VistaDB.Provider.VistaDBConnection cn = new VistaDB.Provider.VistaDBConnection(connectionString))
                 {
                     if (cn == null) return null;
 
@@ -598,10 +598,10 @@ namespace LocalRalvavanAccounts
             ArrayList retlst = new ArrayList();
             bool all_set = true;
 
-            string tempstr = "";
+            string connectionString = "";
             if (sqltype != sqlTypes.None)
             {
-                 tempstr = ConnectionString.getString(sqltype);
+                 connectionString = ConnectionString.getString(sqltype);
             }
             else
             {
@@ -610,7 +610,7 @@ namespace LocalRalvavanAccounts
 
             if (sqltype == sqlTypes.MSSQL2000 || sqltype == sqlTypes.MSSQL2005)
             {
-                using (SqlConnection cn = new SqlConnection(tempstr))
+                using (SqlConnection cn = new SqlConnection(connectionString))
                 {
                     if (cn == null) return null;
 
@@ -672,7 +672,7 @@ namespace LocalRalvavanAccounts
             }
             else if (sqltype == sqlTypes.VistaDB)
             {
-                using (VistaDB.Provider.VistaDBConnection cn = new VistaDB.Provider.VistaDBConnection(tempstr))
+                using (VistaDB.Provider.VistaDBConnection cn = new VistaDB.Provider.VistaDBConnection(connectionString))
                 {
                     if (cn == null) return null;
 
