@@ -453,16 +453,16 @@ namespace LocalRalvavanAccounts
 
 
                         scmd.CommandText = sqlcommand;
-                        using (SqlDataReader SD1 = scmd.ExecuteReader())
+                        using (SqlDataReader reader = scmd.ExecuteReader())
                         {
                             try
                             {
-                                while (SD1.Read())
+                                while (reader.Read())
                                 {
 
                                     string cur = "";
 
-                                    cur = ((SD1["Email"]).ToString()) + " (ID" + ((SD1["UserID"]).ToString()) + ": " + ((SD1["FirstName"]).ToString()) + " " + ((SD1["LastName"]).ToString()) + ")";
+                                    cur = ((reader["Email"]).ToString()) + " (ID" + ((reader["UserID"]).ToString()) + ": " + ((reader["FirstName"]).ToString()) + " " + ((reader["LastName"]).ToString()) + ")";
 
 
                                     retlst.Add(cur);
@@ -534,18 +534,18 @@ namespace LocalRalvavanAccounts
 
                         scmd.CommandText = sqlcommand;
 
-                        using (VistaDB.Provider.VistaDBDataReader SD1 = scmd.ExecuteReader())
+                        using (VistaDB.Provider.VistaDBDataReader reader = scmd.ExecuteReader())
                         {
                             try
                             {
-                                while (SD1.Read())
+                                while (reader.Read())
                                 {
 
                                     string cur = "";
 
                                     // This must keep the SQL Server format above, since the click
                                     // handler cuts the text at the first "(".
-                                    cur = ((SD1["Email"]).ToString()) + " (ID" + ((SD1["UserID"]).ToString()) + ": " + ((SD1["FirstName"]).ToString()) + " " + ((SD1["LastName"]).ToString()) + ")";
+                                    cur = ((reader["Email"]).ToString()) + " (ID" + ((reader["UserID"]).ToString()) + ": " + ((reader["FirstName"]).ToString()) + " " + ((reader["LastName"]).ToString()) + ")";
 
 
                                     retlst.Add(cur);
@@ -637,13 +637,13 @@ namespace LocalRalvavanAccounts
 
                         scmd.CommandText = sqlcommand;
 
-                        using (SqlDataReader SD1 = scmd.ExecuteReader())
+                        using (SqlDataReader reader = scmd.ExecuteReader())
                         {
                             try
                             {
-                                while (SD1.Read())
+                                while (reader.Read())
                                 {                                    
-                                    retlst.Add((SD1["UserID"]).ToString());                                                                      
+                                    retlst.Add((reader["UserID"]).ToString());                                                                      
                                 }
                             }
                             catch (Exception e12)
@@ -699,13 +699,13 @@ namespace LocalRalvavanAccounts
                         scmd.CommandText = sqlcommand;
 
 
-                        using (VistaDB.Provider.VistaDBDataReader SD1 = scmd.ExecuteReader())
+                        using (VistaDB.Provider.VistaDBDataReader reader = scmd.ExecuteReader())
                         {
                             try
                             {
-                                while (SD1.Read())
+                                while (reader.Read())
                                 {
-                                    retlst.Add((SD1["UserID"]).ToString());
+                                    retlst.Add((reader["UserID"]).ToString());
                                 }
                             }
                             catch (Exception e12)
