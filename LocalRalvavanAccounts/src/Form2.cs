@@ -288,8 +288,7 @@ namespace LocalRalvavanAccounts
                   // Items are shown sorted by text in descending order, not in query order.
                   listView1.Sorting = System.Windows.Forms.SortOrder.Descending;
 
-                  ArrayList accountNames = new ArrayList();
-                  accountNames = getAccountNames();
+                  ArrayList accountNames = getAccountNames();
 
                   listView1.View = System.Windows.Forms.View.Details;
 
