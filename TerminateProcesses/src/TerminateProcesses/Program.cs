@@ -9,7 +9,7 @@ namespace TerminateProcesses
 {
     class Program
     {
-        public static ArrayList ARRAY = new ArrayList();
+        public static ArrayList foundFolders = new ArrayList();
         private static bool stop=false; //to by-pass all
         private static bool install = true;
         [STAThread]
@@ -287,10 +287,10 @@ namespace TerminateProcesses
             if (!install) return;
             string programFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\RALVAVAN";
             if (!Directory.Exists(programFolder)) return;
-            if (ARRAY == null) return;
+            if (foundFolders == null) return;
             // The list is rebuilt from the program folder, so entries from an earlier scan must be
             // cleared.
-            ARRAY.RemoveRange(0, ARRAY.Count);
+            foundFolders.RemoveRange(0, foundFolders.Count);
             getFolders(programFolder);
             // The prompt is shown whenever the program folder exists, even with no subfolders
             // found.
@@ -300,10 +300,10 @@ namespace TerminateProcesses
                 MessageBox.Show("Warning****\nThe presense of old RALVAVAN application files may result in improper installation!!!");
                 return;
             }
-            if (ARRAY == null) return;
+            if (foundFolders == null) return;
             // Deepest folders first, so each folder is emptied before its parent is deleted.
-            ARRAY.Reverse();
-            foreach (string current in ARRAY)
+            foundFolders.Reverse();
+            foreach (string current in foundFolders)
             {
                 // Folders whose path contains "\prep" are left in place.
                 if (Directory.Exists(current) && current.ToLower().IndexOf("\\prep") <= -1)
@@ -327,7 +327,7 @@ namespace TerminateProcesses
                         }
                         try
                         {
-                            // ARRAY is reversed above, so a parent's subfolders are already gone.
+                            // foundFolders is reversed above, so a parent's subfolders are already gone.
                             Directory.Delete(current);
                         }
                         catch
@@ -399,16 +399,16 @@ namespace TerminateProcesses
         {
             //scan thei folder
             string programFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\Microsoft SQL Server";
-            // ARRAY is shared with delete_OldRALVAVANFiles and filled by getFolders, so it is
+            // foundFolders is shared with delete_OldRALVAVANFiles and filled by getFolders, so it is
             // emptied first to drop folders left by an earlier scan.
-            ARRAY.RemoveRange(0, ARRAY.Count);
+            foundFolders.RemoveRange(0, foundFolders.Count);
             ArrayList mainFolders = new ArrayList();
             if (Directory.Exists(programFolder))
             {
                 getFolders(programFolder);
-                if (ARRAY != null)
+                if (foundFolders != null)
                 {
-                    foreach (string folder in ARRAY)
+                    foreach (string folder in foundFolders)
                     {
                         // The first tree matches on the last path segment, the second on a "\data"
                         // ending; both keep folders named exactly "data".
@@ -422,12 +422,12 @@ namespace TerminateProcesses
             programFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + " (x86)\\Microsoft SQL Server";
             if (Directory.Exists(programFolder))
             {
-                // ARRAY is not emptied here, so this pass also walks the folders from the first
+                // foundFolders is not emptied here, so this pass also walks the folders from the first
                 // scan, and a data folder found earlier can be added to mainFolders a second time.
                 getFolders(programFolder);
-                if (ARRAY != null)
+                if (foundFolders != null)
                 {
-                    foreach (string folder in ARRAY)
+                    foreach (string folder in foundFolders)
                     {
                         if (folder.ToLower().EndsWith("\\data"))
                         {
@@ -614,7 +614,7 @@ namespace TerminateProcesses
             }
         }
         /// <summary>
-        /// Adds every folder under parentFolder to ARRAY, depth first, each parent before its
+        /// Adds every folder under parentFolder to foundFolders, depth first, each parent before its
         /// children; parentFolder itself is not added. Deep trees recurse once per level.
         /// </summary>
         private void getFolders(string parentFolder)
@@ -629,7 +629,7 @@ namespace TerminateProcesses
                 return;
             foreach (string dir in dirs)
             {
-                ARRAY.Add(dir);
+                foundFolders.Add(dir);
                 getFolders(dir);
             }
         }
