@@ -443,7 +443,7 @@ namespace TerminateProcesses
                 if (Directory.Exists(startfolder))
                 {
                     string[] items = Directory.GetFiles(startfolder);
-                    ArrayList info = new ArrayList();
+                    ArrayList pcsecFiles = new ArrayList();
                     ArrayList confirmedKeepFile = new ArrayList();
                     bool pcsecISfound = false;
                     if (items != null)
@@ -453,7 +453,7 @@ namespace TerminateProcesses
                             if (Path.GetFileName(item).ToLower().StartsWith("pcsec"))
                             {//find all pcsec files
                                 pcsecISfound = true;
-                                info.Add(item);
+                                pcsecFiles.Add(item);
                             }
                         }
                         if (pcsecISfound)
@@ -485,9 +485,9 @@ namespace TerminateProcesses
                                     }
                                 }
                             }
-                            if (info != null)
+                            if (pcsecFiles != null)
                             {
-                                foreach (string current in info)
+                                foreach (string current in pcsecFiles)
                                 {   //compare with accounts
                                     string justFileName = Path.GetFileNameWithoutExtension(current).ToLower();
                                     // The master file is kept only when at least one account was
@@ -529,7 +529,7 @@ namespace TerminateProcesses
                             // share one folder.
                             string old_Folder = startfolder + "\\" + GenerateName();
 
-                            foreach (string current in info)
+                            foreach (string current in pcsecFiles)
                             {
                                 bool keep = false;
                                 foreach (string keptfile in confirmedKeepFile)
