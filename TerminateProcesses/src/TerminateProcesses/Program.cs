@@ -196,14 +196,14 @@ namespace TerminateProcesses
                             }
                         }
                         {
-                            string tmp;
+                            string dataFolder;
                             if (folder != "")
                             {
-                                 tmp = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\Ralvavan\\One Album Server\\WWWROOT_vistaDb\\Data";
+                                 dataFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\Ralvavan\\One Album Server\\WWWROOT_vistaDb\\Data";
                                 Process.Start("Explorer.exe", folder);
                                 // The pause lets Explorer open before the message box appears.
                                 System.Threading.Thread.Sleep(1000);
-                                MessageBox.Show("The latest backup folder for 'RALVAVAN Personal Database-Light' is available at '" + folder + "'. You may restore the data later by copying them to the data folder at '" + tmp + "' when needed.");
+                                MessageBox.Show("The latest backup folder for 'RALVAVAN Personal Database-Light' is available at '" + folder + "'. You may restore the data later by copying them to the data folder at '" + dataFolder + "' when needed.");
                             }
                         }
                     }
