@@ -340,8 +340,8 @@ namespace TerminateProcesses
             try
             {
                 string startfolder;
-                string programFolder2 = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-                startfolder = programFolder2 + "\\" + "Microsoft\\Windows\\Start Menu\\Programs\\RALVAVAN";
+                string commonAppData = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+                startfolder = commonAppData + "\\" + "Microsoft\\Windows\\Start Menu\\Programs\\RALVAVAN";
                 if (Directory.Exists(startfolder))
                 {
                     dr = MessageBox.Show("Found an old RALVAVAN startup folder \n(" + startfolder + ")\n that was not cleanup by Windows Installer. Do you want to remove it?", "RALVAVAN Installer Preparation", MessageBoxButtons.YesNo);
