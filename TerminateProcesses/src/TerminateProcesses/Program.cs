@@ -619,9 +619,6 @@ namespace TerminateProcesses
         /// </summary>
         private void getFolders(string parentFolder)
         {
-            ArrayList children = new ArrayList();
-            ArrayList childrenMDbs = new ArrayList();
-
             if (!Directory.Exists(parentFolder))
                 return;
             string[] dirs = Directory.GetDirectories(parentFolder);
