@@ -475,9 +475,8 @@ namespace LocalRalvavanAccounts
                             {
                                 // A failure mid-read drops every row gathered so far and shows the
                                 // error.
-                                string t = e12.Message;
                                 all_set = false;
-                                MessageBox.Show(t + "Error: #LocalRalvavanAccounts-080311");
+                                MessageBox.Show(e12.Message + "Error: #LocalRalvavanAccounts-080311");
                             }
 
                         } // End of using
@@ -556,9 +555,8 @@ namespace LocalRalvavanAccounts
                             }
                             catch (Exception e12)
                             {
-                                string t = e12.Message;
                                 all_set = false;
-                                MessageBox.Show(t + "Error: #LocalRalvavanAccounts-080311");
+                                MessageBox.Show(e12.Message + "Error: #LocalRalvavanAccounts-080311");
                             }
 
                         } // End of using
@@ -647,7 +645,6 @@ namespace LocalRalvavanAccounts
                             }
                             catch (Exception e12)
                             {
-                                string t = e12.Message;
                                 all_set = false;
                             }
 
@@ -709,7 +706,6 @@ namespace LocalRalvavanAccounts
                             }
                             catch (Exception e12)
                             {
-                                string t = e12.Message;
                                 all_set = false;
                             }
 
