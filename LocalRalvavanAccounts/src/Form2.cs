@@ -471,12 +471,12 @@ namespace LocalRalvavanAccounts
                                   
                                 }
                             }
-                            catch(Exception e12)
+                            catch(Exception readError)
                             {
                                 // A failure mid-read drops every row gathered so far and shows the
                                 // error.
                                 all_set = false;
-                                MessageBox.Show(e12.Message + "Error: #LocalRalvavanAccounts-080311");
+                                MessageBox.Show(readError.Message + "Error: #LocalRalvavanAccounts-080311");
                             }
 
                         } // End of using
@@ -553,10 +553,10 @@ namespace LocalRalvavanAccounts
 
                                 }
                             }
-                            catch (Exception e12)
+                            catch (Exception readError)
                             {
                                 all_set = false;
-                                MessageBox.Show(e12.Message + "Error: #LocalRalvavanAccounts-080311");
+                                MessageBox.Show(readError.Message + "Error: #LocalRalvavanAccounts-080311");
                             }
 
                         } // End of using
@@ -643,7 +643,7 @@ namespace LocalRalvavanAccounts
                                     retlst.Add((reader["UserID"]).ToString());                                                                      
                                 }
                             }
-                            catch (Exception e12)
+                            catch (Exception readError)
                             {
                                 all_set = false;
                             }
@@ -704,7 +704,7 @@ namespace LocalRalvavanAccounts
                                     retlst.Add((reader["UserID"]).ToString());
                                 }
                             }
-                            catch (Exception e12)
+                            catch (Exception readError)
                             {
                                 all_set = false;
                             }
