@@ -361,23 +361,23 @@ namespace BelreTra {
 
 			xDoc.LoadXml("<RalvavanMessage></RalvavanMessage>");
 			XmlNode root = xDoc.DocumentElement;
-			XmlElement Item, xElem1;
+			XmlElement Item, xElem;
 
 			Item = xDoc.CreateElement("Item");
 			root.AppendChild(Item);
 
-			xElem1 = xDoc.CreateElement("Type");
-			xElem1.InnerText = "254";
-			Item.AppendChild(xElem1);
+			xElem = xDoc.CreateElement("Type");
+			xElem.InnerText = "254";
+			Item.AppendChild(xElem);
 
-			xElem1 = xDoc.CreateElement("LocalID");
-			xElem1.InnerText = noteID;
-			Item.AppendChild(xElem1);
+			xElem = xDoc.CreateElement("LocalID");
+			xElem.InnerText = noteID;
+			Item.AppendChild(xElem);
 
 
-			xElem1 = xDoc.CreateElement("Description");
-			xElem1.InnerText = "";
-			Item.AppendChild(xElem1);
+			xElem = xDoc.CreateElement("Description");
+			xElem.InnerText = "";
+			Item.AppendChild(xElem);
 
 			DialogBox myDialogBox = new DialogBox(xDoc.OuterXml);
 			myDialogBox.ShowDialog();
