@@ -417,9 +417,9 @@ namespace BelreTra {
 			ulong fileExtID = System.Convert.ToUInt64(fileInfo[2]);
 			if (extID == fileExtID) {
 				System.Diagnostics.Process prc = new System.Diagnostics.Process();
-                string file1 = file.Replace("%ProgramFiles%", System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles));
-                file1 = get_program_location(file1);
-                prc.StartInfo.FileName = file1;
+                string programPath = file.Replace("%ProgramFiles%", System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles));
+                programPath = get_program_location(programPath);
+                prc.StartInfo.FileName = programPath;
 				prc.StartInfo.Arguments = arg;
                 prc.Start();
 			}
