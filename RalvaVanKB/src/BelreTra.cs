@@ -353,8 +353,8 @@ namespace RalvaVan
 	[Serializable]
 	public class NoteTable:ContentObjectTable
 	{
-		private String mm;
-		private DataTable mn;
+		private String localIDs_;
+		private DataTable table_;
 
 		/// <summary>
 		/// The connection and the ID string are assigned before FillTable, which is called last.
@@ -362,7 +362,7 @@ namespace RalvaVan
 		public NoteTable(String sLocalIDs)
 		{
 			DBConnection_=new SqlConnection(DBConnectionString);
-			mm=sLocalIDs;
+			localIDs_=sLocalIDs;
 			FillTable();
 		}		
 
@@ -375,7 +375,7 @@ namespace RalvaVan
 
 		public override void FillTable()
 		{
-			mn = FillTable(mm, Type, TableName, LocalIDField, DescriptionField, LocationField, AuthorField,
+			table_ = FillTable(localIDs_, Type, TableName, LocalIDField, DescriptionField, LocationField, AuthorField,
 				CreationDateField, LastModifiedDateField, LastAccessedDateField, CommentField);
 		}
 
@@ -384,7 +384,7 @@ namespace RalvaVan
 		{
 			get
 			{
-				return mn;
+				return table_;
 			}
 		}
 

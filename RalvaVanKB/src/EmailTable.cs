@@ -7,14 +7,14 @@ namespace RalvaVan
     [Serializable]
     public class EmailTable : ContentObjectTable
     {
-        private String mm;
-        private DataTable mn;
+        private String localIDs_;
+        private DataTable table_;
 
         public EmailTable(String sLocalIDs)
         {
             DBConnection_ = new SqlConnection(this.DBConnectionString);
 
-            mm = sLocalIDs;
+            localIDs_ = sLocalIDs;
 
             FillTable();
         }
@@ -25,14 +25,14 @@ namespace RalvaVan
 
         public override void FillTable()
         {
-            mn = FillTable(mm, Type, TableName, LocalIDField, DescriptionField, LocationField, AuthorField,
+            table_ = FillTable(localIDs_, Type, TableName, LocalIDField, DescriptionField, LocationField, AuthorField,
                 CreationDateField, LastModifiedDateField, LastAccessedDateField, CommentField);
         }
 
 
         public override DataTable Table
         {
-            get { return (mn); }
+            get { return (table_); }
         }
 
 

@@ -71,15 +71,15 @@ namespace RalvaVan
 	[Serializable]
 	public class WebPageTable:ContentObjectTable
 	{
-		private String mm;
-		private DataTable mn;
+		private String localIDs_;
+		private DataTable table_;
 
 		//constructor
 		public WebPageTable(String sLocalIDs)
 		{
 			// Same pattern as NoteTable, but it reads the "WebPageObject" configuration section.
 			DBConnection_=new SqlConnection(DBConnectionString);
-			mm=sLocalIDs;
+			localIDs_=sLocalIDs;
 			FillTable();
 		}		
 
@@ -89,7 +89,7 @@ namespace RalvaVan
 
 		public override void FillTable()
 		{
-			mn = FillTable(mm, Type, TableName, LocalIDField, DescriptionField, LocationField, AuthorField,
+			table_ = FillTable(localIDs_, Type, TableName, LocalIDField, DescriptionField, LocationField, AuthorField,
 				CreationDateField, LastModifiedDateField, LastAccessedDateField, CommentField);
 		}
 
@@ -98,7 +98,7 @@ namespace RalvaVan
 		{
 			get
 			{
-				return mn;
+				return table_;
 			}
 		}
 
