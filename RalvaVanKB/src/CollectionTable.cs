@@ -38,7 +38,7 @@ namespace RalvaVan
 			DataTable dt;
 			if (OnChange != null)
 			{
-				dt = (DataTable)OnChange(sender, e);
+				dt = OnChange(sender, e);
 			}
 			else
 			{
@@ -100,7 +100,7 @@ namespace RalvaVan
 			DataTable dt;
 			if (OnMostRecent != null)
 			{
-				dt = (DataTable)OnMostRecent(sender, e);
+				dt = OnMostRecent(sender, e);
 			}
 			else
 			{
