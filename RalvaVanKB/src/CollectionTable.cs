@@ -26,12 +26,12 @@ namespace RalvaVan
 	public class CollectionTable : DatabaseClient
 	{
 		// Define event handlers
-		public new event ChangeEventHandler OnChange;
+		public event ChangeEventHandler OnChange;
 		/// <summary>
 		/// With several listeners attached, a delegate call returns only the last listener's
 		/// result. With no listener it returns null.
 		/// </summary>
-		protected new DataTable raise_OnChange(
+		protected DataTable raise_OnChange(
 			object sender,
 			RalvaVanEventArgs e)
 		{

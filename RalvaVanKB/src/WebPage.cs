@@ -118,7 +118,7 @@ namespace RalvaVan
 
         // This function returns the type as defined in the configuration file
 
-        public static new string Type
+        public static string Type
 		{
 			get
 			{
@@ -131,7 +131,7 @@ namespace RalvaVan
 
 		// This function returns the table name as defined in the configuration file
 		
-		public static new System.String TableName
+		public static System.String TableName
 		{
 			get
 			{
@@ -143,7 +143,7 @@ namespace RalvaVan
 		
 		// This Function returns the LocID Column Name
 		
-		public static new System.String LocalIDField
+		public static System.String LocalIDField
 		{
 			get
 			{
@@ -155,7 +155,7 @@ namespace RalvaVan
 		
 		// This function return the description column
 		
-		public static new System.String DescriptionField
+		public static System.String DescriptionField
 		{
 			get
 			{
