@@ -123,8 +123,7 @@ namespace RalvaVan
 			get
 			{
                 // Read from configuration on every access, not cached.
-                string key = DatabaseClient.getConfigValue("WebPageObject","Type");
-				return key;
+				return DatabaseClient.getConfigValue("WebPageObject","Type");
 			}
 
 		}
@@ -135,8 +134,7 @@ namespace RalvaVan
 		{
 			get
 			{
-                string key = DatabaseClient.getConfigValue("WebPageObject","TableName");
-				return key;
+				return DatabaseClient.getConfigValue("WebPageObject","TableName");
 			}
 			
 		}
@@ -147,8 +145,7 @@ namespace RalvaVan
 		{
 			get
 			{
-                string key = DatabaseClient.getConfigValue("WebPageObject","LocalIDField");
-				return key;
+				return DatabaseClient.getConfigValue("WebPageObject","LocalIDField");
 			}
 			
 		}
@@ -159,8 +156,7 @@ namespace RalvaVan
 		{
 			get
 			{
-                string key = DatabaseClient.getConfigValue("WebPageObject", "DescriptionField");
-                return key;
+                return DatabaseClient.getConfigValue("WebPageObject", "DescriptionField");
 			}
 			
 		}
@@ -171,8 +167,7 @@ namespace RalvaVan
 		{
 			get
 			{
-                string key = DatabaseClient.getConfigValue("WebPageObject","LocationField");
-				return key;
+				return DatabaseClient.getConfigValue("WebPageObject","LocationField");
 			}
 			
 		}
@@ -183,8 +178,7 @@ namespace RalvaVan
 		{
 			get
 			{
-                string key = DatabaseClient.getConfigValue("WebPageObject","AuthorField");
-				return key;
+				return DatabaseClient.getConfigValue("WebPageObject","AuthorField");
 			}
 			
 		}
@@ -195,8 +189,7 @@ namespace RalvaVan
 		{
 			get
 			{
-                string key = DatabaseClient.getConfigValue("WebPageObject", "CreationDateField");
-				return key;
+				return DatabaseClient.getConfigValue("WebPageObject", "CreationDateField");
 			}
 			
 		}
@@ -207,8 +200,7 @@ namespace RalvaVan
 		{
 			get
 			{
-                string key = DatabaseClient.getConfigValue("WebPageObject","LastModifiedDateField");
-				return key;
+				return DatabaseClient.getConfigValue("WebPageObject","LastModifiedDateField");
 			}
 
 		}
@@ -219,8 +211,7 @@ namespace RalvaVan
 		{
 			get
 			{
-                string key = DatabaseClient.getConfigValue("WebPageObject", "LastAccessedDateField");
-				return key;
+				return DatabaseClient.getConfigValue("WebPageObject", "LastAccessedDateField");
 			}
 
 		}
@@ -231,8 +222,7 @@ namespace RalvaVan
 		{
 			get
 			{
-                string key = DatabaseClient.getConfigValue("WebPageObject","CommentField");
-				return key;
+				return DatabaseClient.getConfigValue("WebPageObject","CommentField");
 			}
 
 		}
@@ -243,8 +233,7 @@ namespace RalvaVan
 		{
 			get
 			{
-                string key = DatabaseClient.getConfigValue("WebPageObject","ThumbnailLocationField");
-				return key;
+				return DatabaseClient.getConfigValue("WebPageObject","ThumbnailLocationField");
 			}
 
 		}
