@@ -248,9 +248,7 @@ namespace RalvaVan
 			System.Data.DataView dv = null;
 			// Find the number of collections with sType objects (in this table).
 			dv = new System.Data.DataView(collectionTable_, "[Type]='" + (sType == null ? "" : sType.Replace("'", "''")) + "'", "Type", System.Data.DataViewRowState.CurrentRows);
-			int i;
-			i = dv.Count;
-			return i;
+			return dv.Count;
 		}
 
         /// <summary>
@@ -408,8 +406,7 @@ namespace RalvaVan
         private DataTable inquiry_Change(object sender, RalvaVanEventArgs e)
 		{
             this.RaiseChange();
-            DataTable dtReturn = null;
-            return dtReturn;
+            return null;
         }
 
 		private void inquiry_Delete(object sender, RalvaVanObjectEventArgs e)

@@ -312,13 +312,10 @@ namespace RalvaVan
 			get
 			{
 				DataView dv = null;
-				int count;
 
 				dv = new DataView(table_, "ObjectType=" + KeyString.Type, "", DataViewRowState.CurrentRows);
 
-				count = dv.Count;
-
-				return(count);
+				return(dv.Count);
 			}
 		}
 
@@ -327,15 +324,12 @@ namespace RalvaVan
 			get
 			{
 				DataView dv = null;
-				int count;
 
 				// This counts every row that is not a key string, so key strings plus content
 				// equals all current rows.
 				dv = new DataView(table_, "ObjectType <> " + KeyString.Type, "", DataViewRowState.CurrentRows);
 
-				count = dv.Count;
-
-				return(count);
+				return(dv.Count);
 			}
 		}
 

@@ -53,9 +53,7 @@ namespace RalvaVan
         public DataTable GetKeywordTable(string str)
         {
             this.keywordTable_.SearchString = str;
-            DataTable dt = this.keywordTable_.Table;
-
-            return dt;
+            return this.keywordTable_.Table;
         }
 
         /// <summary>
@@ -176,8 +174,7 @@ namespace RalvaVan
 
         public int CountCollections(CollectionTableFilter ctFilter)
         {
-            int iCount = this.collectionTable_.CountCollections(ctFilter);
-            return iCount;
+            return this.collectionTable_.CountCollections(ctFilter);
         }
 
         /// <summary>
@@ -297,51 +294,39 @@ namespace RalvaVan
 
         public DataTable GetCollectionKeyStringTable()
         {
-            DataTable dt = this.collectionTable_["KeyString"];
-
-            return dt;
+            return this.collectionTable_["KeyString"];
         }
 
         public string GetCollectionGlobalIDs(CollectionTableFilter ctFilter)
         {
-            string collectionIDs = this.collectionTable_.getCollectionIDs(ctFilter);
-
-            return collectionIDs;
+            return this.collectionTable_.getCollectionIDs(ctFilter);
         }
 
         public string GetCollectionObjectLocalIDs(string sObjType, CollectionTableFilter ctFilter)
         {
-            string objectLocalIDs = this.collectionTable_.getObjectLocalIDs(sObjType, ctFilter);
-
-            return objectLocalIDs;
+            return this.collectionTable_.getObjectLocalIDs(sObjType, ctFilter);
         }
 
         public string GetCollectionObjectGlobalIDs(string sObjType, CollectionTableFilter ctFilter)
         {
-            string objectGlobalIDs = this.collectionTable_.getObjectGlobalIDs(sObjType, ctFilter);
-
-            return objectGlobalIDs;
+            return this.collectionTable_.getObjectGlobalIDs(sObjType, ctFilter);
         }
 
         public DataTable GetCollectionTable()
         {
-            DataTable dt = this.collectionTable_["Collection"];
-
-            return dt;
+            return this.collectionTable_["Collection"];
         }
 
 
         public DataTable GetInquiryTable()
         {
-            DataTable dt = this.collectionTable_.inquiry.Table;
-            return dt;
+            return this.collectionTable_.inquiry.Table;
         }
 
 
         public DataView GetInquiryView(InquiryTableFilter itFilter)
         {
-            DataView dv = this.collectionTable_.inquiry[itFilter];
-            return dv;
+            return this.collectionTable_.inquiry[itFilter];
         }
 
 
@@ -510,8 +495,7 @@ namespace RalvaVan
         /// <returns></returns>
         public string GetInquiryIDs()
         {
-            string ids = this.collectionTable_.inquiry.ToString(InquiryTableFilter.Selected);
-            return ids;
+            return this.collectionTable_.inquiry.ToString(InquiryTableFilter.Selected);
         }
 
         /// <summary>
@@ -644,10 +628,7 @@ namespace RalvaVan
 
             }
 
-            string xmlResult;
-            xmlResult = xmlDocument.OuterXml;
-
-            return xmlResult;
+            return xmlDocument.OuterXml;
         }
 
         public void queryAgain()
@@ -731,8 +712,7 @@ namespace RalvaVan
         /// </summary>
         public string getCollectionKeyString_GlobalIDFullList()
         {
-            string result = this.keyStringGlobalID_list_;
-            return result;
+            return this.keyStringGlobalID_list_;
         }
 
         #region Public Properties
@@ -756,8 +736,7 @@ namespace RalvaVan
         {
             get
             {
-                int count = this.collectionTable_.inquiry.get_Count(itFilter);
-                return count;
+                return this.collectionTable_.inquiry.get_Count(itFilter);
             }
         }
 
@@ -770,8 +749,7 @@ namespace RalvaVan
         {
             get
             {
-                string ids = this.collectionTable_.inquiry.ToString(InquiryTableFilter.Selected);
-                return ids;
+                return this.collectionTable_.inquiry.ToString(InquiryTableFilter.Selected);
             }
         }
 
@@ -779,8 +757,7 @@ namespace RalvaVan
         {
             get
             {
-                string ids = this.collectionTable_.SelectedCollectionIDs;
-                return ids;
+                return this.collectionTable_.SelectedCollectionIDs;
             }
             set
             {
@@ -1152,9 +1129,7 @@ namespace RalvaVan
                 dv1Ids.Add(dv[i]["GlobalID"].ToString());
             }
 
-            string result = dv1Ids.ToString();
-
-            return result;
+            return dv1Ids.ToString();
         }
 
 

@@ -29,7 +29,6 @@ namespace RalvaVan
 		/// </summary>
 		public StringList(string str)
 		{						
-			string str1 = null;
 			sList_ = new ArrayList();
 			if(!str.ToUpper().Equals("(NULL)"))
 			{
@@ -38,8 +37,7 @@ namespace RalvaVan
 				item_ = str.Split(delimiter_);
 				for(int i=0; i<item_.Length; i++)				
 				{
-					str1 = item_[i];					
-					Add(str1);
+					Add(item_[i]);
 				}
 			}
 		}
