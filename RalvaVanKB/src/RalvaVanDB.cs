@@ -512,7 +512,7 @@ namespace RalvaVan
             XmlElement xmlObject;
             WebPage wPage;
 
-            XmlAttribute fromAttrib;
+            XmlAttribute attribute;
 
             int i;
 
@@ -560,16 +560,16 @@ namespace RalvaVan
             xmlDocument = new XmlDocument();
             xmlDocument.LoadXml("<Contexts></Contexts>");
 
-            fromAttrib = xmlDocument.CreateAttribute("FROM");
-            fromAttrib.Value = "FROM " + userName; // "FROM User"
+            attribute = xmlDocument.CreateAttribute("FROM");
+            attribute.Value = "FROM " + userName; // "FROM User"
 
-            xmlDocument.DocumentElement.SetAttributeNode(fromAttrib);
+            xmlDocument.DocumentElement.SetAttributeNode(attribute);
 
-            fromAttrib = xmlDocument.CreateAttribute("DATE");
+            attribute = xmlDocument.CreateAttribute("DATE");
             // The "d" format is the short date pattern of the current culture, so this text varies
             // between machines.
-            fromAttrib.Value = System.DateTime.Now.ToString("d");
-            xmlDocument.DocumentElement.SetAttributeNode(fromAttrib);
+            attribute.Value = System.DateTime.Now.ToString("d");
+            xmlDocument.DocumentElement.SetAttributeNode(attribute);
 
             contextNode = xmlDocument.DocumentElement;
 
@@ -1112,24 +1112,24 @@ namespace RalvaVan
 
             DataView dv = null;
 
-            StringList dv1Ids;
+            StringList keyStringIDs;
             // collectionID and the type are placed in the filter unquoted, so both must be numeric
             // text.
             dv = new DataView(this.collectionTable_["Collection"], "FromGlobalID=" + collectionID + " AND [Type] = " + KeyString.Type, "FromGlobalID", DataViewRowState.CurrentRows);
-            dv1Ids = new StringList();
+            keyStringIDs = new StringList();
 
             for (i = 0; i < dv.Count; i++)
             {
-                dv1Ids.Add(dv[i]["ToGlobalID"].ToString());
+                keyStringIDs.Add(dv[i]["ToGlobalID"].ToString());
             }
 
             dv = new DataView(this.collectionTable_.inquiry.Table, "ObjectType = " + KeyString.Type, "", DataViewRowState.CurrentRows);
             for (i = 0; i < dv.Count; i++)
             {
-                dv1Ids.Add(dv[i]["GlobalID"].ToString());
+                keyStringIDs.Add(dv[i]["GlobalID"].ToString());
             }
 
-            return dv1Ids.ToString();
+            return keyStringIDs.ToString();
         }
 
 
