@@ -155,9 +155,6 @@ namespace RalvaVan
             StringList collectionGlobalIDList = null;
             DataView tableView = null;
             string f = null;
-            
-            tableView = null;
-            collectionGlobalIDList = null;
 
 			if (collectionTable_ == null)
 			{

@@ -189,10 +189,6 @@ namespace RalvaVan
             string globalID = null;
             object objGlobalID = null;
 
-            globalID = null;
-            keyword = null;
-            keyString = null;
-
             bool bConn = this.IsConnected();
             // The connection is opened here only if it was closed, and the finally block closes it
             // only in that case. A caller's open connection is left open.
@@ -361,7 +357,6 @@ namespace RalvaVan
             bool pConn = false;
             string clist = null;
 
-            collectionList = null;
             pConn = this.IsConnected();
             if (pConn == false) { this.OpenConnection(); } // ensure connectivity
 
@@ -644,10 +639,8 @@ namespace RalvaVan
         {
             ArrayList keywordList = null;
             KeyString keyString = null;
-            keywordList = null;
 
             string keyStringID = null;
-            keyString = null;
 
             keywordList = GetKeywordList(str);
             keyStringID = GetKeyStringID(keywordList);
@@ -677,7 +670,6 @@ namespace RalvaVan
         {
             DataSet ds;
             DataTable dt = null;
-            ds = null;
 
             dt = new DataTable();
             if (rank > 0)
@@ -880,10 +872,6 @@ namespace RalvaVan
             CollectionTable ct = null;
             string value = null;
 
-            ct = null;
-            collectionIDs = null;
-            clID = null;
-
             value = e.NewValue;
             ct = (CollectionTable)sender;
             collectionIDs = new StringList(ct.getCollectionIDs(CollectionTableFilter.Selected));
@@ -998,12 +986,8 @@ namespace RalvaVan
         {
             Keyword keyword;
             string keywordID;
-            keyword = null;
-
-            keywordID = null;
 
             keywordID = GetKeywordID(str);
-            keyword = null;
 
             if (keywordID.Equals(""))
             {
@@ -1140,9 +1124,6 @@ namespace RalvaVan
             bool bConn;
 
             KeyStringTable kst = null;
-
-            dt = null;
-            ds = null;
 
             kst = (KeyStringTable)sender;
             dt = new DataTable();
