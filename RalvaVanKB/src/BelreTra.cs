@@ -243,8 +243,6 @@ namespace RalvaVan
 			// When a row in the note table has the given location, the script takes that row's
 			// local ID. It reuses the GlobalID row for that local ID and type, or inserts one and
 			// returns its new identity.
-			Exception ex=null;
-			string msg=null;
 			try
 			{
 				OpenConnection();
@@ -287,11 +285,9 @@ namespace RalvaVan
 				// An output left unset comes back as DBNull, whose ToString gives an empty string.
 				globalID_=DBCommand_.Parameters["@glbID"].Value.ToString();
 		
-			}catch(Exception ie)
+			}catch(Exception)
 			{
-				// The error is kept here and rethrown, so the caller gets no note without IDs.
-				ex=ie;
-				msg=ex.Message;
+				// The error is rethrown, so the caller gets no note without IDs.
 				throw;
 			}
 			finally
