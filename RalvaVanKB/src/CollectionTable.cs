@@ -154,7 +154,7 @@ namespace RalvaVan
 		{
             StringList collectionGlobalIDList = null;
             DataView tableView = null;
-            string f = null;
+            string filter = null;
 
 			if (collectionTable_ == null)
 			{
@@ -164,17 +164,17 @@ namespace RalvaVan
 			}
 			else
 			{
-				f = "";
+				filter = "";
 				if (cFilter == CollectionTableFilter.Selected ||
 					cFilter == CollectionTableFilter.SelectedContent)
 				{
 					// The selection is itself an IN list, so the view keeps only rows of selected
 					// collections.
-					f = "FromGlobalID IN " + selectedCollectionList_.ToString();
+					filter = "FromGlobalID IN " + selectedCollectionList_.ToString();
 				}
 				tableView = new DataView(
 					collectionTable_,
-					f,
+					filter,
 					"FromGlobalID, [Type]",
 					DataViewRowState.CurrentRows);
 				collectionGlobalIDList = new StringList();
@@ -221,17 +221,17 @@ namespace RalvaVan
 		{
 			StringList ids = new StringList();
 			DataView tableView = null;
-			string f = null;
+			string filter = null;
 
 			if (collectionTable_ != null)
 			{
-				f = "[Type]='" + (sType == null ? "" : sType.Replace("'", "''")) + "'";
+				filter = "[Type]='" + (sType == null ? "" : sType.Replace("'", "''")) + "'";
 				if (cFilter == CollectionTableFilter.Selected ||
 					cFilter == CollectionTableFilter.SelectedContent)
 				{
-					f = f + " AND FromGlobalID IN " + selectedCollectionList_.ToString();
+					filter = filter + " AND FromGlobalID IN " + selectedCollectionList_.ToString();
 				}
-				tableView = new DataView(collectionTable_, f, column, DataViewRowState.CurrentRows);
+				tableView = new DataView(collectionTable_, filter, column, DataViewRowState.CurrentRows);
 				for (int i = 0; i < tableView.Count; i++)
 				{
 					ids.Add(tableView[i][column].ToString());
