@@ -85,14 +85,14 @@ namespace RalvaVan
 
 		public override void open()
 		{
-			String s=null;
+			String program=null;
 			// The viewer's path is built from the Program Files folder, and the note's Location
 			// goes into a quoted URL argument. For example, Location "42" gives
 			// ...notes.html?NoteId=42 inside quotes.
-			s=System.Environment.GetFolderPath
+			program=System.Environment.GetFolderPath
 				(System.Environment.SpecialFolder.ProgramFiles)
 				+@"\Ralvavan\PC Secretary\BelreTra.exe";
-			RalvaVanUtil.Launcher.Launch(s+" "+"\"http://localhost/RalvavanBookMark/notes.html?NoteId="+Location+@"""");
+			RalvaVanUtil.Launcher.Launch(program+" "+"\"http://localhost/RalvavanBookMark/notes.html?NoteId="+Location+@"""");
 			// Each open stamps and saves the access time.
 			LastAccessedDate=DateTime.Now;
 			Update();
