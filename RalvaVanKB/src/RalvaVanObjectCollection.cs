@@ -25,11 +25,11 @@ namespace RalvaVan
         private string[] item_;
 
 		//constructors
-        public StringQueue(int n, string str)
+        public StringQueue(int capacity, string str)
         {			
             // The capacity also serves as the initial size of the underlying Queue.
-            sQueue_=new Queue(n);
-            capacity_=n;
+            sQueue_=new Queue(capacity);
+            capacity_=capacity;
             
 			//tokenize the string and fill the queue
             item_=	str.Split(delimiter_);
@@ -41,10 +41,10 @@ namespace RalvaVan
                 {Add(s);}
             }
         }
-        public StringQueue(int n)
+        public StringQueue(int capacity)
         {
-            sQueue_=new Queue(n);
-            capacity_=n;
+            sQueue_=new Queue(capacity);
+            capacity_=capacity;
         }
 
 		//Add a string to the queue
