@@ -276,9 +276,7 @@ namespace RalvaVan
             keyString.SetConnectionString(this.DBConnectionString_);
             keyString.Value = str;
 
-            KeyString ks = new KeyString(str);
-
-            return ks;
+            return new KeyString(str);
         }
 
         public void DeleteObjectFromInquiry(string gID)
@@ -677,11 +675,9 @@ namespace RalvaVan
                 bool bConn = IsConnected();
                 if (bConn == false) this.OpenConnection();
 
-                int intRank = rank;
-
                 // rank is an int, so only digits reach the TOP clause.
                 DBCommandString_ =
-                    "	SELECT	TOP " + intRank.ToString() + " GlobalID.GlobalID, dbo.udf_GetKeyStringByID(GlobalID.GlobalID) AS [Value], GlobalID.LastAccess, 'normal' AS Font"
+                    "	SELECT	TOP " + rank.ToString() + " GlobalID.GlobalID, dbo.udf_GetKeyStringByID(GlobalID.GlobalID) AS [Value], GlobalID.LastAccess, 'normal' AS Font"
                     + "	FROM	GlobalID"
                     + "	WHERE	GlobalID.Type = " + KeyString.Type + " AND (GlobalID.LastAccess IS NOT NULL)"
                     + "	ORDER BY GlobalID.LastAccess DESC";
