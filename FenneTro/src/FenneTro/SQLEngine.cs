@@ -1106,8 +1106,8 @@ namespace FenneTro
 		/// </summary>
 		private string GetDbPath()
 		{
-			string s1 = "";
-			string s = " SELECT [fileid] "+
+			string sPath = "";
+			string sCmd = " SELECT [fileid] "+
 				",[groupid] "+
 				",[size] "+
 				",[maxsize] "+
@@ -1124,12 +1124,12 @@ namespace FenneTro
 				try
 				{
 					conn.Open();
-					using (SqlCommand cmd = new SqlCommand(s, conn))
+					using (SqlCommand cmd = new SqlCommand(sCmd, conn))
 					{
 						SqlDataReader dr = cmd.ExecuteReader();
 						while(dr.Read())
 						{
-							s1 = dr.GetString(9);
+							sPath = dr.GetString(9);
 							break;
 						}
 						dr.Close();
@@ -1138,14 +1138,14 @@ namespace FenneTro
 				catch (Exception ex)
 				{
 					FormMain.ErrorMessage("MSSQLEngine.GetDbPath", ex.Message);
-					s1 = "";
+					sPath = "";
 				}
 				finally
 				{
 					conn.Close();
 				}
 			}
-			return s1;
+			return sPath;
 		}
 		#endregion
 		/// <summary>
