@@ -762,11 +762,11 @@ namespace FenneTro
 							string sDataFileType = dr2.GetString(7);
 							sFilename = sFilename.Trim();
 							sDataFileType = sDataFileType.Trim();
-							string sPath = System.IO.Path.GetFileName(sFilename);
-							if (sPath.Length > iPicLength)
+							string sName = System.IO.Path.GetFileName(sFilename);
+							if (sName.Length > iPicLength)
 							{
-								string sPics	= sPath.Substring(0, iPicLength);
-								if (sPics == sPicture)
+								string sPrefix	= sName.Substring(0, iPicLength);
+								if (sPrefix == sPicture)
 								{
 									if (!bIsUser)
 									{
