@@ -751,7 +751,7 @@ namespace FenneTro
 					{
 						SqlDataReader dr2 = null;
 						bool bIsUser = false;
-						DBase dbX = null;
+						DBase userDb = null;
 						dr2 = cmd3.ExecuteReader();
 						while(dr2.Read())
 						{
@@ -770,8 +770,8 @@ namespace FenneTro
 								{
 									if (!bIsUser)
 									{
-										dbX = new DBase();
-										dbX.Database = db.Database;
+										userDb = new DBase();
+										userDb.Database = db.Database;
 										bIsUser = true;
 									}
 									DBFile file = new DBFile();
@@ -795,13 +795,13 @@ namespace FenneTro
 											file.FileSize = 0;
 										}
 									}
-									dbX.Files.Add(file);
+									userDb.Files.Add(file);
 								}
 							}
 						}
 						dr2.Close();
 						if (bIsUser)
-							RalvavanDb.Add(dbX);
+							RalvavanDb.Add(userDb);
 					}
 				}
 				allDbs.Clear();
