@@ -540,7 +540,7 @@ namespace FenneTro
 					conn.Close();
 				}
 			}
-			return ret; ;
+			return ret;
 		}
 
 		/// <summary>
@@ -783,7 +783,7 @@ namespace FenneTro
 									// anything unparsable leaves 0.
 									string delimStr = " ,.:";
 									char [] delimiter = delimStr.ToCharArray();
-									string [] splits = sDatasize.ToString().Split(delimiter);
+									string [] splits = sDatasize.Split(delimiter);
 									if (splits.Length > 0)
 									{
 										try
