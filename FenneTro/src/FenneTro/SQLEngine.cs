@@ -418,8 +418,8 @@ namespace FenneTro
 						// A null e-mail is sent as DBNull, which equals no row, so it never counts
 						// as a duplicate.
 						cmdDup.Parameters.Add("@pEmail", SqlDbType.NVarChar, 100).Value = (object)email ?? DBNull.Value;
-						string s1 = cmdDup.ExecuteScalar().ToString();
-						ret = Convert.ToInt64(s1);
+						string sCount = cmdDup.ExecuteScalar().ToString();
+						ret = Convert.ToInt64(sCount);
 					}
 					if (ret > 0)
 					{
