@@ -476,10 +476,10 @@ namespace FenneTro
 						string sDbPath = GetDbPath();
 						if (!sDbPath.EndsWith("\\"))
 							sDbPath = sDbPath + "\\";
-						string[] list= {".mdf", "_log.ldf"};
+						string[] endings= {".mdf", "_log.ldf"};
 						// Files left in the master data folder under the new database's name are
 						// removed first, so a stale file there cannot block CREATE DATABASE.
-						foreach (string f in list)
+						foreach (string f in endings)
 						{
 							//delete old file if any exist	
 							string fname = sDbPath + sDbName + f;
