@@ -69,7 +69,7 @@ namespace CyraRix
 	";
 			SqlConnection myConnection = new SqlConnection(dbConnectionString_);
 			myConnection.Open();
-			Exception は = null;
+			Exception error = null;
 			try {
 				SqlCommand myCommand = new SqlCommand(sqlCommand, myConnection);
 				SqlParameter myParameter;
@@ -81,11 +81,11 @@ namespace CyraRix
 				myCommand.ExecuteNonQuery();
 
 			} catch(Exception ex) {
-				は = ex;
+				error = ex;
 			} finally {
 				myConnection.Close();
-				if(null != は)
-					throw は;
+				if(null != error)
+					throw error;
 			}
 
 		}
@@ -100,7 +100,7 @@ namespace CyraRix
 			SqlConnection myConnection = new SqlConnection(dbConnectionString_);
 			myConnection.Open();
 			
-			Exception は = null;
+			Exception error = null;
 			try {
 
 				SqlCommand myCommand = new SqlCommand(sqlCommand, myConnection);
@@ -115,11 +115,11 @@ namespace CyraRix
 					tmpGlobalID = result.ToString();
 				}
 			} catch(Exception ex) {
-				は = ex;
+				error = ex;
 			} finally {
 				myConnection.Close();
-				if(null != は)
-					throw は;
+				if(null != error)
+					throw error;
 			}
 
 			return tmpGlobalID;
@@ -147,7 +147,7 @@ namespace CyraRix
 
 				SqlConnection myConnection = new SqlConnection(dbConnectionString_);
 				myConnection.Open();
-				Exception は = null;
+				Exception error = null;
 				try {
 					SqlCommand myCommand = new SqlCommand(sqlCommand, myConnection);
 					SqlParameter myParameter;
@@ -172,11 +172,11 @@ namespace CyraRix
 					myCommand.ExecuteNonQuery();
 
 				} catch(Exception ex) {
-					は = ex;
+					error = ex;
 				} finally {
 					myConnection.Close();
-					if(null != は)
-						throw は;
+					if(null != error)
+						throw error;
 				}
 			}
 		}
@@ -213,7 +213,7 @@ namespace CyraRix
 			SqlConnection myConnection = new SqlConnection(dbConnectionString_);
 			myConnection.Open();
 			
-			Exception は = null;
+			Exception error = null;
 			try {
 				SqlCommand myCommand = new SqlCommand(sqlCommand, myConnection);
 				SqlParameter myParameter;
@@ -234,11 +234,11 @@ namespace CyraRix
 					tmpGlobalID = result.ToString();
 				}
 			} catch(Exception ex) {
-				は = ex;
+				error = ex;
 			} finally {
 				myConnection.Close();
-				if(null != は)
-					throw は;
+				if(null != error)
+					throw error;
 			}
 
 			return tmpGlobalID;

@@ -97,7 +97,7 @@ namespace CyraRix {
             SqlConnection myConnection = new SqlConnection(dbConnectionString_);
             myConnection.Open();
 
-            Exception は = null;
+            Exception error = null;
             try {
                 SqlCommand myCommand = new SqlCommand(sqlCommand, myConnection);
                 SqlParameter myParameter;
@@ -121,11 +121,11 @@ namespace CyraRix {
             } catch(Exception ex) {
                 // The exception is held and rethrown after Close, so the connection is closed on
                 // failure too. Rethrowing replaces the original stack trace.
-                は = ex;
+                error = ex;
             } finally {
                 myConnection.Close();
-                if(null != は)
-                    throw は;
+                if(null != error)
+                    throw error;
             }
 
             return tmpGlobalID;
@@ -145,7 +145,7 @@ namespace CyraRix {
                 SqlConnection myConnection = new SqlConnection(dbConnectionString_);
                 myConnection.Open();
 
-                Exception は = null;
+                Exception error = null;
                 try {
 
                     SqlCommand myCommand = new SqlCommand(sqlCommand, myConnection);
@@ -162,11 +162,11 @@ namespace CyraRix {
                     myCommand.ExecuteNonQuery();
 
                 } catch(Exception ex) {
-                    は = ex;
+                    error = ex;
                 } finally {
                     myConnection.Close();
-                    if(null != は)
-                        throw は;
+                    if(null != error)
+                        throw error;
                 }
             }
         }
@@ -190,7 +190,7 @@ namespace CyraRix {
             SqlConnection myConnection = new SqlConnection(dbConnectionString_);
             myConnection.Open();
 
-            Exception は = null;
+            Exception error = null;
             try {
 
                 SqlCommand myCommand = new SqlCommand(sqlCommand, myConnection);
@@ -215,11 +215,11 @@ namespace CyraRix {
                 // inside the batch.
                 tmpGlobalID = myCommand.Parameters["@mfID"].Value.ToString();
             } catch(Exception ex) {
-                は = ex;
+                error = ex;
             } finally {
                 myConnection.Close();
-                if(null != は)
-                    throw は;
+                if(null != error)
+                    throw error;
             }
 
             return tmpGlobalID;

@@ -56,7 +56,7 @@ namespace CyraRix
 			SqlConnection myConnection = new SqlConnection(dbConnectionString_);
 			myConnection.Open();
 			
-			Exception は = null;
+			Exception error = null;
 			try {
 
 				SqlCommand myCommand = new SqlCommand(sqlCommand, myConnection);
@@ -83,11 +83,11 @@ namespace CyraRix
 					tmpGlobalID = result.ToString();
 				}
 			} catch(Exception ex) {
-				は = ex;
+				error = ex;
 			} finally {
 				myConnection.Close();
-				if(null != は)
-					throw は;
+				if(null != error)
+					throw error;
 			}
 
 			return tmpGlobalID;
