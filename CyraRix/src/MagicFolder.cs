@@ -198,8 +198,7 @@ namespace CyraRix {
 
                 myParameter = myCommand.Parameters.Add("@pType", System.Data.SqlDbType.NVarChar, 255);
                 myParameter.Direction = System.Data.ParameterDirection.Input;
-                // Kept equal to Type, the folder kind.
-                myParameter.Value = "4";
+                myParameter.Value = Type;
 
                 myParameter = myCommand.Parameters.Add("@uid", System.Data.SqlDbType.NVarChar, 255);
                 myParameter.Direction = System.Data.ParameterDirection.Input;
