@@ -55,7 +55,7 @@ namespace Ralvavan.MagicFolder
 			// the title "[Untitled]".
 			title_ = ((uri.IsFile)? info.Name : "[Untitled]" );
 
-			type_ = ((uri.IsFile)? "6" : "7");
+			type_ = ((uri.IsFile)? FileType : WebType);
 			// (File(6) or Web) (7)
 
 
@@ -69,7 +69,7 @@ namespace Ralvavan.MagicFolder
 			Uri uri = new Uri(path);
 
 			// (File(6) or Web) (7)
-			type_ = ((uri.IsFile)? "6" : "7");
+			type_ = ((uri.IsFile)? FileType : WebType);
 
 		}
 		#endregion
