@@ -489,15 +489,15 @@ namespace FenneTro
 								Logger.Instance.Write(LogEventType.Information, "MSSQLEngine.CreateUser: Detached file deleted '" + fname + "'"); 
 							}
 						}
-						using(SqlCommand cmd3 = new SqlCommand("	CREATE DATABASE " + sDbName, conn))
+						using(SqlCommand cmdCreateDb = new SqlCommand("	CREATE DATABASE " + sDbName, conn))
 						{
-							cmd3.ExecuteNonQuery();
+							cmdCreateDb.ExecuteNonQuery();
 						}
 						// Switches this connection to the new database, so every object in the
 						// script is created there instead of in PCSECRETARY.
-						using(SqlCommand cmd5 = new SqlCommand("	USE " + sDbName, conn))
+						using(SqlCommand cmdUseDb = new SqlCommand("	USE " + sDbName, conn))
 						{
-							cmd5.ExecuteNonQuery();
+							cmdUseDb.ExecuteNonQuery();
 						}
 						string tmpcmd ="";
 						// Lines are collected into one batch until a line that trims to "go" in
@@ -515,9 +515,9 @@ namespace FenneTro
 							{
 								try
 								{
-									using(SqlCommand cmd4 = new SqlCommand(tmpcmd, conn))
+									using(SqlCommand cmdBatch = new SqlCommand(tmpcmd, conn))
 									{
-										cmd4.ExecuteNonQuery();
+										cmdBatch.ExecuteNonQuery();
 									}
 								}
 								catch (Exception ex)
