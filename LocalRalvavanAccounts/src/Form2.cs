@@ -643,7 +643,7 @@ namespace LocalRalvavanAccounts
                                     retlst.Add((reader["UserID"]).ToString());                                                                      
                                 }
                             }
-                            catch (Exception readError)
+                            catch (Exception)
                             {
                                 all_set = false;
                             }
@@ -704,7 +704,7 @@ namespace LocalRalvavanAccounts
                                     retlst.Add((reader["UserID"]).ToString());
                                 }
                             }
-                            catch (Exception readError)
+                            catch (Exception)
                             {
                                 all_set = false;
                             }
